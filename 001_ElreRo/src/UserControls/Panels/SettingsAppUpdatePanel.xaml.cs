@@ -1,0 +1,206 @@
+#region
+
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using ElreRo.Common.Comunication;
+using ElreRo.Common.Helpers;
+using ElreRo.Common.SystemInfo;
+using ElreRo.Controllers;
+using ElreRo.Windows;
+using Timer = System.Timers.Timer;
+
+#endregion
+
+namespace ElreRo.UserControls.Panels
+{
+    /// <summary>
+    ///     Interaction logic for SettingsAppUpdatePanel.xaml
+    /// </summary>
+    public partial class SettingsAppUpdatePanel : UserControl
+    {
+        public SettingsAppUpdatePanel()
+        {
+            InitializeComponent();
+
+            DataBaseControler.SettingsReceived += SettingsModelUpdated;
+
+            AppUpdateControler.UpdateAvailableReceived += AppUpdateAvailableReceived;
+            AppUpdateControler.ProgressReceived += AppUpdateProgressReceived;
+            AppUpdateControler.InfoReceived += AppUpdateInfoReceived;
+            IsVisibleChanged += SettingsVirusUpdatePanel_IsVisibleChanged;
+
+            // The timer fires on a pool thread and calls CheckForAppUpdate_Click, which changes UI
+            // elements directly. It starts only after a postpone or a game-mode deferral.
+            _appUpdateTimer = new Timer();
+            _appUpdateTimer.Elapsed += (s, e) => { CheckForAppUpdate_Click(); };
+
+            // Holds the last panel built; another instance would replace it.
+            Instance = this;
+        }
+
+        private void SettingsVirusUpdatePanel_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if ((bool) e.NewValue)
+            {
+                AppUpdateSucessIcon.Visibility = Visibility.Hidden;
+                AppUpdateDescription.Text = string.Format(ElreRo.Language.Resources.YouAreUsingCCVersion,
+                    SystemData.GetAppVersion(3));
+            }
+        }
+
+        public void SettingsModelUpdated(object sender, EventArgs eventArgs)
+        {
+            Dispatcher.InvokeAsync(() =>
+            {
+                // Bound only once, on the first settings arrival.
+                if (DataContext == null)
+                    DataContext = DataBaseControler.SettingsModel;
+            });
+        }
+
+        internal void AppUpdateAvailableReceived(object sender, EventArgs e)
+        {
+            // The true branch runs when the offered version counts as an update for the running
+            // version.
+            if (VersionComparrer.Compare(AppUpdateControler.AppUpdateModel.Version, SystemData.GetAppVersion()))
+            {
+                // Stopped so a pending postpone timer cannot trigger a second check while this one
+                // is handled.
+                _appUpdateTimer.Stop();
+
+                Dispatcher.InvokeAsync(() =>
+                {
+                    if (MainWindow.Instance()?.Model.GameMode ?? true)
+                    {
+                        // In game mode the prompt is put off and checked again in 15 minutes
+                        // (900000 ms).
+                        _appUpdateTimer.Interval = 15 * 60 * 1000;
+                        _appUpdateTimer.Start();
+                        return;
+                    }
+
+                    AppUpdateSucessIcon.Visibility = Visibility.Hidden;
+                    AppUpdateDescription.Text = ElreRo.Language.Resources.UpdateAvailable;
+
+                    MainWindow.Instance()?.BringToFront();
+
+                    MainWindow.Instance()?.OpenSettingsScreenUpdatePanel();
+                    
+                    MainWindow.Instance()?.ShowPopUpPanel(
+                        new AppUpdatePopUpPanel(AppUpdateControler.AppUpdateModel, i =>
+                        {
+                            // Popup result: zero or less installs now, above 1000 means no
+                            // reminder, anything else is minutes until the next check, e.g. 60 ->
+                            // 3600000 ms. A null value falls to the default case, where .Value
+                            // throws.
+                            switch (i)
+                            {
+                                case var _ when i <= 0:
+                                    AppUpdateControler.StartUpdate();
+                                    break;
+                                case var _ when i > 1000:
+                                    break;
+                                default:
+                                    _appUpdateTimer.Interval = i.Value * 60 * 1000;
+                                    _appUpdateTimer.Start();
+                                    break;
+                            }
+                        }));
+                });
+            }
+            else
+            {
+                Dispatcher.InvokeAsync(() =>
+                {
+                    AppUpdateSucessIcon.Visibility = Visibility.Visible;
+
+                    // The "newest version" wording is used only when a check was started by the
+                    // button or timer.
+                    if (_appUpdateCheckPressed)
+                        AppUpdateDescription.Text = ElreRo.Language.Resources.YouAreUsingNewestVersion;
+                    else
+                        AppUpdateDescription.Text = string.Format(ElreRo.Language.Resources.YouAreUsingCCVersion,
+                            SystemData.GetAppVersion(3));
+                });
+            }
+
+            // Whatever the result, the check button and title are reset and the pressed flag is
+            // cleared.
+            Dispatcher.InvokeAsync(() =>
+            {
+                _appUpdateCheckPressed = false;
+                checkForUpdateBtn.IsEnabled = true;
+                checkForUpdateBtn.Text = ElreRo.Language.Resources.CheckForUpdates;
+                mainTitle.Text = ElreRo.Language.Resources.ApplicationUpdate;
+                UpdateIcon.Visibility = Visibility.Hidden;
+            });
+        }
+
+        internal void AppUpdateProgressReceived(object sender, EventArgs e)
+        {
+            Dispatcher.InvokeAsync(() =>
+            {
+                AppUpdateSucessIcon.Visibility = Visibility.Hidden;
+
+                var prog = AppUpdateControler.Progress;
+
+                // The text uses the raw progress value; it is then scaled by 100 for the bar.
+                AppUpdateDescription.Text = string.Format(ElreRo.Language.Resources.DownloadingUpdate, prog);
+
+                // Writes the scaled value back into the controller, so it is multiplied again if
+                // this runs twice before a fresh value arrives.
+                AppUpdateControler.Progress *= 100;
+
+                // The bar only moves forward; lower or repeated values are ignored.
+                if (AppUpdateProgressbar.Value < AppUpdateControler.Progress)
+                {
+                    AppUpdateProgressbar.Value = AppUpdateControler.Progress;
+                    AppUpdateProgressbar.Visibility = Visibility.Visible;
+                }
+            });
+        }
+
+        internal void AppUpdateInfoReceived(object sender, EventArgs e)
+        {
+            Dispatcher.InvokeAsync(() =>
+            {
+                AppUpdateProgressbar.Visibility = AppUpdateControler.StationStatus == StationStatus.Inactive
+                    ? Visibility.Collapsed
+                    : Visibility.Visible;
+
+                // Inactive after an update means the installer has taken over; the app shows
+                // restarting and stops itself.
+                if (AppUpdateControler.StationStatus == StationStatus.Inactive)
+                {
+                    AppUpdateSucessIcon.Visibility = Visibility.Hidden;
+                    AppUpdateDescription.Text = ElreRo.Language.Resources.Restarting;
+                    AppUpdateProgressbar.Value = 0;
+                    MainWindow.Instance()?.Stop("");
+                }
+            });
+        }
+
+        #region private vars
+
+        private bool _appUpdateCheckPressed;
+        private Timer _appUpdateTimer;
+        public static SettingsAppUpdatePanel Instance;
+
+        public void CheckForAppUpdate_Click()
+        {
+            UpdateIcon.Visibility = Visibility.Visible;
+
+            checkForUpdateBtn.IsEnabled = false;
+            checkForUpdateBtn.Text = ElreRo.Language.Resources.Cancel;
+            mainTitle.Text = ElreRo.Language.Resources.Analyzing;
+
+            // Marks this check as user- or timer-started so a no-update result shows the "newest
+            // version" text.
+            _appUpdateCheckPressed = true;
+            AppUpdateControler.CheckForAppUpdate();
+        }
+
+        #endregion
+    }
+}

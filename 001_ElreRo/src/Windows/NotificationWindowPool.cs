@@ -1,0 +1,88 @@
+using ElreRo.Common.Entities;
+using ElreRo.Common.Enums;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace ElreRo.Windows
+{
+  /// <summary>
+  /// Per-status pool of notification windows: each status has its own window set and limit, and
+  /// past that limit the oldest window of the status is reused for the new message.
+  /// </summary>
+  internal class NotificationWindowPool
+  {
+
+    private static NotificationWindowPool _instance;
+    public static NotificationWindowPool Instance
+    {
+      get
+      {
+        if (_instance == null)
+        {
+          _instance = new NotificationWindowPool();
+        }
+
+        return _instance;
+      }
+    }
+
+    private object _lock = new object();
+    /// <summary>
+    /// Both maps must hold the same statuses; the limit is compared against that status's own
+    /// window set only.
+    /// </summary>
+    private Dictionary<NotificationStatus, int> _maxMap = new Dictionary<NotificationStatus, int>() { { NotificationStatus.Neutral, 1 }, { NotificationStatus.PluginError, 1}, { NotificationStatus.PluginInstalling, 1 }, { NotificationStatus.PluginInstallSuccess, 1 }, { NotificationStatus.PluginLatest, 4 }, { NotificationStatus.PluginLatestUpdating, 1 }, { NotificationStatus.PluginOutdated, 4 }, { NotificationStatus.Scanning, 1}, { NotificationStatus.ScanStatus, 1 }, { NotificationStatus.IgnoreMessage,1 } };
+    private Dictionary<NotificationStatus, ConcurrentDictionary<NotificationWindow, NotificationWindow>> _winMap = new Dictionary<NotificationStatus, ConcurrentDictionary<NotificationWindow, NotificationWindow>>()
+    {
+      { NotificationStatus.Neutral, new ConcurrentDictionary<NotificationWindow, NotificationWindow>() },
+      { NotificationStatus.PluginError, new ConcurrentDictionary<NotificationWindow, NotificationWindow>() },
+      { NotificationStatus.PluginInstalling, new ConcurrentDictionary<NotificationWindow, NotificationWindow>() },
+      { NotificationStatus.PluginInstallSuccess,new ConcurrentDictionary<NotificationWindow, NotificationWindow>() },
+      { NotificationStatus.PluginLatest,new ConcurrentDictionary<NotificationWindow, NotificationWindow>() },
+      { NotificationStatus.PluginLatestUpdating, new ConcurrentDictionary<NotificationWindow, NotificationWindow>()},
+      { NotificationStatus.PluginOutdated,new ConcurrentDictionary<NotificationWindow, NotificationWindow>() },
+      { NotificationStatus.Scanning, new ConcurrentDictionary<NotificationWindow, NotificationWindow>() },
+      { NotificationStatus.ScanStatus,new ConcurrentDictionary<NotificationWindow, NotificationWindow>() },
+      { NotificationStatus.IgnoreMessage,new ConcurrentDictionary<NotificationWindow, NotificationWindow>() }
+    };
+
+    public NotificationWindow Open(NotificationMsg notificationMsg)
+    {
+      // A status missing from either map throws KeyNotFoundException from the indexer.
+      return OpenSpecific(notificationMsg, _winMap[notificationMsg.NotificationStatus], _maxMap[notificationMsg.NotificationStatus]);
+    }
+
+    private NotificationWindow OpenSpecific(NotificationMsg notificationMsg, ConcurrentDictionary<NotificationWindow, NotificationWindow> map, int max)
+    {
+      // Reuse starts only once the set holds more than max windows: with max 4, five windows are
+      // created and the sixth call reuses the oldest.
+      if (map.Count > max)
+      {
+        var win2Close = GetOldestSpecific(map);
+        if (win2Close != null)
+        {
+          win2Close.HideWin();
+          win2Close.Init(notificationMsg);
+          win2Close.Show();
+          return win2Close;
+        }
+      }
+
+      var w = new NotificationWindow(notificationMsg);
+      // Registering the window lets later calls count it and pick it for reuse.
+      map.TryAdd(w, w);
+      w.Show();
+      return w;
+    }
+
+    private NotificationWindow GetOldestSpecific(IDictionary<NotificationWindow, NotificationWindow> map)
+    {
+      // The set is never empty here, since Count exceeds max. On equal times, the first match in
+      // ConcurrentDictionary's unordered enumeration is taken.
+      var minTime = map.Values.Min(i => i.CreationTime);
+      var found = map.Values.FirstOrDefault(i => i.CreationTime == minTime);
+      return found;
+    }
+  }
+}

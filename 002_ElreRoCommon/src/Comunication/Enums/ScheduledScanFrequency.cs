@@ -1,0 +1,14 @@
+namespace ElreRo.Common.Comunication.Enums
+{
+    /// <summary>
+    /// How often a scheduled scan repeats.
+    /// </summary>
+    public enum ScheduledScanFrequency
+    {
+        Never,
+        Once,
+        Daily,
+        Weekly,
+        Monthly,
+    }
+}
