@@ -25,10 +25,10 @@ namespace ElreRo.Common.CCDB
             System.IO.Path.Combine(Constants.BasePath, "updates", "files.json");
 
         protected String GetDecryptedFileContent(String fileContent, FileModel fileModel) =>
-            fileContent.Decrypt(GetKey(fileModel));
+            EncryptorHelper.Decrypt(fileContent, GetKey(fileModel));
 
         protected Boolean IsFileValid(FilesModel remoteFilesModel, FileModel remoteFile, String fileContent) =>
-            fileContent.Verify(remoteFile.sig, remoteFilesModel.pubkey);
+            RSAHelper.Verify(fileContent, remoteFile.sig, remoteFilesModel.pubkey);
 
         /// <summary>
         /// Empty content and names that resolve outside the updates folder are dropped silently,

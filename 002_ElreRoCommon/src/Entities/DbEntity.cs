@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ElreRo.BusinessLogic.ViewModels;
 using ElreRo.Common.Comunication;
 
 namespace ElreRo.Common.Entities

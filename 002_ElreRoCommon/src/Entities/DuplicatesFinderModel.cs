@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ElreRo.Common.SystemInfo.FileSystemInfo;
 
 namespace ElreRo.Common.Entities
 {

@@ -1,4 +1,3 @@
-using ElreRo.Common.Language;
 using ElreRo.Language;
 using System;
 

@@ -1,0 +1,42 @@
+using System;
+using System.Configuration;
+using System.IO;
+
+namespace ElreRo.Common
+{
+    /// <summary>
+    /// Folders and addresses the program works with. Each value comes from the program's
+    /// appSettings (the .exe.config) when set there, else from its default.
+    /// </summary>
+    public static class Constants
+    {
+        /// <summary>
+        /// The data folder, always ending with a separator, since callers append file names.
+        /// </summary>
+        public static string BasePath { get; set; } = WithSeparator(Setting("BasePath",
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ElreRo")));
+
+        public static string TempPath { get; set; } = Setting("TempPath", Path.GetTempPath());
+
+        /// <summary>
+        /// The vendor's web services, with no trailing slash.
+        /// </summary>
+        public static string ServicesWebUrl { get; set; } = Setting("ServicesWebUrl", "https://www.vendor.example").TrimEnd('/');
+
+        private static string Setting(string name, string defaultValue)
+        {
+            try
+            {
+                var value = ConfigurationManager.AppSettings[name];
+                return string.IsNullOrEmpty(value) ? defaultValue : value;
+            }
+            catch (ConfigurationErrorsException)
+            {
+                return defaultValue;
+            }
+        }
+
+        private static string WithSeparator(string path) =>
+            path.EndsWith(Path.DirectorySeparatorChar.ToString()) ? path : path + Path.DirectorySeparatorChar;
+    }
+}
