@@ -23,6 +23,11 @@ namespace ElreRo.Common
         /// </summary>
         public static string ServicesWebUrl { get; set; } = Setting("ServicesWebUrl", "https://www.vendor.example").TrimEnd('/');
 
+        /// <summary>
+        /// The definition lists (CCDB files.json and the files it names), with no trailing slash.
+        /// </summary>
+        public static string DefinitionsWebUrl { get; set; } = Setting("DefinitionsWebUrl", "https://updates.example/ccdb").TrimEnd('/');
+
         private static string Setting(string name, string defaultValue)
         {
             try

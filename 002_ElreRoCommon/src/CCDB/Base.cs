@@ -60,9 +60,9 @@ namespace ElreRo.Common.CCDB
             TryCatch.Exec(() => !string.IsNullOrEmpty(json) ? JsonConvert.DeserializeObject<FilesModel>(json) : new FilesModel(),
                 ex => new FilesModel());
 
-        protected String GetRemoteFilesJson() => new WebClient().GetString("https://updates.example/ccdb/files.json");
+        protected String GetRemoteFilesJson() => new WebClient().GetString(Constants.DefinitionsWebUrl + "/files.json");
 
-        protected String GetRemoteFileJson(String fileName) => new WebClient().GetString("https://updates.example/ccdb/" + fileName);
+        protected String GetRemoteFileJson(String fileName) => new WebClient().GetString(Constants.DefinitionsWebUrl + "/" + fileName);
 
         protected String GetLocalFilesJson() => ReadAllFromFile(_filesJsonPath);
 

@@ -1,0 +1,124 @@
+using ElreRo.Common;
+using ElreRo.Common.CCDB;
+using ElreRo.Common.CCDB.Model;
+using ElreRo.Common.Encryptors;
+using ElreRo.Common.Entities;
+using ElreRo.Common.Extensions;
+using ElreRo.Stubs;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace ElreRo.Tests
+{
+    /// <summary>
+    /// The library's WebClient and CCDB classes against the web services stand-in on a free loopback port.
+    /// </summary>
+    public class WebServicesTests : IDisposable
+    {
+        static readonly RSA Rsa = RSA.Create();
+        readonly string _www = NewFolder();
+        readonly WebServices _server;
+
+        public WebServicesTests()
+        {
+            Constants.BasePath = NewFolder() + Path.DirectorySeparatorChar;
+            _server = new WebServices(0, _www);
+            Constants.ServicesWebUrl = $"http://127.0.0.1:{_server.Port}";
+            Constants.DefinitionsWebUrl = Constants.ServicesWebUrl + "/ccdb";
+        }
+
+        public void Dispose() => _server.Dispose();
+
+        [Fact]
+        public void SupportMessageWithAttachmentArrivesEncrypted()
+        {
+            var attachment = Path.Combine(_www, "scan.log");
+            var log = new string('x', 300);
+            File.WriteAllText(attachment, log);
+            new WebClient().SendEmail(new Dictionary<string, object> { { "Message", "help" }, { "Attachments", new List<string> { attachment } } });
+
+            var body = File.ReadAllText(Directory.GetFiles(Path.Combine(_www, "support")).Single());
+            var sent = new Dictionary<string, object> { { "Message", "help" }, { "Attachments", new[] { new Dictionary<string, string> { { "name", "scan.log" }, { "data", Convert.ToBase64String(Encoding.UTF8.GetBytes(log)) } } } } };
+            // Not decoded: the body has the length of that message encrypted under any password.
+            Assert.Equal(EncryptorHelper.Encrypt(sent.JsonSerialize(), "-").Length, body.Length);
+            Assert.DoesNotContain("help", body);
+        }
+
+        [Fact]
+        public void AppUpdateInfoIsReadAndTheInstallerDownloadedToTheSavePath()
+        {
+            Directory.CreateDirectory(Path.Combine(_www, "app_update"));
+            File.WriteAllBytes(Path.Combine(_www, "app_update", "Setup.exe"), new byte[] { 1, 2, 3 });
+            File.WriteAllText(Path.Combine(_www, "app_update", "update.json"), new AppUpdateEnvelopeModel { Update = new AppUpdateModel { Version = "9.0", UrlCCSetup = Constants.ServicesWebUrl + "/app_update/Setup.exe" } }.JsonSerialize());
+            var savePath = NewFolder();
+            var done = new ManualResetEventSlim();
+
+            var update = new WebClient().GetAppUpdateInfo().JsonDeserialize<AppUpdateEnvelopeModel>().Update;
+            new WebClient().DownloadAppUpdate(update.UrlCCSetup, null, done.Set, savePath);
+
+            Assert.True(done.Wait(10000));
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(savePath, "Setup.exe")));
+        }
+
+        [Fact]
+        public void ReaderReadsASignedEncryptedList()
+        {
+            Publish(Path.Combine(Constants.BasePath, "updates"), 1, "a.exe\nb.exe\n");
+
+            Assert.Equal(new[] { "a.exe", "b.exe" }, new Reader().GetWhiteList().OrderBy(l => l));
+        }
+
+        [Theory]
+        [InlineData(false, "new.exe")]
+        [InlineData(true, "old.exe")]
+        public void UpdaterTakesANewerListOnlyWhenItsSignatureMatches(bool badSignature, string expected)
+        {
+            Publish(Path.Combine(Constants.BasePath, "updates"), 1, "old.exe");
+            Publish(Path.Combine(_www, "ccdb"), 2, "new.exe", badSignature);
+
+            new Updater().Update();
+
+            Assert.Equal(new[] { expected }, new Reader().GetWhiteList());
+        }
+
+        static string NewFolder() =>
+            Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ElreRo.Tests", Guid.NewGuid().ToString("N"))).FullName;
+
+        /// <summary>
+        /// Writes files.json and one whitelist file, encrypted under the library's key for it and signed.
+        /// </summary>
+        static void Publish(string folder, long version, string list, bool badSignature = false)
+        {
+            var file = new FileModel { fileName = "wht.txt", func = "wht", hash = EncryptorHelper.Get256Hash(list) };
+            var key = (string)typeof(Base).GetMethod("GetKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new Reader(), new object[] { file });
+            var content = EncryptorHelper.Encrypt(list, key);
+            file.sig = Convert.ToBase64String(Rsa.SignData(Encoding.UTF8.GetBytes(badSignature ? list : content), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, file.fileName), content);
+            File.WriteAllText(Path.Combine(folder, "files.json"), new FilesModel { version = version, pubkey = PublicKey(), files = { file } }.JsonSerialize());
+        }
+
+        /// <summary>
+        /// The key as the X.509 SubjectPublicKeyInfo that RSAHelper reads, every length in its two-byte form.
+        /// </summary>
+        static string PublicKey()
+        {
+            byte[] Der(byte tag, IEnumerable<byte> content)
+            {
+                var c = content.ToArray();
+                return new byte[] { tag, 0x82, (byte)(c.Length >> 8), (byte)c.Length }.Concat(c).ToArray();
+            }
+            var p = Rsa.ExportParameters(false);
+            var rsaKey = Der(0x30, Der(0x02, new byte[] { 0 }.Concat(p.Modulus)).Concat(new byte[] { 2, (byte)p.Exponent.Length }).Concat(p.Exponent));
+            var algorithm = new byte[] { 0x30, 0x0D, 0x06, 0x09, 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x01, 0x01, 0x05, 0x00 };
+            return Convert.ToBase64String(Der(0x30, algorithm.Concat(Der(0x03, new byte[] { 0 }.Concat(rsaKey)))));
+        }
+    }
+}
