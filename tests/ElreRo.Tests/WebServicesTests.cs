@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using Xunit;
@@ -22,13 +21,13 @@ namespace ElreRo.Tests
     /// </summary>
     public class WebServicesTests : IDisposable
     {
-        static readonly RSA Rsa = RSA.Create();
+        static readonly Signing Key = new Signing();
         readonly string _www = NewFolder();
         readonly WebServices _server;
 
         public WebServicesTests()
         {
-            Constants.BasePath = NewFolder() + Path.DirectorySeparatorChar;
+            TempBasePath.Create();
             _server = new WebServices(0, _www);
             Constants.ServicesWebUrl = $"http://127.0.0.1:{_server.Port}";
             Constants.DefinitionsWebUrl = Constants.ServicesWebUrl + "/ccdb";
@@ -99,26 +98,10 @@ namespace ElreRo.Tests
             var file = new FileModel { fileName = "wht.txt", func = "wht", hash = EncryptorHelper.Get256Hash(list) };
             var key = (string)typeof(Base).GetMethod("GetKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new Reader(), new object[] { file });
             var content = EncryptorHelper.Encrypt(list, key);
-            file.sig = Convert.ToBase64String(Rsa.SignData(Encoding.UTF8.GetBytes(badSignature ? list : content), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+            file.sig = Key.Sign(badSignature ? list : content);
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, file.fileName), content);
-            File.WriteAllText(Path.Combine(folder, "files.json"), new FilesModel { version = version, pubkey = PublicKey(), files = { file } }.JsonSerialize());
-        }
-
-        /// <summary>
-        /// The key as the X.509 SubjectPublicKeyInfo that RSAHelper reads, every length in its two-byte form.
-        /// </summary>
-        static string PublicKey()
-        {
-            byte[] Der(byte tag, IEnumerable<byte> content)
-            {
-                var c = content.ToArray();
-                return new byte[] { tag, 0x82, (byte)(c.Length >> 8), (byte)c.Length }.Concat(c).ToArray();
-            }
-            var p = Rsa.ExportParameters(false);
-            var rsaKey = Der(0x30, Der(0x02, new byte[] { 0 }.Concat(p.Modulus)).Concat(new byte[] { 2, (byte)p.Exponent.Length }).Concat(p.Exponent));
-            var algorithm = new byte[] { 0x30, 0x0D, 0x06, 0x09, 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x01, 0x01, 0x05, 0x00 };
-            return Convert.ToBase64String(Der(0x30, algorithm.Concat(Der(0x03, new byte[] { 0 }.Concat(rsaKey)))));
+            File.WriteAllText(Path.Combine(folder, "files.json"), new FilesModel { version = version, pubkey = Key.PublicKey, files = { file } }.JsonSerialize());
         }
     }
 }
