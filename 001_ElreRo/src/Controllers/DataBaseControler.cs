@@ -3,7 +3,6 @@ using ElreRo.Common.Comunication;
 using ElreRo.Common.Entities;
 using ElreRo.Common.Extensions;
 using ElreRo.Comunication;
-using ElreRo.Controls;
 using ElreRo.Language;
 using System;
 using System.Collections.Generic;

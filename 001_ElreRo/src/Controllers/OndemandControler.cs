@@ -1,14 +1,11 @@
 using ElreRo.Comunication;
 using ElreRo.Common;
-using ElreRo.Common.AdPlatform;
 using ElreRo.Common.Comunication;
 using ElreRo.Common.Comunication.Enums;
 using ElreRo.Common.Entities;
 using ElreRo.Common.Comunication.Response;
 
-using ElreRo.Common.Logger;
 using ElreRo.Language;
-using ElreRo.Remediation;
 
 using System;
 using System.Collections.Generic;

@@ -2,9 +2,7 @@ using ElreRo.Common;
 using ElreRo.Common.Comunication;
 using ElreRo.Common.Comunication.Response;
 using ElreRo.Common.Entities;
-using ElreRo.Common.Logger;
 using ElreRo.Language;
-using ElreRo.Remediation;
 using System;
 
 namespace ElreRo.Controllers

@@ -1,9 +1,7 @@
 using ElreRo.Common;
 using ElreRo.Common.Comunication;
 using ElreRo.Common.Entities;
-using ElreRo.Common.Logger;
 using ElreRo.Language;
-using ElreRo.Remediation;
 using System;
 using System.Collections.Generic;
 using System.Linq;

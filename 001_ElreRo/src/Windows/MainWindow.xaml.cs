@@ -10,8 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using ElreRo.Common;
 using ElreRo.Common.Comunication.Enums;
-using ElreRo.Common.Comunication.NotificationObjects;
-using ElreRo.Common.Comunication.ResponseObjects;
 using ElreRo.Common.Entities;
 using ElreRo.Common.Enums;
 using ElreRo.Common.Extensions;
@@ -23,7 +21,6 @@ using ElreRo.Language;
 using ElreRo.UserControls.Controls;
 using ElreRo.UserControls.Panels;
 using ElreRo.UserControls.Screens;
-using Microsoft.Expression.Shapes;
 using Timer = System.Timers.Timer;
 
 namespace ElreRo.Windows

@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using ElreRo.Annotations;
 using ElreRo.Common.Entities;
 using ElreRo.Extensions;
 using ElreRo.Windows;

@@ -1,5 +1,4 @@
 using ElreRo.Classes;
-using ElreRo.Properties;
 using System;
 using System.Threading.Tasks;
 using System.Windows;

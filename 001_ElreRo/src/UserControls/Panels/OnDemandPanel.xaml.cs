@@ -11,7 +11,6 @@ using ElreRo.Common.Comunication;
 using ElreRo.Common.Comunication.Enums;
 using ElreRo.Common.Comunication.Response;
 using ElreRo.Common.Entities;
-using ElreRo.Common.LoggerUtils;
 using ElreRo.Controllers;
 using ElreRo.Enums;
 using ElreRo.Helpers;

@@ -1,6 +1,4 @@
-using ElreRo.Actions.SystemGuard;
 using ElreRo.Controllers;
-using ElreRo.Controllers.Systems;
 using ElreRo.Helpers;
 using ElreRo.Windows;
 using System;

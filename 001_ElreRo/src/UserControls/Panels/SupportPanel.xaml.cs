@@ -10,7 +10,6 @@ using System.IO;
 using System.Windows;
 using Microsoft.AppCenter.Crashes;
 using System.Threading.Tasks;
-using ElreRo.Common.Entities.Notification;
 using System.Windows.Input;
 
 namespace ElreRo.UserControls.Panels

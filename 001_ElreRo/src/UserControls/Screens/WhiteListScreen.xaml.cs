@@ -1,10 +1,8 @@
 using ElreRo.Collections;
-using ElreRo.Common.Comunication.Request;
 using ElreRo.Common.Comunication.Response;
 using ElreRo.Common.Entities;
 using ElreRo.Common.Extensions;
 using ElreRo.Controllers;
-using ElreRo.DesktopBroker;
 using ElreRo.Language;
 using ElreRo.UserControls.Controls;
 using ElreRo.UserControls.Panels;
