@@ -43,7 +43,7 @@ namespace ElreRo.Controllers
             case MessageType.Info:
               HandleInfoEnvelope(envelope);
               break;
-            case MessageType.CheckForAppUpdate: 
+            case MessageType.UpdateAvailable: 
               HandleUpdateAvailableEnvelope(envelope);
               break;
           }
@@ -74,8 +74,8 @@ namespace ElreRo.Controllers
     {
       var envelope = new Envelope
       {
-        Sender = Station.UI,
-        Receiver = Station.GUI2Controller,
+        Sender = Station.Gui,
+        Receiver = Station.AppUpdate,
         Type = MessageType.StartUpdate
       };
       // The shared model is changed before it is serialised, so the service receives the temp
@@ -92,9 +92,9 @@ namespace ElreRo.Controllers
     public static void CheckForAppUpdate() {
       var envelope = new Envelope
       {
-        Sender = Station.UI,
-        Receiver = Station.GUI2Controller,
-        Type = MessageType.CheckForAppUpdate
+        Sender = Station.Gui,
+        Receiver = Station.AppUpdate,
+        Type = MessageType.UpdateAvailable
       };
 
       GUIServiceClient.SendEnvelope(envelope);

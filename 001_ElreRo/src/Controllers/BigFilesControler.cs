@@ -56,11 +56,11 @@ namespace ElreRo.Controllers
                 switch (envelope.Type)
                 {
 
-                    case MessageType.ProgressMessage:
+                    case MessageType.Progress:
                         HandleProgressEnvelope(envelope);
                         break;
 
-                    case MessageType.RemoveFilesResponse:
+                    case MessageType.RemoveResponse:
                         HandleRemoveResponseEnvelope(envelope);
                         break;
 
@@ -68,7 +68,7 @@ namespace ElreRo.Controllers
                         HandleInfoEnvelope(envelope);
                         break;
                 }
-            }, onCompleted: () => EnvelopeReceived?.Invoke(this, null));
+            }, aFinaly: () => EnvelopeReceived?.Invoke(this, null));
         }
 
         private void HandleInfoEnvelope(Envelope envelope)
@@ -92,7 +92,7 @@ namespace ElreRo.Controllers
                 BigFilesModel.Files.UnionWith(BigFiles);
                 BigFilesModel.HaveResults = BigFilesModel.Files.Any();
 
-                AppCenterHelper.TrackEvent(Common.TrackEvent.BigFileHasResult);
+                AppCenterHelper.TrackEvent(Common.TrackEvent.BigFilesFinished);
             }
 
             InfoReceived?.Invoke(this, null);
@@ -148,13 +148,13 @@ namespace ElreRo.Controllers
 
         public static void StopScan()
         {
-            AppCenterHelper.TrackEvent(Common.TrackEvent.BigFileScanStopped);
+            AppCenterHelper.TrackEvent(Common.TrackEvent.BigFilesCancel);
 
             Comunication.GUIServiceClient.SendEnvelope(new Envelope
             {
-                Sender = Station.GUI,
-                Receiver = Station.BigFileFinder,
-                Type = MessageType.StopSignal
+                Sender = Station.Gui,
+                Receiver = Station.BigFilesFinder,
+                Type = MessageType.StopRequest
             });
         }
 
@@ -162,9 +162,9 @@ namespace ElreRo.Controllers
         {
             Envelope envelope = new()
             {
-                Sender = Station.GUI,
-                Receiver = Station.BigFileFinder,
-                Type = MessageType.Request
+                Sender = Station.Gui,
+                Receiver = Station.BigFilesFinder,
+                Type = MessageType.StartRequest
             };
 
             // Reguest.
@@ -182,7 +182,7 @@ namespace ElreRo.Controllers
             BigFilesModel.Progress = 0;
 
 
-            AppCenterHelper.TrackEvent(Common.TrackEvent.BigFileScanStarted,
+            AppCenterHelper.TrackEvent(Common.TrackEvent.BigFilesStart,
                 new Dictionary<string, string>
                 {
                     { "PathsCount", $"{BigFilesModel.Folders.Count()}" }
@@ -197,8 +197,8 @@ namespace ElreRo.Controllers
 
             Envelope enPush = new()
             {
-                Sender = Station.GUI,
-                Receiver = Station.SettingsManager,
+                Sender = Station.Gui,
+                Receiver = Station.Database,
                 Type = MessageType.PushHistory
             };
 

@@ -46,15 +46,15 @@ namespace ElreRo.Controllers
 
                 switch (envelope.Type)
                 {
-                    case MessageType.RequestSettings:
+                    case MessageType.Settings:
                         HandleSettingsEnvelope(envelope);
                         return;
 
-                    case MessageType.RequestHistory:
+                    case MessageType.HistoryGet:
                         HandleHistoryEnvelope(envelope);
                         return;
 
-                    case MessageType.RequestOnDemandResults:
+                    case MessageType.OnDemandResults:
                         HandleOnDemandEnvelope(envelope);
                         return;
 
@@ -68,8 +68,8 @@ namespace ElreRo.Controllers
 
             // Display names are rewritten on the client; the second rule builds the name from
             // FileName, not ThreatName.
-            hModel.ThreatsOnLastScan.Where(t => t.Type == ScaneType.UninstalledSafeEntry).ForEach(t => t.ThreatName = t.ThreatName.Trim() + " " + Resources.UnwantedExtension);
-            hModel.ThreatsOnLastScan.Where(t => t.Type == ScaneType.UnknownServices).ForEach(t => t.ThreatName = t.FileName.Trim() + " " + Resources.Ads);
+            hModel.ThreatsOnLastScan.Where(t => t.Type == Common.Enums.TypeType.Extension).ForEach(t => t.ThreatName = t.ThreatName.Trim() + " " + Resources.UnwantedExtension);
+            hModel.ThreatsOnLastScan.Where(t => t.Type == Common.Enums.TypeType.SpamAds).ForEach(t => t.ThreatName = t.FileName.Trim() + " " + Resources.Ads);
 
             // Order: unresolved first, then reboot-needing entries, then by path; stored as a set
             // from ToHashSet, which is assumed to keep this insertion order.
@@ -114,7 +114,7 @@ namespace ElreRo.Controllers
             {
                 SettingsModel.NotifyTrialExpired = false;
                 RequestSettings(SettingsModel);
-                if (SettingsModel.AppStatus == Common.Enums.AppStatus.TrialPromo)
+                if (SettingsModel.AppStatus == Common.Enums.AppStatus.Trial)
                     TrialExpired?.Invoke(this, null);
             }
             SettingsReceived?.Invoke(this, null);
@@ -157,7 +157,7 @@ namespace ElreRo.Controllers
         }
         public static void RequestSettings(SettingsModel setingsData = null)
         {
-            var request = new Envelope { Sender = Station.GUI, Receiver = Station.DataBase, Type = MessageType.RequestSettings };
+            var request = new Envelope { Sender = Station.Gui, Receiver = Station.Database, Type = MessageType.Settings };
             // With no data the envelope asks for settings; with ready data it also saves them, so
             // unsaved changes are reset to 0.
             if (setingsData?.IsReady() == true)
@@ -168,12 +168,12 @@ namespace ElreRo.Controllers
             GUIServiceClient.SendEnvelope(request);
         }
         /// <summary>
-        /// Uses RequestOnDemandResults, not RequestHistory; a null model leaves the envelope
+        /// Uses OnDemandResults, not HistoryGet; a null model leaves the envelope
         /// without a payload.
         /// </summary>
         public static void RequestHistory(HistoryModel historyModel)
         {
-            var request = new Envelope { Sender = Station.GUI, Receiver = Station.DataBase, Type = MessageType.RequestOnDemandResults };
+            var request = new Envelope { Sender = Station.Gui, Receiver = Station.Database, Type = MessageType.OnDemandResults };
             if (historyModel != null)
                 request.SetData<HistoryModel>(historyModel);
 

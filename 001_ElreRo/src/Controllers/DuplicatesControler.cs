@@ -50,11 +50,11 @@ namespace ElreRo.Controllers
                 switch (envelope.Type)
                 {
 
-                    case MessageType.ProgressMessage:
+                    case MessageType.Progress:
                         HandleProgressEnvelope(envelope);
                         break;
 
-                    case MessageType.RemoveFilesResponse:
+                    case MessageType.RemoveResponse:
                         HandleRemoveResponseEnvelope(envelope);
                         break;
 
@@ -63,7 +63,7 @@ namespace ElreRo.Controllers
                         break;
 
                 }
-            }, onCompleted: () => HandleGenericEnvelope(envelope));
+            }, aFinaly: () => HandleGenericEnvelope(envelope));
         }
 
 
@@ -73,7 +73,7 @@ namespace ElreRo.Controllers
             {
                 // This runs on every envelope received while Stopped, so the event may be tracked
                 // more than once per scan.
-                AppCenterHelper.TrackEvent(Common.TrackEvent.DuplicateHasResult);
+                AppCenterHelper.TrackEvent(Common.TrackEvent.DuplicatesFinished);
 
                 Model.Progress = 100f;
                 Model.HaveResults = Model.Files.Any();
@@ -156,13 +156,13 @@ namespace ElreRo.Controllers
 
         public static void StopScan()
         {
-            AppCenterHelper.TrackEvent(Common.TrackEvent.DuplicateScanStopped);
+            AppCenterHelper.TrackEvent(Common.TrackEvent.DuplicatesCancel);
 
             Comunication.GUIServiceClient.SendEnvelope(new Envelope
             {
-                Sender = Station.GUI,
-                Receiver = Station.DuplicatesFinder,
-                Type = MessageType.StopSignal
+                Sender = Station.Gui,
+                Receiver = Station.DuplicateFinder,
+                Type = MessageType.StopRequest
             });
         }
 
@@ -170,9 +170,9 @@ namespace ElreRo.Controllers
         {
             Envelope envelope = new ()
             {
-                Sender = Station.GUI,
-                Receiver = Station.DuplicatesFinder,
-                Type = MessageType.Request
+                Sender = Station.Gui,
+                Receiver = Station.DuplicateFinder,
+                Type = MessageType.StartRequest
             };
 
             // Reguest.
@@ -187,7 +187,7 @@ namespace ElreRo.Controllers
             DuplicatesControler.StationStatus = StationStatus.Starting;
             Model.Progress = 0;
 
-            AppCenterHelper.TrackEvent(Common.TrackEvent.DuplicateScanStarted,
+            AppCenterHelper.TrackEvent(Common.TrackEvent.DuplicatesStart,
                 new Dictionary<string, string>
                 {
                     { "PathsCount", $"{Model.Folders.Count()}" }
@@ -200,8 +200,8 @@ namespace ElreRo.Controllers
 
             Envelope envelope = new()
             {
-                Sender = Station.GUI,
-                Receiver = Station.SettingsManager,
+                Sender = Station.Gui,
+                Receiver = Station.Database,
                 Type = MessageType.PushHistory
             };
 

@@ -84,9 +84,9 @@ namespace ElreRo.Controllers
         {
             GUIServiceClient.SendEnvelope(new Envelope
             {
-                Sender = Station.GUI,
-                Receiver = Station.Service,
-                Type = MessageType.ServicesGuiExit
+                Sender = Station.Gui,
+                Receiver = Station.Hub,
+                Type = MessageType.UiStoping
             });
         }
 
@@ -94,8 +94,8 @@ namespace ElreRo.Controllers
         {
             Envelope envelope = new ()
             {
-                Sender = Station.GUI,
-                Receiver = Station.Service,
+                Sender = Station.Gui,
+                Receiver = Station.Hub,
                 Type = MessageType.Info
             };
 

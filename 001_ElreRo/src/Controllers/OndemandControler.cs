@@ -138,7 +138,7 @@ namespace ElreRo.Controllers
                     {
                         var model = new OnDemandModel
                         {
-                            ScanType = OndemandScanType.QuickScan,
+                            ScanType = OndemandScanType.Quick,
                             UserName = WindowsIdentity.GetCurrent().Name
                         };
 
@@ -146,9 +146,9 @@ namespace ElreRo.Controllers
 
                         var envelope = new Envelope
                         {
-                            Sender = Station.UI,
-                            Receiver = Station.Service,
-                            Type = MessageType.OnDemand
+                            Sender = Station.Gui,
+                            Receiver = Station.OnDemand,
+                            Type = MessageType.QuickScanData
                         };
 
 
@@ -175,12 +175,12 @@ namespace ElreRo.Controllers
 
         public static void StopScan()
         {
-            AppCenterHelper.TrackEvent(Common.TrackEvent.StopQuickScan);
+            AppCenterHelper.TrackEvent(Common.TrackEvent.OnDemandCancel);
             GUIServiceClient.SendEnvelope(new Envelope
             {
-                Sender = Station.UI,
-                Receiver = Station.Service,
-                Type = MessageType.StopOnDemand
+                Sender = Station.Gui,
+                Receiver = Station.OnDemand,
+                Type = MessageType.StopRequest
 
             });
         }
@@ -203,9 +203,9 @@ namespace ElreRo.Controllers
 
             var envelope = new Envelope
             {
-                Sender = Station.UI,
-                Receiver = Station.Service,
-                Type = MessageType.StartOnDemand
+                Sender = Station.Gui,
+                Receiver = Station.OnDemand,
+                Type = MessageType.StartRequest
             };
 
             // The old response is cleared so a previous scan's results are not shown before the
@@ -252,15 +252,15 @@ namespace ElreRo.Controllers
 
             switch (Model.ScanType)
             {
-                case OndemandScanType.CustomScan:
+                case OndemandScanType.Custom:
                     Model.ScanHeaderText = Resources.CustomScanInProgress + ( Model.Scheduled ? Resources.Scheduled: "" ) + "...";
                     Model.ScanHeaderDescription = Resources.CustomScanDescription;
                     break;
-                case OndemandScanType.FullSystemScan:
+                case OndemandScanType.Full:
                     Model.ScanHeaderText = Resources.FullSystemScanInProgress + (Model.Scheduled ? Resources.Scheduled : "") + "...";
                     Model.ScanHeaderDescription = Resources.FullSystemScanDescription;
                     break;
-                case OndemandScanType.QuickScan:
+                case OndemandScanType.Quick:
                     // A last-scan duration of zero is read as no quick scan run yet, so the
                     // first-scan title is used, without the trailing "...".
                     if (DataBaseControler.HistoryModel.DurationLastScan.TotalMilliseconds > 0)

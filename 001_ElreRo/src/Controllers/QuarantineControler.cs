@@ -114,7 +114,7 @@ namespace ElreRo.Controllers
                         {
                             QuarFiles.Remove(q);
                         }
-                        // Leaves only the lambda; the onFinally below still runs and raises the
+                        // Leaves only the lambda; the aFinaly below still runs and raises the
                         // event.
                         return;
                     }
@@ -122,7 +122,7 @@ namespace ElreRo.Controllers
                 }
 
 
-            }, onFinally: () =>
+            }, aFinaly: () =>
             {
                 // Raised only when entries were added or removed, and outside the lock, so
                 // handlers may call GetCheckedFiles without deadlock.
@@ -151,7 +151,7 @@ namespace ElreRo.Controllers
 
             _quarantineRequested = true;
 
-            var envelope = new Envelope { Sender = Station.GUI, Receiver = Station.CoordinatorGUI, Type = MessageType.StartUpdate };
+            var envelope = new Envelope { Sender = Station.Gui, Receiver = Station.Quarantine, Type = MessageType.StartUpdate };
             // Sets true in the payload when the last reply is over an hour old, including the very
             // first request, since the field starts at DateTime.MinValue.
             if ((DateTime.Now - _quarantineDataReceived).TotalHours > 1)
@@ -161,7 +161,7 @@ namespace ElreRo.Controllers
         }
         private void _requestDataFastTimer_Tick(object sender, EventArgs e)
         {
-            GUIServiceClient.SendEnvelope(new Envelope { Sender = Station.GUI, Receiver = Station.CoordinatorGUI, Type = MessageType.StartUpdate });
+            GUIServiceClient.SendEnvelope(new Envelope { Sender = Station.Gui, Receiver = Station.Quarantine, Type = MessageType.StartUpdate });
         }
         public static bool DeleteSelected()
         {
@@ -171,9 +171,9 @@ namespace ElreRo.Controllers
 
             var envelope = new Envelope
             {
-                Sender = Station.GUI,
-                Receiver = Station.CoordinatorGUI,
-                Type = MessageType.DeleteQuarantineFiles
+                Sender = Station.Gui,
+                Receiver = Station.Quarantine,
+                Type = MessageType.QuarantineDelete
             };
             envelope.SetData(checkedFiles.Select(q => q.Id).ToList());
             GUIServiceClient.SendEnvelope(envelope);
@@ -188,9 +188,9 @@ namespace ElreRo.Controllers
 
             var envelope = new Envelope
             {
-                Sender = Station.GUI,
-                Receiver = Station.CoordinatorGUI,
-                Type = MessageType.RestoreQuarantineFiles
+                Sender = Station.Gui,
+                Receiver = Station.Quarantine,
+                Type = MessageType.QuarantineRestore
             };
             envelope.SetData(checkedFiles.Select(q => q.Id).ToList());
             GUIServiceClient.SendEnvelope(envelope);
@@ -204,14 +204,14 @@ namespace ElreRo.Controllers
                 return false;
 
             // Allow-listing goes by swept path, not quarantine Id, and is sent to
-            // CoordinatorService rather than CoordinatorGUI.
+            // WhiteList rather than Quarantine.
             var items = checkedFiles.Select(q => new WhiteListItem(q.SweepedPath)).ToHashSet();
 
             var envelope = new Envelope
             {
-                Sender = Station.GUI,
-                Receiver = Station.CoordinatorService,
-                Type = MessageType.AddToSafeList
+                Sender = Station.Gui,
+                Receiver = Station.WhiteList,
+                Type = MessageType.WhiteListAdd
             };
 
             envelope.SetData(items);
@@ -242,9 +242,9 @@ namespace ElreRo.Controllers
 
             var envelope = new Envelope
             {
-                Sender = Station.GUI,
-                Receiver = Station.CoordinatorGUI,
-                Type = MessageType.ExtarctQuarantineFiles
+                Sender = Station.Gui,
+                Receiver = Station.Quarantine,
+                Type = MessageType.QuarantineExtract
             };
             envelope.SetData(request);
             GUIServiceClient.SendEnvelope(envelope);
@@ -254,14 +254,14 @@ namespace ElreRo.Controllers
         public static void Desinfect(MessageType disinfectionType)
         {
             // Threats left unselected are marked resolved locally and never sent for action.
-            DataBaseControler.HistoryModel.ThreatsOnLastScan.Where(c => !c.Selected && !c.Resolved).ForEach(c => { c.Resolved = true; c.Status = Common.Enums.StatusType.DoneSuccessfully; });
+            DataBaseControler.HistoryModel.ThreatsOnLastScan.Where(c => !c.Selected && !c.Resolved).ForEach(c => { c.Resolved = true; c.Status = Common.Enums.StatusType.Ignored; });
 
             if (DataBaseControler.HistoryModel.ThreatsOnLastScan.Where(c => c.Selected && !c.Resolved).Any())
             {
                 var envelope = new Envelope
                 {
-                    Sender = Station.GUI,
-                    Receiver = Station.CoordinatorGUI,
+                    Sender = Station.Gui,
+                    Receiver = Station.Quarantine,
                     Type = disinfectionType
                 };
                 // Sends the whole list, resolved items included, and only when at least one

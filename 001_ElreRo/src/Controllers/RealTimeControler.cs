@@ -37,7 +37,7 @@ namespace ElreRo.Controllers
                     case MessageType.Info:
                         HandleInfoEnvelope(envelope);
                         break;
-                    case MessageType.InfectionFound:
+                    case MessageType.Infection:
                         HandleInfectionEnvelope(envelope);
                         break;
 
@@ -87,9 +87,9 @@ namespace ElreRo.Controllers
         {          
             Comunication.GUIServiceClient.SendEnvelope(new Envelope
             {
-                Sender = Station.UI,
-                Receiver = Station.RealTimeProtection,
-                Type = start ? MessageType.StartRealTime : MessageType.StopRealtime
+                Sender = Station.Gui,
+                Receiver = Station.RealTime,
+                Type = start ? MessageType.StartRequest : MessageType.StopRequest
             });
         }
     }

@@ -46,7 +46,7 @@ namespace ElreRo.Controllers
                 StationStatus = envelope.StationStatus;
                 switch (envelope.Type)
                 {
-                    case MessageType.EngineInfoUpdated:
+                    case MessageType.EngineInfo:
                         HandleEngineInfo(envelope);
                         return;
 
@@ -54,7 +54,7 @@ namespace ElreRo.Controllers
                         HandleUpdateAvailable(envelope);
                         return;
 
-                    case MessageType.UpdateProgress:
+                    case MessageType.Progress:
                         HandleProgress(envelope);
                         return;
 
@@ -70,7 +70,7 @@ namespace ElreRo.Controllers
                         HandleUpdateNotAvailable(envelope);
                         return;
 
-                    case MessageType.InfoMessage:
+                    case MessageType.Info:
                         HandleInfo(envelope);
                         return;
                     case MessageType.InternetConnectionLost:
@@ -123,14 +123,14 @@ namespace ElreRo.Controllers
         }
         private void _requestDataTimer_Tick(object sender, EventArgs e)
         {
-            // EngineInfoUpdated is used here as the request; the reply comes back with the same
+            // EngineInfo is used here as the request; the reply comes back with the same
             // type and is handled by HandleEngineInfo.
-            GUIServiceClient.SendEnvelope(new Envelope { Sender = Station.GUI, Receiver = Station.Updater, Type = MessageType.EngineInfoUpdated });
+            GUIServiceClient.SendEnvelope(new Envelope { Sender = Station.Gui, Receiver = Station.Update, Type = MessageType.EngineInfo });
         }
 
         public static void StopUpdate()
         {
-            var request = new Envelope { Sender = Station.GUI, Receiver = Station.Updater, Type = MessageType.StopUpdate };
+            var request = new Envelope { Sender = Station.Gui, Receiver = Station.Update, Type = MessageType.StopUpdate };
             GUIServiceClient.SendEnvelope(request);
         }
         /// <summary>
@@ -138,7 +138,7 @@ namespace ElreRo.Controllers
         /// </summary>
         public static void StartUpdate(UpdateType updateType = UpdateType.Full)
         {
-            var request = new Envelope { Sender = Station.GUI, Receiver = Station.Updater, Type = MessageType.StartUpdate };
+            var request = new Envelope { Sender = Station.Gui, Receiver = Station.Update, Type = MessageType.StartUpdate };
             request.SetData(updateType);
             GUIServiceClient.SendEnvelope(request);
         }

@@ -34,10 +34,10 @@ namespace ElreRo.Controllers
 
                 switch (envelope.Type)
                 {
-                    case MessageType.InfectionFound:
+                    case MessageType.Infection:
                         HandleInfectionEnvelope(envelope);
                         break;
-                    case MessageType.Initilized:
+                    case MessageType.Started:
                         HandleStartedEnvelope(envelope);
                         break;
                 }

@@ -85,9 +85,9 @@ namespace ElreRo.Controllers
         {
             Comunication.GUIServiceClient.SendEnvelope(new Envelope
             {
-                Sender = Station.UI,
-                Receiver = Station.WhiteListService,
-                Type = MessageType.Update
+                Sender = Station.Gui,
+                Receiver = Station.WhiteList,
+                Type = MessageType.StartUpdate
             });
         }
 
@@ -95,9 +95,9 @@ namespace ElreRo.Controllers
         {
             var envelope = new Envelope
             {
-                Sender = Station.UI,
-                Receiver = Station.WhiteListService,
-                Type = MessageType.Remove,
+                Sender = Station.Gui,
+                Receiver = Station.WhiteList,
+                Type = MessageType.WhiteListRemove,
             };
 
             // Only the Ids are sent, because the service identifies items to remove by Id.
@@ -118,9 +118,9 @@ namespace ElreRo.Controllers
                 {
                     var envelope = new Envelope
                     {
-                        Sender = Station.UI,
-                        Receiver = Station.WhiteListService,
-                        Type = MessageType.Add
+                        Sender = Station.Gui,
+                        Receiver = Station.WhiteList,
+                        Type = MessageType.WhiteListAdd
                     };
 
                     envelope.SetData(new HashSet<WhiteListItem>() { new WhiteListItem(dialog.FileName) });

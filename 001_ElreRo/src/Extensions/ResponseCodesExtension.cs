@@ -10,27 +10,27 @@ namespace ElreRo.Extensions
       switch (responseCode)
       {
         // These codes have no title, so callers get an empty string.
-        case ResponseCodes.NotFound:
-        case ResponseCodes.NoValidLicense:
-        case ResponseCodes.NotSpecified:
+        case ResponseCodes.FreeActive:
+        case ResponseCodes.FullActive:
+        case ResponseCodes.TrialActive:
           return string.Empty;
-        // LicenseExpired is the trial case. Commercial expiry has its own code and title.
-        case ResponseCodes.LicenseExpired:
+        // TrialExpired is the trial case. Full expiry has its own code and title.
+        case ResponseCodes.TrialExpired:
           return Resources.TrialLicenseExpired;
-        case ResponseCodes.CommercialLicenseExpired:
+        case ResponseCodes.FullExpired:
           return Resources.LicenseExpired;
         case ResponseCodes.NeedsOnlineCheck:
           return Resources.NeedsOnlineCheck;
-        case ResponseCodes.MaxUsageReached:
+        case ResponseCodes.NumberOfActivationsExceeded:
           return Resources.NumberOfActivationsExceeded;
-        case ResponseCodes.KeyDisabled:
+        case ResponseCodes.ActivationKeyDisabled:
           return Resources.ActivationKeyDisabled;
-        case ResponseCodes.KeyNotFound:
+        case ResponseCodes.ActivationKeyNotFound:
           return Resources.ActivationKeyNotFound;
-        case ResponseCodes.DeviceDisabled:
+        case ResponseCodes.ActivationDisabledOnDevice:
           return Resources.ActivationDisabledOnDevice;
-        // Error and any unlisted code fall back to the undefined-error title.
-        case ResponseCodes.Error:
+        // OtherError and any unlisted code fall back to the undefined-error title.
+        case ResponseCodes.OtherError:
         default:
           return Resources.UndefinedError;
       }

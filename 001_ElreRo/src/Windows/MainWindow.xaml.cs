@@ -480,7 +480,7 @@ namespace ElreRo.Windows
                     var files = (string[])e.Data.GetData(DataFormats.FileDrop);
                     var model = new OnDemandModel()
                                 {
-                                    ScanType = OndemandScanType.CustomScan,
+                                    ScanType = OndemandScanType.Custom,
                                     Paths    = files.ToList()
                                 };
                     StartOnDemandScan(model);
@@ -533,7 +533,7 @@ namespace ElreRo.Windows
                                             ShowPopUpPanel(new PopUpPanel(
                                                                           new PopUpModel()
                                                                           {
-                                                                              Status = NotificationStatus.FeatureNoAccess,
+                                                                              Status = NotificationStatus.TrialExpired,
                                                                               Title = ElreRo.Language.Resources.YourTrialHasExpired,
                                                                               Button1Title = ElreRo.Language.Resources.UpgradeToPremium,
                                                                               Description = ElreRo.Language.Resources.TrialExpiredDescription,
@@ -601,7 +601,7 @@ namespace ElreRo.Windows
                                             if ((UpgradeToPremiumTab == MainTabControl.SelectedItem) && (DataBaseControler.SettingsModel.AppStatus != AppStatus.Premium))
                                             {
                                                 BuyBtn.Visibility = Visibility.Collapsed;
-                                                if (DataBaseControler.SettingsModel.AppStatus == AppStatus.TryForFree)
+                                                if (DataBaseControler.SettingsModel.AppStatus == AppStatus.Free)
                                                 {
                                                     RequestTrialBtn.Visibility = Visibility.Visible;
                                                 }
@@ -612,12 +612,12 @@ namespace ElreRo.Windows
                                                 if (DataBaseControler.SettingsModel.AppStatus == AppStatus.Trial)
                                                 {
                                                     BuyBtn.Text = ElreRo.Language.Resources.TrialVersion;
-                                                    BuyBtn.ButtonStyle = CcButtonStyle.TrialButton;
+                                                    BuyBtn.ButtonStyle = CcButtonStyle.OrangeBold;
                                                 }
                                                 else
                                                 {
                                                     BuyBtn.Text = ElreRo.Language.Resources.UpgradeToPremium;
-                                                    BuyBtn.ButtonStyle = CcButtonStyle.BuyButton;
+                                                    BuyBtn.ButtonStyle = CcButtonStyle.Orange;
                                                 }
                                             }
                                             

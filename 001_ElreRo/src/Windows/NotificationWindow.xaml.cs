@@ -12,7 +12,7 @@ namespace ElreRo.Windows
         private static object _lock = new object();
         private readonly List<Common.Enums.NotificationStatus> _centerScreenTypes = new List<Common.Enums.NotificationStatus>
         {
-            Common.Enums.NotificationStatus.WebProtectionBlock, Common.Enums.NotificationStatus.RealTimeBlock, Common.Enums.NotificationStatus.NICDiskModeEnabled
+            Common.Enums.NotificationStatus.WebBlocked, Common.Enums.NotificationStatus.RealTimeBlocked, Common.Enums.NotificationStatus.NICDiskModeEnabled
         };
         private System.Timers.Timer _timer;
         private Common.Entities.NotificationMsg _notificationMsg;
@@ -237,15 +237,15 @@ namespace ElreRo.Windows
             // visible for a reused window until a Success message arrives.
             SucessCanvas.Visibility = System.Windows.Visibility.Hidden;
 
-            if (_notificationMsg.NotificationStatus == Common.Enums.NotificationStatus.WebProtectionBlock)
+            if (_notificationMsg.NotificationStatus == Common.Enums.NotificationStatus.WebBlocked)
             {
                 ShowWebBlock();
             }
-            else if (_notificationMsg.NotificationStatus == Common.Enums.NotificationStatus.ARWProtectionBlock)
+            else if (_notificationMsg.NotificationStatus == Common.Enums.NotificationStatus.ArwBlocked)
             {
                 ShowArwBlock();
             }
-            else if (_notificationMsg.NotificationStatus == Common.Enums.NotificationStatus.RealTimeBlock)
+            else if (_notificationMsg.NotificationStatus == Common.Enums.NotificationStatus.RealTimeBlocked)
             {
                 ShowRealTimeBlock();
             }

@@ -48,6 +48,7 @@ namespace ElreRo.Common.Comunication
         InternetConnectionLost,
         RESTART_PC,
         QuickScanData,
-        UiStoping
+        UiStoping,
+        PushHistory
     }
 }

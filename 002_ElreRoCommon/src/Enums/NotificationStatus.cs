@@ -15,5 +15,7 @@ namespace ElreRo.Common.Enums
         UpdateAvailable,
         Exit,
         TrialExpired,
+        Error,
+        Info,
     }
 }

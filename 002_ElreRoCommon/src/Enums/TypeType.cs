@@ -21,6 +21,7 @@ namespace ElreRo.Common.Enums
         Other,
         SpamAds = 999,
         Extension = 998,
-        Unknown = -1
+        Unknown = -1,
+        RESOLVE = 25
     }
 }

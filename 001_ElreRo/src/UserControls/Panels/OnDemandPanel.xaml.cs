@@ -78,7 +78,7 @@ namespace ElreRo.UserControls.Panels
 					switch (OnDemandScreen.Instance.OnDemandScreenStatus)
 					{
 						case OnDemandScreenStatus.Ready:
-							ScanButtonNew.ButtonStyle = CcButtonStyle.Primary;
+							ScanButtonNew.ButtonStyle = CcButtonStyle.Blue;
 							if (DataBaseControler.SettingsModel?.IsPremiumFeaturesAvailable() == true)
 							{
 								ScanButtonNew.Text = CustomScanRadio.IsChecked == true ? LanguageResources.SelectFolderToScan : LanguageResources.StartScan;
@@ -93,7 +93,7 @@ namespace ElreRo.UserControls.Panels
 							break;
 						case OnDemandScreenStatus.Updating:
 							ScanButtonNew.Text = LanguageResources.UpdatingDefinitions;
-							ScanButtonNew.ButtonStyle = CcButtonStyle.Primary;
+							ScanButtonNew.ButtonStyle = CcButtonStyle.Blue;
 							ScanButtonNew.ShowBusy = true;
 							break;
 						case OnDemandScreenStatus.Scaning:
@@ -119,12 +119,12 @@ namespace ElreRo.UserControls.Panels
 								}
 							}
 
-							ScanButtonNew.ButtonStyle = CcButtonStyle.Primary;
+							ScanButtonNew.ButtonStyle = CcButtonStyle.Blue;
 							ScanButtonNew.ShowBusy = true;
 							break;
 						case OnDemandScreenStatus.ResultsReady:
 							ScanButtonNew.Text = LanguageResources.ResolveFoundIssues;
-							ScanButtonNew.ButtonStyle = CcButtonStyle.Secondary;
+							ScanButtonNew.ButtonStyle = CcButtonStyle.White;
 							ScanButtonNew.ShowBusy = false;
 							break;
 					}
@@ -268,14 +268,14 @@ namespace ElreRo.UserControls.Panels
 
 			// The default is the Full-scan event, so any sender other than the custom radio is
 			// tracked as a Full click.
-			TrackEvent te = TrackEvent.ClickPremiumFS;
+			TrackEvent te = TrackEvent.UnlockFullScan;
 			if (sender == CustomScanRadio)
 			{
-				te = TrackEvent.ClickPremiumCFS;
+				te = TrackEvent.UnlockCustomScan;
 			}
 			else if (sender == FullScanRadio)
 			{
-				te = TrackEvent.ClickPremiumFS;
+				te = TrackEvent.UnlockFullScan;
 			}
 
 			AppCenterHelper.TrackEvent(te, null);

@@ -201,7 +201,7 @@ namespace ElreRo.UserControls.Panels
 
                 // Anti-ransomware hits are worded as moved to quarantine, the same as quarantined
                 // items.
-                if (thr.Status == StatusType.Quarantined || thr.Status == StatusType.ArwProtection)
+                if (thr.Status == StatusType.Quarantined || thr.Status == StatusType.Moved)
                     info = string.Format(ElreRo.Language.Resources.WeHaveMovedToQuar, Path.GetFileName(thr.Path),
                         thr.ThreatType.TranslateToLow());
                 else
@@ -235,7 +235,7 @@ namespace ElreRo.UserControls.Panels
 
                 // Deleted items have nothing to open in quarantine, so the second button is
                 // removed.
-                if (!thr.Status.Equals(StatusType.Quarantined) && !thr.Status.Equals(StatusType.ArwProtection))
+                if (!thr.Status.Equals(StatusType.Quarantined) && !thr.Status.Equals(StatusType.Moved))
                 {
                     notific.Btn2Action = null;
                     notific.Btn2Title = string.Empty;

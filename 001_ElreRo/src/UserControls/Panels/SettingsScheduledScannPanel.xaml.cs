@@ -89,7 +89,7 @@ namespace ElreRo.UserControls.Panels
             }
 
 
-            if (DataBaseControler.SettingsModel.ScheduledScan.Frequency == ScheduledScanFrequency.None)
+            if (DataBaseControler.SettingsModel.ScheduledScan.Frequency == ScheduledScanFrequency.Never)
             {
                 ScheduledScanPathsDescription.Text = LangResources.SelectScanFrequencyScanTypeAndTheTimeWhenTheScanShouldStart;
             }
@@ -124,7 +124,7 @@ namespace ElreRo.UserControls.Panels
             }
 
             // Activation is possible only once a frequency other than None is chosen.
-            ScheduledScanActivation.IsEnabled = DataBaseControler.SettingsModel.ScheduledScan.Frequency != ScheduledScanFrequency.None;
+            ScheduledScanActivation.IsEnabled = DataBaseControler.SettingsModel.ScheduledScan.Frequency != ScheduledScanFrequency.Never;
 
             ScheduledTitle.Text = LangResources.ScheduledScan + " (" + (DataBaseControler.SettingsModel.ScheduledScanEnabled ? LangResources.Active : LangResources.Deactivated) + ")";
             ScheduledScanActivation.Text = DataBaseControler.SettingsModel.ScheduledScanEnabled ? LangResources.Deactivate : LangResources.Activate;
@@ -216,7 +216,7 @@ namespace ElreRo.UserControls.Panels
 
             switch (DataBaseControler.SettingsModel.ScheduledScan.Frequency)
             {
-                case ScheduledScanFrequency.None:
+                case ScheduledScanFrequency.Never:
                     ScheduledScanStartDay.IsEnabled = false;
                     ScheduledScanStartTime.IsEnabled = false;
                     ScheduledScanTypeCombo.IsEnabled = false;
@@ -291,7 +291,7 @@ namespace ElreRo.UserControls.Panels
             {
                 // With no frequency there is no next run, so StartDate is pushed to
                 // DateTime.MaxValue.
-                case ScheduledScanFrequency.None:
+                case ScheduledScanFrequency.Never:
                     DataBaseControler.SettingsModel.ScheduledScan.StartDate = DateTime.MaxValue;
                     break;
 

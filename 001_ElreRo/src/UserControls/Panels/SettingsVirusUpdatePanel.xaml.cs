@@ -299,7 +299,7 @@ namespace ElreRo.UserControls.Panels
 		{
 			// No automatic requests are made in game mode, or for the AntiMalware and None types.
 			// AntiMalware updates start only from Button_Click.
-			if (DataBaseControler.SettingsModel.GameMode || DataBaseControler.SettingsModel.UpdateType == UpdateType.AntiMalware || DataBaseControler.SettingsModel.UpdateType == UpdateType.None)
+			if (DataBaseControler.SettingsModel.GameMode || DataBaseControler.SettingsModel.UpdateType == UpdateType.AntiMalware || DataBaseControler.SettingsModel.UpdateType == UpdateType.NotDefined)
 			{
 				return;
 			}

@@ -418,8 +418,8 @@ namespace ElreRo.UserControls.Screens
 
         private void SetTabStyles()
         {
-            var selectedTabStyle = CcButtonStyle.Text2;
-            var unselectedTabStyle = CcButtonStyle.Link2;
+            var selectedTabStyle = CcButtonStyle.DarkGrayBold;
+            var unselectedTabStyle = CcButtonStyle.Gray;
             TabAll.ButtonStyle = ((int)TabAll.Tag) == 1 ? selectedTabStyle : unselectedTabStyle;
             TabMore5.ButtonStyle = ((int)TabMore5.Tag) == 1 ? selectedTabStyle : unselectedTabStyle;
             Tab1To5.ButtonStyle = ((int)Tab1To5.Tag) == 1 ? selectedTabStyle : unselectedTabStyle;

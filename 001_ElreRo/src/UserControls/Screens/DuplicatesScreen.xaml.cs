@@ -581,8 +581,8 @@ namespace ElreRo.UserControls.Screens
 
         void SetTabStyles()
         {
-            CcButtonStyle selected = CcButtonStyle.OptionSelected;
-            CcButtonStyle notSelected = CcButtonStyle.OptionUnSelected;
+            CcButtonStyle selected = CcButtonStyle.WhiteBottomBorder;
+            CcButtonStyle notSelected = CcButtonStyle.WhiteNoBorder;
 
             TabAll.ButtonStyle = (int)TabAll.Tag == 1 ? selected : notSelected;
             TabImages.ButtonStyle = (int)TabImages.Tag == 1 ? selected : notSelected;

@@ -32,7 +32,7 @@ namespace ElreRo.UserControls.Screens {
   public partial class OnDemandScreen : UserControl, IUserControl {
     #region Properties
     private NotificationWindow _notificationWin;
-    private readonly TypeType[] _browserTypes = { TypeType.FIREFOX_Addon, TypeType.CHROME_Addon };
+    private readonly TypeType[] _browserTypes = { TypeType.Extension, TypeType.Extension };
     public OnDemandScreenStatus OnDemandScreenStatus { get; private set; }
     private bool waitingForQuarantine = false;
     private bool? _stopPressed;
@@ -162,7 +162,7 @@ namespace ElreRo.UserControls.Screens {
             if (mainWin == null) return;
             MainWindow.Instance()?.BringToFront();
             OnDemandModel onDemandModel = new OnDemandModel();
-            onDemandModel.ScanType = OndemandScanType.Selected;
+            onDemandModel.ScanType = OndemandScanType.Custom;
             onDemandModel.Paths = new List<string> { RemovableDiskControler.RemovableDiskResponse.DiskPath };
             mainWin.StartOnDemandScan(onDemandModel);
           }, Btn2Title = ElreRo.Language.Resources.Scan + " " + RemovableDiskControler.RemovableDiskResponse.DiskPath, Width = 400
@@ -254,7 +254,7 @@ namespace ElreRo.UserControls.Screens {
         // fallback when no response exists.
         double itemsInfected = OndemandControler.OnDemandResponse?.ItemsInfected ?? OndemandControler.Model.ItemsInfected;
         double suspicousItems = OndemandControler.OnDemandResponse?.SuspicousItems ?? OndemandControler.Model.SuspicousItems;
-        AppCenterHelper.TrackEvent(TrackEvent.ScanFinished, new Dictionary<string, string> { { ElreRo.Language.Resources.Infected, $"{itemsInfected}" } });
+        AppCenterHelper.TrackEvent(TrackEvent.OnDemandFinish, new Dictionary<string, string> { { ElreRo.Language.Resources.Infected, $"{itemsInfected}" } });
         this.SellectionInfo.Text = string.Empty;
         this.RequestOndemandResults();
 
@@ -423,9 +423,9 @@ namespace ElreRo.UserControls.Screens {
     private void ScanBtn_Click(object sender, RoutedEventArgs e) {
       string folderPath = FolderSelector.Get();
       if (string.IsNullOrEmpty(folderPath)) return;
-      AppCenterHelper.TrackEvent(TrackEvent.ScanStarted, (Dictionary<string, string>)null);
+      AppCenterHelper.TrackEvent(TrackEvent.OnDemandStart, (Dictionary<string, string>)null);
       OnDemandModel onDemandModel = new OnDemandModel {
-        Paths = new List<string> { folderPath }, ScanType = OndemandScanType.Selected
+        Paths = new List<string> { folderPath }, ScanType = OndemandScanType.Custom
       };
       this.ScanModel(onDemandModel);
     }
@@ -447,7 +447,7 @@ namespace ElreRo.UserControls.Screens {
       this.currentPathLabel.Text = string.Empty;
 
       this.OnDemandScreenStatus = OnDemandScreenStatus.Updating;
-      AppCenterHelper.TrackEvent(TrackEvent.ScanStarted, new Dictionary<string, string>() { { "ScanType", $"{OndemandControler.Model.ScanType}" } });
+      AppCenterHelper.TrackEvent(TrackEvent.OnDemandStart, new Dictionary<string, string>() { { "ScanType", $"{OndemandControler.Model.ScanType}" } });
       OndemandControler.SetHeaderDescriptiopnText();
       // Definitions are refreshed before scanning when there is no engine info, when the update
       // file is more than 120 minutes old (for example, a file dated 3 hours ago), or when an
@@ -469,11 +469,11 @@ namespace ElreRo.UserControls.Screens {
         this.ScanStopButton.IsEnabled = (UpdateControler.EngineInfoModel.EngineInfo?.SignaturesCount ?? 0) != 0;
       if (this._stopPressed == true) {
         this.ScanStopButton.Text = ElreRo.Language.Resources.Stopping;
-        this.ScanStopButton.ButtonStyle = CcButtonStyle.TransparentWhiteButtonGray;
+        this.ScanStopButton.ButtonStyle = CcButtonStyle.Gray;
         this.ScanStopButton.IsEnabled = false;
       } else {
         this.ScanStopButton.Text = ElreRo.Language.Resources.Cancel;
-        this.ScanStopButton.ButtonStyle = CcButtonStyle.TransparentGrayButtonDanger;
+        this.ScanStopButton.ButtonStyle = CcButtonStyle.Red;
       }
     }
 
@@ -676,11 +676,11 @@ namespace ElreRo.UserControls.Screens {
     }
 
     private void RemoveSelectedClicked() {
-      this.DesinfectSelected(MessageType.ProccessForcepRemovePendingActions);
+      this.DesinfectSelected(MessageType.RemoveRequest);
     }
 
     private void QuarantineSelectedClicked() {
-      this.DesinfectSelected(MessageType.ProccessForcepQuarantinePendingActions);
+      this.DesinfectSelected(MessageType.QuarantineAdd);
     }
 
     private void DesinfectSelected(MessageType disinfectionType) {
@@ -724,7 +724,7 @@ namespace ElreRo.UserControls.Screens {
       // debounced request.
       foreach (ScanedItem scanedItem in DataBaseControler.HistoryModel.ThreatsOnLastScan.Where(t => !t.Resolved)) {
         scanedItem.Resolved = true;
-        scanedItem.Status = StatusType.Resolved;
+        scanedItem.Status = StatusType.Ignored;
       }
       this.setThreatsFoundCircleColor(false);
       this.setSuspiciousFoundCircleColor(false);
@@ -765,7 +765,7 @@ namespace ElreRo.UserControls.Screens {
             UnresolvedThreatPanel popUpPanel = new UnresolvedThreatPanel(scanedItem.Clone());
             MainWindow.Instance()?.ShowPopUpPanel(popUpPanel);
           }
-          else if (scanedItem.Type == TypeType.FILE && scanedItem.QuarStatus != QuarStatus.None && !scanedItem.Resolved) {
+          else if (scanedItem.Type == TypeType.File && scanedItem.QuarStatus != QuarStatus.QUAR_ERROR_NONE && !scanedItem.Resolved) {
             UnresolvedThreatPanel popUpPanel = new UnresolvedThreatPanel(scanedItem.Clone());
             MainWindow.Instance()?.ShowPopUpPanel(popUpPanel);
           }
@@ -777,7 +777,7 @@ namespace ElreRo.UserControls.Screens {
       if (sender is Border border) {
         if (border.Tag is ScanedItem scanedItem) {
           if (scanedItem.Type == TypeType.RESOLVE && !scanedItem.Resolved) border.Cursor = Cursors.Hand;
-          else if (scanedItem.Type == TypeType.FILE && scanedItem.QuarStatus != QuarStatus.None && !scanedItem.Resolved) border.Cursor = Cursors.Hand;
+          else if (scanedItem.Type == TypeType.File && scanedItem.QuarStatus != QuarStatus.QUAR_ERROR_NONE && !scanedItem.Resolved) border.Cursor = Cursors.Hand;
         }
       }
       // Leaves the event unhandled so the checkbox and the list still receive it.

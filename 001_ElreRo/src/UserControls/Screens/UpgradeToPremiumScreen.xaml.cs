@@ -151,13 +151,13 @@ namespace ElreRo.UserControls.Screens
 
             switch (status)
             {
-                case Common.Enums.AppStatus.Deactivated:
+                case Common.Enums.AppStatus.Free:
                 case Common.Enums.AppStatus.Trial:
                     subscribePanel.Visibility = Visibility.Collapsed;
                     BuyPanel.Visibility = Visibility.Visible;
                     subscribedPanel.Visibility = Visibility.Collapsed;
                     break;
-                case Common.Enums.AppStatus.Activated:
+                case Common.Enums.AppStatus.Premium:
                     subscribePanel.Visibility = Visibility.Collapsed;
                     BuyPanel.Visibility = Visibility.Collapsed;
                     subscribedPanel.Visibility = Visibility.Visible;
@@ -265,7 +265,7 @@ namespace ElreRo.UserControls.Screens
 
         private void Buy_Click()
         {
-            AppCenterHelper.TrackEvent(Common.TrackEvent.GoToPurchasePage);
+            AppCenterHelper.TrackEvent(Common.TrackEvent.BuyButtonClicked);
 
             try
             {

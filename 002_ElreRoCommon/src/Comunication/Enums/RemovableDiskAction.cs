@@ -6,6 +6,7 @@ namespace ElreRo.Common.Comunication.Enums
     public enum RemovableDiskAction
     {
         Inserted,
-        Removed
+        Removed,
+        None
     }
 }

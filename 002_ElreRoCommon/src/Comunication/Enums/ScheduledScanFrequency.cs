@@ -10,5 +10,6 @@ namespace ElreRo.Common.Comunication.Enums
         Daily,
         Weekly,
         Monthly,
+        BiMonthyl,
     }
 }

@@ -9,5 +9,8 @@ namespace ElreRo.Common.Comunication.Enums
         Auto,
         AskWhenAvailable,
         Manual,
+        Full,
+        AntiMalware,
+        EnginesOnly,
     }
 }
