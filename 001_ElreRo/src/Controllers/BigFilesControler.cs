@@ -83,9 +83,9 @@ namespace ElreRo.Controllers
                 .ToHashSet();
 
 
-            // Results go into the model only once the finder reports Stopped; earlier Info
+            // Results go into the model only once the finder reports Stoped; earlier Info
             // envelopes refresh BigFiles alone.
-            if (StationStatus == StationStatus.Stopped)
+            if (StationStatus == StationStatus.Stoped)
             {
                 BigFilesModel.Progress = 100f;
                 BigFilesModel.Files.Clear();
@@ -132,7 +132,7 @@ namespace ElreRo.Controllers
         {
             BigFileResponse = envelope.GetData<BigFileResponse>();
 
-            if (StationStatus == StationStatus.Active)
+            if (StationStatus == StationStatus.Started)
             {
                 // Progress only moves forward: a late or out-of-order lower value is ignored, e.g.
                 // 40 then 35 keeps 40.

@@ -131,7 +131,7 @@ namespace ElreRo.Controllers
         {
             // Nothing changes unless the RealTimeControler station reports real-time protection as
             // on.
-            if (BaseEnvelopeControler<RealTimeControler>.StationStatus != StationStatus.RealTightProtection)
+            if (BaseEnvelopeControler<RealTimeControler>.StationStatus != StationStatus.Started)
                 return;
 
             // Negative means turn protection off; over 2000 minutes means pause with no end

@@ -69,9 +69,9 @@ namespace ElreRo.Controllers
 
         private void HandleGenericEnvelope(Envelope envelope)
         {
-            if (StationStatus == StationStatus.Stopped)
+            if (StationStatus == StationStatus.Stoped)
             {
-                // This runs on every envelope received while Stopped, so the event may be tracked
+                // This runs on every envelope received while Stoped, so the event may be tracked
                 // more than once per scan.
                 AppCenterHelper.TrackEvent(Common.TrackEvent.DuplicatesFinished);
 

@@ -66,10 +66,10 @@ namespace ElreRo.Controllers
                 case StationStatus.Started:                   
                     HandleStartedEnvelope(envelope);
                     break;
-                case StationStatus.Stopping:
+                case StationStatus.Stoppping:
                     OnDemandStopppingReceived?.Invoke(this, null);                    
                     break;
-                case StationStatus.Stopped:
+                case StationStatus.Stoped:
                     OnDemandStopedReceived?.Invoke(this, null);
                     Model.Progress = 0;
                     // Paths are cleared when the scan stops, so StartScan returns without sending

@@ -107,14 +107,14 @@ namespace ElreRo.Helpers
                 else if (Resources.DisableRealtimeScaner.Equals($"{item.Tag}"))
                 {
                     // Pausing is disabled when real-time scanning is off in settings. Otherwise it
-                    // is enabled only while the station reports Running.
+                    // is enabled only while the station reports Started.
                     if (!settings.RealTimeScanEnabled)
                     {
                         item.IsEnabled = false;
                     }
                     else
                     {
-                        item.IsEnabled = RealTimeControler.StationStatus == StationStatus.Running;
+                        item.IsEnabled = RealTimeControler.StationStatus == StationStatus.Started;
                     }
                 }
             }
@@ -135,7 +135,7 @@ namespace ElreRo.Helpers
             MenuItem realTimeMenuItem = new MenuItem
             {
                 Header = Resources.DisableRealtimeScaner,
-                IsEnabled = RealTimeControler.StationStatus == StationStatus.Running,
+                IsEnabled = RealTimeControler.StationStatus == StationStatus.Started,
                 Tag=Resources.DisableRealtimeScaner,
             };
             // The pause arguments pair with their labels: 10 and 60 for the timed pauses,

@@ -287,8 +287,8 @@ namespace ElreRo.Windows
         private void ShowWebBlock()
         {
             WarningCanvas.Visibility = System.Windows.Visibility.Visible;
-            NotificationText.Text = Language.Resources.ThreatBlockedByWebProtection;
-            NotificationDescription.Text = Language.Resources.WebProtectionBlockedLongMessage;
+            NotificationText.Text = ElreRo.Language.Resources.ThreatBlockedByWebProtection;
+            NotificationDescription.Text = ElreRo.Language.Resources.WebProtectionBlockedLongMessage;
             // The existing value blocks are reused by position. This requires the new message to
             // have no more extra props than the blocks built the first time, otherwise the index
             // throws. Keys are not updated.
@@ -310,8 +310,8 @@ namespace ElreRo.Windows
         private void ShowArwBlock()
         {
             WarningCanvas.Visibility = System.Windows.Visibility.Visible;
-            NotificationText.Text = Language.Resources.ThreatBlockedByAntiRansomware;
-            NotificationDescription.Text = Language.Resources.ElreRoHasBlockedLongMessage;
+            NotificationText.Text = ElreRo.Language.Resources.ThreatBlockedByAntiRansomware;
+            NotificationDescription.Text = ElreRo.Language.Resources.ElreRoHasBlockedLongMessage;
             if (_extraPropsControls.Any())
             {
                 var props = _notificationMsg.ExtraProps.Values.ToList();
@@ -330,7 +330,7 @@ namespace ElreRo.Windows
         private void ShowRealTimeBlock()
         {
             WarningCanvas.Visibility = System.Windows.Visibility.Visible;
-            NotificationText.Text = Language.Resources.ThreatBlockedByRealTimeProtection;
+            NotificationText.Text = ElreRo.Language.Resources.ThreatBlockedByRealTimeProtection;
             NotificationDescription.Text = _notificationMsg.Description;
             if (_extraPropsControls.Any())
             {

@@ -31,5 +31,10 @@ namespace ElreRo.Common.Comunication
         Starting,
         Started,
         Stoppping,
+        Maintain,
+        Paused,
+        Finishing,
+        EnvelopeReceived,
+        WaitingForEnvelope,
     }
 }

@@ -307,9 +307,9 @@ namespace ElreRo.UserControls.Panels
 
 		internal void ProgressReceived(object sender, EventArgs e)
 		{
-			// Progress is shown only while the station reports Working, so late progress events
+			// Progress is shown only while the station reports Started, so late progress events
 			// after an update are dropped.
-			if (UpdateControler.StationStatus == StationStatus.Working)
+			if (UpdateControler.StationStatus == StationStatus.Started)
 			{
 				Dispatcher.InvokeAsync(() =>
 				{
@@ -324,7 +324,7 @@ namespace ElreRo.UserControls.Panels
 
 		internal void InstallingUpdatesReceived(object sender, EventArgs e)
 		{
-			if (UpdateControler.StationStatus == StationStatus.Working)
+			if (UpdateControler.StationStatus == StationStatus.Started)
 			{
 				Dispatcher.InvokeAsync(() =>
 				{
@@ -355,8 +355,8 @@ namespace ElreRo.UserControls.Panels
 
 		internal void EngineInfoReceived(object sender, EventArgs e)
 		{
-			// Engine info is rendered only once the station is Clean, not mid-update.
-			if (UpdateControler.StationStatus == StationStatus.Clean)
+			// Engine info is rendered only once the station is Stoped, not mid-update.
+			if (UpdateControler.StationStatus == StationStatus.Stoped)
 			{
 				Dispatcher.InvokeAsync(new Action(ShowEngineInfo));
 			}

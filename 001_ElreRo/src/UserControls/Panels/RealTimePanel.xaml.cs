@@ -126,7 +126,7 @@ namespace ElreRo.UserControls.Panels
         {
             // Only restarts scanning when the station is fully inactive; busy or transitional
             // states are left alone.
-            if (RealTimeControler.StationStatus != StationStatus.Inactive) return;
+            if (RealTimeControler.StationStatus != StationStatus.Stoped) return;
 
             RealTimeControler.RealTimeStartStop(true);
         }
@@ -269,12 +269,12 @@ namespace ElreRo.UserControls.Panels
         }
 
         /// <summary>
-        /// Toggles are clickable only in a settled state (Active or Inactive); any other status
+        /// Toggles are clickable only in a settled state (Started or Stoped); any other status
         /// keeps them locked behind the busy gif.
         /// </summary>
         private void UpdateControlsByStationStatus()
         {
-            var allowed = new[] {StationStatus.Active, StationStatus.Inactive};
+            var allowed = new[] {StationStatus.Started, StationStatus.Stoped};
             RealTimePanelModel.ScanCheckBoxEnabled = allowed.Contains(RealTimeControler.StationStatus);
             RealTimePanelModel.AntiRansomwareCheckBoxEnabled = allowed.Contains(RealTimeControler.StationStatus);
             ShowHideLoadingGif();
@@ -291,14 +291,14 @@ namespace ElreRo.UserControls.Panels
 
             Dispatcher.InvokeAsync(() =>
             {
-                // Statuses other than Active or Inactive leave the checkbox unchanged.
-                if (WebControler.StationStatus == StationStatus.Inactive)
+                // Statuses other than Started or Stoped leave the checkbox unchanged.
+                if (WebControler.StationStatus == StationStatus.Stoped)
                 {
                     RealTimePanelModel.WebCheckBoxChecked = false;
                     return;
                 }
 
-                if (WebControler.StationStatus == StationStatus.Active)
+                if (WebControler.StationStatus == StationStatus.Started)
                     RealTimePanelModel.WebCheckBoxChecked = true;
             });
         }
@@ -309,7 +309,7 @@ namespace ElreRo.UserControls.Panels
 
             Dispatcher.InvokeAsync(() =>
             {
-                var allowed = new[] {StationStatus.Active, StationStatus.Inactive};
+                var allowed = new[] {StationStatus.Started, StationStatus.Stoped};
                 RealTimePanelModel.WebCheckBoxEnabled = allowed.Contains(WebControler.StationStatus);
                 ShowHideLoadingGif();
             });

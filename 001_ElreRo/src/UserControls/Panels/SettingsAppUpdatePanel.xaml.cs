@@ -165,13 +165,13 @@ namespace ElreRo.UserControls.Panels
         {
             Dispatcher.InvokeAsync(() =>
             {
-                AppUpdateProgressbar.Visibility = AppUpdateControler.StationStatus == StationStatus.Inactive
+                AppUpdateProgressbar.Visibility = AppUpdateControler.StationStatus == StationStatus.Stoped
                     ? Visibility.Collapsed
                     : Visibility.Visible;
 
-                // Inactive after an update means the installer has taken over; the app shows
+                // Stoped after an update means the installer has taken over; the app shows
                 // restarting and stops itself.
-                if (AppUpdateControler.StationStatus == StationStatus.Inactive)
+                if (AppUpdateControler.StationStatus == StationStatus.Stoped)
                 {
                     AppUpdateSucessIcon.Visibility = Visibility.Hidden;
                     AppUpdateDescription.Text = ElreRo.Language.Resources.Restarting;

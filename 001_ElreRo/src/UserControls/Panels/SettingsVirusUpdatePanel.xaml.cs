@@ -96,9 +96,9 @@ namespace ElreRo.UserControls.Panels
 
 		internal void EngineInfoReceived(object sender, EventArgs e)
 		{
-			// Engine info is acted on only when the station status is Found; in any other state
+			// Engine info is acted on only when the station status is Stoped (idle); in any other state
 			// the UI is left unchanged.
-			if (UpdateControler.StationStatus != StationStatus.Found)
+			if (UpdateControler.StationStatus != StationStatus.Stoped)
 			{
 				return;
 			}
@@ -163,7 +163,7 @@ namespace ElreRo.UserControls.Panels
 		{
 			// Progress events are ignored unless an update is running, so a late event cannot
 			// reopen the progress view.
-			if (UpdateControler.StationStatus != StationStatus.InProgress)
+			if (UpdateControler.StationStatus != StationStatus.Started)
 			{
 				return;
 			}

@@ -67,7 +67,7 @@ namespace ElreRo.UserControls.Panels
 			// Scan history is added newest first. It is dropped again in basic mode, because
 			// "History" is not one of the basic keys.
 			debugInfo.Add("History", new Common.ModelTransfotmator.ModelTransformer().ToDictionary(HistoryList.OrderByDescending(h => h.ScanDate)));
-			List<string> basicInfoKeys = new List<string>() { nameof(DebugInentify.Version), nameof(WriteUsMessageModel.Email), nameof(WriteUsMessageModel.Message), nameof(WriteUsMessageModel.Attachments), nameof(WriteUsMessageModel.Subject), nameof(WriteUsMessageModel.Name) };
+			List<string> basicInfoKeys = new List<string>() { nameof(WriteUsMessageModel.Version), nameof(WriteUsMessageModel.Email), nameof(WriteUsMessageModel.Message), nameof(WriteUsMessageModel.Attachments), nameof(WriteUsMessageModel.Subject), nameof(WriteUsMessageModel.Name) };
 
 			if (!full)
 			{

@@ -229,7 +229,7 @@ namespace ElreRo.UserControls.Screens
                 return;
             }
             //show scanning screen
-            if (status == StationStatus.Working || status == StationStatus.Paused)
+            if (status == StationStatus.Started || status == StationStatus.Paused)
             {
                 ScaningScreen.Visibility = Visibility.Visible;
                 NoFoldersScreens.Visibility = Visibility.Collapsed;

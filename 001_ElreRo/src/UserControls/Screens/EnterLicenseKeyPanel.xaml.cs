@@ -41,12 +41,12 @@ namespace ElreRo.UserControls.Screens
             enableDisableButton();
 
             ValidationSpinner.Visibility = Visibility.Visible;
-            ValidationError.Text = Language.Resources.ValidatingLicenseKey;
+            ValidationError.Text = ElreRo.Language.Resources.ValidatingLicenseKey;
             ValidationError.Foreground = new SolidColorBrush(Colors.Black);
 
             // The key is lowercased before it is sent, so activation treats letter case in the
             // typed key as insignificant.
-            LicenseHelper.LicenseValidator.ActivateAsync(txtKey.Text.ToLower(), response =>
+            ElreRo.Common.LicenseHelper.LicenseValidator.ActivateAsync(txtKey.Text.ToLower(), response =>
             {
                 // The callback can arrive off the UI thread, so every control update is marshalled
                 // through the dispatcher.
@@ -58,7 +58,7 @@ namespace ElreRo.UserControls.Screens
                         {
                             ValidationSpinner.Visibility = Visibility.Collapsed;
                             ValidationError.Foreground = new SolidColorBrush(Colors.Red);
-                            ValidationError.Text = Language.Resources.ServerErrorPleaseTryAgainInFewMinutes;
+                            ValidationError.Text = ElreRo.Language.Resources.ServerErrorPleaseTryAgainInFewMinutes;
                             return;
                         }
 
@@ -66,7 +66,7 @@ namespace ElreRo.UserControls.Screens
                         {
                             ValidationSpinner.Visibility = Visibility.Collapsed;
                             ValidationError.Foreground = new SolidColorBrush(Colors.Red);
-                            ValidationError.Text = Language.Resources.PleaseEnterValidActivationKey;
+                            ValidationError.Text = ElreRo.Language.Resources.PleaseEnterValidActivationKey;
                             return;
                         }
 
@@ -74,7 +74,7 @@ namespace ElreRo.UserControls.Screens
                         {
                             ValidationSpinner.Visibility = Visibility.Collapsed;
                             ValidationError.Foreground = new SolidColorBrush(Colors.Red);
-                            ValidationError.Text = Language.Resources.ServerErrorPleaseTryAgainInFewMinutes;
+                            ValidationError.Text = ElreRo.Language.Resources.ServerErrorPleaseTryAgainInFewMinutes;
                             return;
                         }
 
@@ -126,7 +126,7 @@ namespace ElreRo.UserControls.Screens
             {
                 ValidationSpinner.Visibility = Visibility.Collapsed;
                 ValidationError.Foreground = new SolidColorBrush(Colors.Red);
-                ValidationError.Text = Language.Resources.PleaseEnterValidActivationKey;
+                ValidationError.Text = ElreRo.Language.Resources.PleaseEnterValidActivationKey;
                 return;
             }
 

@@ -119,7 +119,7 @@ namespace ElreRo.UserControls.Screens {
     public bool ReadyForScan() {
       // Not ready while a scan is running, or while any result from the last scan is still
       // unresolved.
-      if (OndemandControler.StationStatus != StationStatus.None) return false;
+      if (OndemandControler.StationStatus != StationStatus.Stoped) return false;
       return DataBaseControler.HistoryModel.AllThreatsResolved();
     }
 
@@ -148,11 +148,11 @@ namespace ElreRo.UserControls.Screens {
     #region Send request Methods
     #region Removable Disks
     internal void RemovableDiskReceived(object sender, EventArgs e) {
-      if (RemovableDiskControler.StationStatus != StationStatus.None) return;
+      if (RemovableDiskControler.StationStatus != StationStatus.Stoped) return;
       // The offer to scan is made only when the disk event asks for no action of its own and no
       // on-demand scan is busy.
       if (RemovableDiskControler.RemovableDiskResponse.Action != RemovableDiskAction.None ||
-          OndemandControler.StationStatus != StationStatus.None) return;
+          OndemandControler.StationStatus != StationStatus.Stoped) return;
       this.Dispatcher.InvokeAsync(() => {
         // No notification is shown in game mode.
         if (MainWindow.Instance()?.Model.GameMode ?? false) return;
@@ -322,7 +322,7 @@ namespace ElreRo.UserControls.Screens {
       }
       // Progress events that arrive after the updater went idle are dropped, so that a late event
       // cannot switch the screen back to Updating.
-      if (UpdateControler.StationStatus == StationStatus.None) return;
+      if (UpdateControler.StationStatus == StationStatus.Stoped) return;
       this.Dispatcher.InvokeAsync(() => {
         OndemandControler.Model.UpdateInfo = $"{ElreRo.Language.Resources.UpdatingAntiMalwareDatabase} {UpdateControler.UpdateProgressModel.Progress:F0}%";
         OndemandControler.Model.UpdateInfo4Panel = $"{ElreRo.Language.Resources.Updating} {UpdateControler.UpdateProgressModel.Progress:F0}%";
@@ -385,7 +385,7 @@ namespace ElreRo.UserControls.Screens {
       }
       // Update events can arrive while the updater is still busy. Proceed only once it reports
       // idle.
-      if (UpdateControler.StationStatus != StationStatus.None) return;
+      if (UpdateControler.StationStatus != StationStatus.Stoped) return;
       // Only an explicit false starts the scan. The value is true after Stop or a lost connection,
       // and null before any scan, and both of those reset the screen instead.
       if (this._stopPressed == false) {
@@ -453,7 +453,7 @@ namespace ElreRo.UserControls.Screens {
       // file is more than 120 minutes old (for example, a file dated 3 hours ago), or when an
       // update is already in progress. In those cases UpdateFinishedReceived starts the scan
       // later.
-      if (UpdateControler.EngineInfoModel.EngineInfo == null || DateTime.UtcNow - UpdateControler.EngineInfoModel.EngineInfo.UpdateFileDate > TimeSpan.FromMinutes(120) || UpdateControler.StationStatus != StationStatus.None) {
+      if (UpdateControler.EngineInfoModel.EngineInfo == null || DateTime.UtcNow - UpdateControler.EngineInfoModel.EngineInfo.UpdateFileDate > TimeSpan.FromMinutes(120) || UpdateControler.StationStatus != StationStatus.Stoped) {
         this.UpdateVirusDefinitions();
       } else {
         OndemandControler.StartScan();
