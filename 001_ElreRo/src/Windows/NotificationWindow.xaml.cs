@@ -12,7 +12,7 @@ namespace ElreRo.Windows
         private static object _lock = new object();
         private readonly List<Common.Enums.NotificationStatus> _centerScreenTypes = new List<Common.Enums.NotificationStatus>
         {
-            Common.Enums.NotificationStatus.WebProtectionBlock, Common.Enums.NotificationStatus.RealTimeBlock, Common.Enums.NotificationStatus.NICDiskModeEnabled
+            Common.Enums.NotificationStatus.WebBlocked, Common.Enums.NotificationStatus.RealTimeBlocked, Common.Enums.NotificationStatus.NICDiskModeEnabled
         };
         private System.Timers.Timer _timer;
         private Common.Entities.NotificationMsg _notificationMsg;
@@ -237,15 +237,15 @@ namespace ElreRo.Windows
             // visible for a reused window until a Success message arrives.
             SucessCanvas.Visibility = System.Windows.Visibility.Hidden;
 
-            if (_notificationMsg.NotificationStatus == Common.Enums.NotificationStatus.WebProtectionBlock)
+            if (_notificationMsg.NotificationStatus == Common.Enums.NotificationStatus.WebBlocked)
             {
                 ShowWebBlock();
             }
-            else if (_notificationMsg.NotificationStatus == Common.Enums.NotificationStatus.ARWProtectionBlock)
+            else if (_notificationMsg.NotificationStatus == Common.Enums.NotificationStatus.ArwBlocked)
             {
                 ShowArwBlock();
             }
-            else if (_notificationMsg.NotificationStatus == Common.Enums.NotificationStatus.RealTimeBlock)
+            else if (_notificationMsg.NotificationStatus == Common.Enums.NotificationStatus.RealTimeBlocked)
             {
                 ShowRealTimeBlock();
             }
@@ -287,8 +287,8 @@ namespace ElreRo.Windows
         private void ShowWebBlock()
         {
             WarningCanvas.Visibility = System.Windows.Visibility.Visible;
-            NotificationText.Text = Language.Resources.ThreatBlockedByWebProtection;
-            NotificationDescription.Text = Language.Resources.WebProtectionBlockedLongMessage;
+            NotificationText.Text = ElreRo.Language.Resources.ThreatBlockedByWebProtection;
+            NotificationDescription.Text = ElreRo.Language.Resources.WebProtectionBlockedLongMessage;
             // The existing value blocks are reused by position. This requires the new message to
             // have no more extra props than the blocks built the first time, otherwise the index
             // throws. Keys are not updated.
@@ -310,8 +310,8 @@ namespace ElreRo.Windows
         private void ShowArwBlock()
         {
             WarningCanvas.Visibility = System.Windows.Visibility.Visible;
-            NotificationText.Text = Language.Resources.ThreatBlockedByAntiRansomware;
-            NotificationDescription.Text = Language.Resources.ElreRoHasBlockedLongMessage;
+            NotificationText.Text = ElreRo.Language.Resources.ThreatBlockedByAntiRansomware;
+            NotificationDescription.Text = ElreRo.Language.Resources.ElreRoHasBlockedLongMessage;
             if (_extraPropsControls.Any())
             {
                 var props = _notificationMsg.ExtraProps.Values.ToList();
@@ -330,7 +330,7 @@ namespace ElreRo.Windows
         private void ShowRealTimeBlock()
         {
             WarningCanvas.Visibility = System.Windows.Visibility.Visible;
-            NotificationText.Text = Language.Resources.ThreatBlockedByRealTimeProtection;
+            NotificationText.Text = ElreRo.Language.Resources.ThreatBlockedByRealTimeProtection;
             NotificationDescription.Text = _notificationMsg.Description;
             if (_extraPropsControls.Any())
             {

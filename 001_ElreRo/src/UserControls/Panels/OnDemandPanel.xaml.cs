@@ -11,7 +11,6 @@ using ElreRo.Common.Comunication;
 using ElreRo.Common.Comunication.Enums;
 using ElreRo.Common.Comunication.Response;
 using ElreRo.Common.Entities;
-using ElreRo.Common.LoggerUtils;
 using ElreRo.Controllers;
 using ElreRo.Enums;
 using ElreRo.Helpers;
@@ -79,7 +78,7 @@ namespace ElreRo.UserControls.Panels
 					switch (OnDemandScreen.Instance.OnDemandScreenStatus)
 					{
 						case OnDemandScreenStatus.Ready:
-							ScanButtonNew.ButtonStyle = CcButtonStyle.Primary;
+							ScanButtonNew.ButtonStyle = CcButtonStyle.Blue;
 							if (DataBaseControler.SettingsModel?.IsPremiumFeaturesAvailable() == true)
 							{
 								ScanButtonNew.Text = CustomScanRadio.IsChecked == true ? LanguageResources.SelectFolderToScan : LanguageResources.StartScan;
@@ -94,7 +93,7 @@ namespace ElreRo.UserControls.Panels
 							break;
 						case OnDemandScreenStatus.Updating:
 							ScanButtonNew.Text = LanguageResources.UpdatingDefinitions;
-							ScanButtonNew.ButtonStyle = CcButtonStyle.Primary;
+							ScanButtonNew.ButtonStyle = CcButtonStyle.Blue;
 							ScanButtonNew.ShowBusy = true;
 							break;
 						case OnDemandScreenStatus.Scaning:
@@ -120,12 +119,12 @@ namespace ElreRo.UserControls.Panels
 								}
 							}
 
-							ScanButtonNew.ButtonStyle = CcButtonStyle.Primary;
+							ScanButtonNew.ButtonStyle = CcButtonStyle.Blue;
 							ScanButtonNew.ShowBusy = true;
 							break;
 						case OnDemandScreenStatus.ResultsReady:
 							ScanButtonNew.Text = LanguageResources.ResolveFoundIssues;
-							ScanButtonNew.ButtonStyle = CcButtonStyle.Secondary;
+							ScanButtonNew.ButtonStyle = CcButtonStyle.White;
 							ScanButtonNew.ShowBusy = false;
 							break;
 					}
@@ -269,14 +268,14 @@ namespace ElreRo.UserControls.Panels
 
 			// The default is the Full-scan event, so any sender other than the custom radio is
 			// tracked as a Full click.
-			TrackEvent te = TrackEvent.ClickPremiumFS;
+			TrackEvent te = TrackEvent.UnlockFullScan;
 			if (sender == CustomScanRadio)
 			{
-				te = TrackEvent.ClickPremiumCFS;
+				te = TrackEvent.UnlockCustomScan;
 			}
 			else if (sender == FullScanRadio)
 			{
-				te = TrackEvent.ClickPremiumFS;
+				te = TrackEvent.UnlockFullScan;
 			}
 
 			AppCenterHelper.TrackEvent(te, null);
@@ -308,9 +307,9 @@ namespace ElreRo.UserControls.Panels
 
 		internal void ProgressReceived(object sender, EventArgs e)
 		{
-			// Progress is shown only while the station reports Working, so late progress events
+			// Progress is shown only while the station reports Started, so late progress events
 			// after an update are dropped.
-			if (UpdateControler.StationStatus == StationStatus.Working)
+			if (UpdateControler.StationStatus == StationStatus.Started)
 			{
 				Dispatcher.InvokeAsync(() =>
 				{
@@ -325,7 +324,7 @@ namespace ElreRo.UserControls.Panels
 
 		internal void InstallingUpdatesReceived(object sender, EventArgs e)
 		{
-			if (UpdateControler.StationStatus == StationStatus.Working)
+			if (UpdateControler.StationStatus == StationStatus.Started)
 			{
 				Dispatcher.InvokeAsync(() =>
 				{
@@ -356,8 +355,8 @@ namespace ElreRo.UserControls.Panels
 
 		internal void EngineInfoReceived(object sender, EventArgs e)
 		{
-			// Engine info is rendered only once the station is Clean, not mid-update.
-			if (UpdateControler.StationStatus == StationStatus.Clean)
+			// Engine info is rendered only once the station is Stoped, not mid-update.
+			if (UpdateControler.StationStatus == StationStatus.Stoped)
 			{
 				Dispatcher.InvokeAsync(new Action(ShowEngineInfo));
 			}

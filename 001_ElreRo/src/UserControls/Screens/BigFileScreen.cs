@@ -229,7 +229,7 @@ namespace ElreRo.UserControls.Screens
                 return;
             }
             //show scanning screen
-            if (status == StationStatus.Working || status == StationStatus.Paused)
+            if (status == StationStatus.Started || status == StationStatus.Paused)
             {
                 ScaningScreen.Visibility = Visibility.Visible;
                 NoFoldersScreens.Visibility = Visibility.Collapsed;
@@ -418,8 +418,8 @@ namespace ElreRo.UserControls.Screens
 
         private void SetTabStyles()
         {
-            var selectedTabStyle = CcButtonStyle.Text2;
-            var unselectedTabStyle = CcButtonStyle.Link2;
+            var selectedTabStyle = CcButtonStyle.DarkGrayBold;
+            var unselectedTabStyle = CcButtonStyle.Gray;
             TabAll.ButtonStyle = ((int)TabAll.Tag) == 1 ? selectedTabStyle : unselectedTabStyle;
             TabMore5.ButtonStyle = ((int)TabMore5.Tag) == 1 ? selectedTabStyle : unselectedTabStyle;
             Tab1To5.ButtonStyle = ((int)Tab1To5.Tag) == 1 ? selectedTabStyle : unselectedTabStyle;

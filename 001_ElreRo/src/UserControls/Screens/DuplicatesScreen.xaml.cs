@@ -81,7 +81,7 @@ namespace ElreRo.UserControls.Screens
                 NoFoldersScreens.Visibility = Visibility.Hidden;
                 WithFoldersScreens.Visibility = Visibility.Hidden;
             }
-            else if (status == StationStatus.Started || status == StationStatus.Active || status == StationStatus.EnvelopeReceived)
+            else if (status == StationStatus.Started || status == StationStatus.Started || status == StationStatus.EnvelopeReceived)
             {
                 ScaningScreen.Visibility = Visibility.Visible;
                 NoFoldersScreens.Visibility = Visibility.Hidden;
@@ -581,8 +581,8 @@ namespace ElreRo.UserControls.Screens
 
         void SetTabStyles()
         {
-            CcButtonStyle selected = CcButtonStyle.OptionSelected;
-            CcButtonStyle notSelected = CcButtonStyle.OptionUnSelected;
+            CcButtonStyle selected = CcButtonStyle.WhiteBottomBorder;
+            CcButtonStyle notSelected = CcButtonStyle.WhiteNoBorder;
 
             TabAll.ButtonStyle = (int)TabAll.Tag == 1 ? selected : notSelected;
             TabImages.ButtonStyle = (int)TabImages.Tag == 1 ? selected : notSelected;

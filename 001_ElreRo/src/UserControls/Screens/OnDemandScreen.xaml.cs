@@ -13,11 +13,8 @@ using ElreRo.Collections;
 using ElreRo.Common;
 using ElreRo.Common.Comunication;
 using ElreRo.Common.Comunication.Enums;
-using ElreRo.Common.Comunication.Messages;
-using ElreRo.Common.Comunication.Objects;
 using ElreRo.Common.Entities;
 using ElreRo.Common.Enums;
-using ElreRo.Common.Enums.Provider;
 using ElreRo.Common.Extensions;
 using ElreRo.Controllers;
 using ElreRo.Enums;
@@ -35,7 +32,7 @@ namespace ElreRo.UserControls.Screens {
   public partial class OnDemandScreen : UserControl, IUserControl {
     #region Properties
     private NotificationWindow _notificationWin;
-    private readonly TypeType[] _browserTypes = { TypeType.FIREFOX_Addon, TypeType.CHROME_Addon };
+    private readonly TypeType[] _browserTypes = { TypeType.Extension, TypeType.Extension };
     public OnDemandScreenStatus OnDemandScreenStatus { get; private set; }
     private bool waitingForQuarantine = false;
     private bool? _stopPressed;
@@ -122,7 +119,7 @@ namespace ElreRo.UserControls.Screens {
     public bool ReadyForScan() {
       // Not ready while a scan is running, or while any result from the last scan is still
       // unresolved.
-      if (OndemandControler.StationStatus != StationStatus.None) return false;
+      if (OndemandControler.StationStatus != StationStatus.Stoped) return false;
       return DataBaseControler.HistoryModel.AllThreatsResolved();
     }
 
@@ -151,11 +148,11 @@ namespace ElreRo.UserControls.Screens {
     #region Send request Methods
     #region Removable Disks
     internal void RemovableDiskReceived(object sender, EventArgs e) {
-      if (RemovableDiskControler.StationStatus != StationStatus.None) return;
+      if (RemovableDiskControler.StationStatus != StationStatus.Stoped) return;
       // The offer to scan is made only when the disk event asks for no action of its own and no
       // on-demand scan is busy.
       if (RemovableDiskControler.RemovableDiskResponse.Action != RemovableDiskAction.None ||
-          OndemandControler.StationStatus != StationStatus.None) return;
+          OndemandControler.StationStatus != StationStatus.Stoped) return;
       this.Dispatcher.InvokeAsync(() => {
         // No notification is shown in game mode.
         if (MainWindow.Instance()?.Model.GameMode ?? false) return;
@@ -165,7 +162,7 @@ namespace ElreRo.UserControls.Screens {
             if (mainWin == null) return;
             MainWindow.Instance()?.BringToFront();
             OnDemandModel onDemandModel = new OnDemandModel();
-            onDemandModel.ScanType = OndemandScanType.Selected;
+            onDemandModel.ScanType = OndemandScanType.Custom;
             onDemandModel.Paths = new List<string> { RemovableDiskControler.RemovableDiskResponse.DiskPath };
             mainWin.StartOnDemandScan(onDemandModel);
           }, Btn2Title = ElreRo.Language.Resources.Scan + " " + RemovableDiskControler.RemovableDiskResponse.DiskPath, Width = 400
@@ -257,7 +254,7 @@ namespace ElreRo.UserControls.Screens {
         // fallback when no response exists.
         double itemsInfected = OndemandControler.OnDemandResponse?.ItemsInfected ?? OndemandControler.Model.ItemsInfected;
         double suspicousItems = OndemandControler.OnDemandResponse?.SuspicousItems ?? OndemandControler.Model.SuspicousItems;
-        AppCenterHelper.TrackEvent(TrackEvent.ScanFinished, new Dictionary<string, string> { { ElreRo.Language.Resources.Infected, $"{itemsInfected}" } });
+        AppCenterHelper.TrackEvent(TrackEvent.OnDemandFinish, new Dictionary<string, string> { { ElreRo.Language.Resources.Infected, $"{itemsInfected}" } });
         this.SellectionInfo.Text = string.Empty;
         this.RequestOndemandResults();
 
@@ -325,7 +322,7 @@ namespace ElreRo.UserControls.Screens {
       }
       // Progress events that arrive after the updater went idle are dropped, so that a late event
       // cannot switch the screen back to Updating.
-      if (UpdateControler.StationStatus == StationStatus.None) return;
+      if (UpdateControler.StationStatus == StationStatus.Stoped) return;
       this.Dispatcher.InvokeAsync(() => {
         OndemandControler.Model.UpdateInfo = $"{ElreRo.Language.Resources.UpdatingAntiMalwareDatabase} {UpdateControler.UpdateProgressModel.Progress:F0}%";
         OndemandControler.Model.UpdateInfo4Panel = $"{ElreRo.Language.Resources.Updating} {UpdateControler.UpdateProgressModel.Progress:F0}%";
@@ -388,7 +385,7 @@ namespace ElreRo.UserControls.Screens {
       }
       // Update events can arrive while the updater is still busy. Proceed only once it reports
       // idle.
-      if (UpdateControler.StationStatus != StationStatus.None) return;
+      if (UpdateControler.StationStatus != StationStatus.Stoped) return;
       // Only an explicit false starts the scan. The value is true after Stop or a lost connection,
       // and null before any scan, and both of those reset the screen instead.
       if (this._stopPressed == false) {
@@ -426,9 +423,9 @@ namespace ElreRo.UserControls.Screens {
     private void ScanBtn_Click(object sender, RoutedEventArgs e) {
       string folderPath = FolderSelector.Get();
       if (string.IsNullOrEmpty(folderPath)) return;
-      AppCenterHelper.TrackEvent(TrackEvent.ScanStarted, (Dictionary<string, string>)null);
+      AppCenterHelper.TrackEvent(TrackEvent.OnDemandStart, (Dictionary<string, string>)null);
       OnDemandModel onDemandModel = new OnDemandModel {
-        Paths = new List<string> { folderPath }, ScanType = OndemandScanType.Selected
+        Paths = new List<string> { folderPath }, ScanType = OndemandScanType.Custom
       };
       this.ScanModel(onDemandModel);
     }
@@ -450,13 +447,13 @@ namespace ElreRo.UserControls.Screens {
       this.currentPathLabel.Text = string.Empty;
 
       this.OnDemandScreenStatus = OnDemandScreenStatus.Updating;
-      AppCenterHelper.TrackEvent(TrackEvent.ScanStarted, new Dictionary<string, string>() { { "ScanType", $"{OndemandControler.Model.ScanType}" } });
+      AppCenterHelper.TrackEvent(TrackEvent.OnDemandStart, new Dictionary<string, string>() { { "ScanType", $"{OndemandControler.Model.ScanType}" } });
       OndemandControler.SetHeaderDescriptiopnText();
       // Definitions are refreshed before scanning when there is no engine info, when the update
       // file is more than 120 minutes old (for example, a file dated 3 hours ago), or when an
       // update is already in progress. In those cases UpdateFinishedReceived starts the scan
       // later.
-      if (UpdateControler.EngineInfoModel.EngineInfo == null || DateTime.UtcNow - UpdateControler.EngineInfoModel.EngineInfo.UpdateFileDate > TimeSpan.FromMinutes(120) || UpdateControler.StationStatus != StationStatus.None) {
+      if (UpdateControler.EngineInfoModel.EngineInfo == null || DateTime.UtcNow - UpdateControler.EngineInfoModel.EngineInfo.UpdateFileDate > TimeSpan.FromMinutes(120) || UpdateControler.StationStatus != StationStatus.Stoped) {
         this.UpdateVirusDefinitions();
       } else {
         OndemandControler.StartScan();
@@ -472,11 +469,11 @@ namespace ElreRo.UserControls.Screens {
         this.ScanStopButton.IsEnabled = (UpdateControler.EngineInfoModel.EngineInfo?.SignaturesCount ?? 0) != 0;
       if (this._stopPressed == true) {
         this.ScanStopButton.Text = ElreRo.Language.Resources.Stopping;
-        this.ScanStopButton.ButtonStyle = CcButtonStyle.TransparentWhiteButtonGray;
+        this.ScanStopButton.ButtonStyle = CcButtonStyle.Gray;
         this.ScanStopButton.IsEnabled = false;
       } else {
         this.ScanStopButton.Text = ElreRo.Language.Resources.Cancel;
-        this.ScanStopButton.ButtonStyle = CcButtonStyle.TransparentGrayButtonDanger;
+        this.ScanStopButton.ButtonStyle = CcButtonStyle.Red;
       }
     }
 
@@ -679,11 +676,11 @@ namespace ElreRo.UserControls.Screens {
     }
 
     private void RemoveSelectedClicked() {
-      this.DesinfectSelected(MessageType.ProccessForcepRemovePendingActions);
+      this.DesinfectSelected(MessageType.RemoveRequest);
     }
 
     private void QuarantineSelectedClicked() {
-      this.DesinfectSelected(MessageType.ProccessForcepQuarantinePendingActions);
+      this.DesinfectSelected(MessageType.QuarantineAdd);
     }
 
     private void DesinfectSelected(MessageType disinfectionType) {
@@ -727,7 +724,7 @@ namespace ElreRo.UserControls.Screens {
       // debounced request.
       foreach (ScanedItem scanedItem in DataBaseControler.HistoryModel.ThreatsOnLastScan.Where(t => !t.Resolved)) {
         scanedItem.Resolved = true;
-        scanedItem.Status = StatusType.Resolved;
+        scanedItem.Status = StatusType.Ignored;
       }
       this.setThreatsFoundCircleColor(false);
       this.setSuspiciousFoundCircleColor(false);
@@ -768,7 +765,7 @@ namespace ElreRo.UserControls.Screens {
             UnresolvedThreatPanel popUpPanel = new UnresolvedThreatPanel(scanedItem.Clone());
             MainWindow.Instance()?.ShowPopUpPanel(popUpPanel);
           }
-          else if (scanedItem.Type == TypeType.FILE && scanedItem.QuarStatus != QuarStatus.None && !scanedItem.Resolved) {
+          else if (scanedItem.Type == TypeType.File && scanedItem.QuarStatus != QuarStatus.QUAR_ERROR_NONE && !scanedItem.Resolved) {
             UnresolvedThreatPanel popUpPanel = new UnresolvedThreatPanel(scanedItem.Clone());
             MainWindow.Instance()?.ShowPopUpPanel(popUpPanel);
           }
@@ -780,7 +777,7 @@ namespace ElreRo.UserControls.Screens {
       if (sender is Border border) {
         if (border.Tag is ScanedItem scanedItem) {
           if (scanedItem.Type == TypeType.RESOLVE && !scanedItem.Resolved) border.Cursor = Cursors.Hand;
-          else if (scanedItem.Type == TypeType.FILE && scanedItem.QuarStatus != QuarStatus.None && !scanedItem.Resolved) border.Cursor = Cursors.Hand;
+          else if (scanedItem.Type == TypeType.File && scanedItem.QuarStatus != QuarStatus.QUAR_ERROR_NONE && !scanedItem.Resolved) border.Cursor = Cursors.Hand;
         }
       }
       // Leaves the event unhandled so the checkbox and the list still receive it.
