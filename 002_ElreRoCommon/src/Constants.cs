@@ -28,6 +28,11 @@ namespace ElreRo.Common
         /// </summary>
         public static string DefinitionsWebUrl { get; set; } = Setting("DefinitionsWebUrl", "https://updates.example/ccdb").TrimEnd('/');
 
+        /// <summary>
+        /// Where the background service listens for the window, "host:port" on this machine.
+        /// </summary>
+        public static string ServiceAddress { get; set; } = Setting("ServiceAddress", "127.0.0.1:8730");
+
         private static string Setting(string name, string defaultValue)
         {
             try
