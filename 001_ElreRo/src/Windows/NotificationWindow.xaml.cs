@@ -12,7 +12,7 @@ namespace ElreRo.Windows
         private static object _lock = new object();
         private readonly List<Common.Enums.NotificationStatus> _centerScreenTypes = new List<Common.Enums.NotificationStatus>
         {
-            Common.Enums.NotificationStatus.WebBlocked, Common.Enums.NotificationStatus.RealTimeBlocked, Common.Enums.NotificationStatus.NICDiskModeEnabled
+            Common.Enums.NotificationStatus.WebBlocked, Common.Enums.NotificationStatus.RealTimeBlocked, Common.Enums.NotificationStatus.ArwBlocked
         };
         private System.Timers.Timer _timer;
         private Common.Entities.NotificationMsg _notificationMsg;
@@ -268,7 +268,7 @@ namespace ElreRo.Windows
                 WarningCanvas.Visibility = System.Windows.Visibility.Hidden;
                 SucessCanvas.Visibility = System.Windows.Visibility.Visible;
             }
-            else if (_notificationMsg.NotificationStatus == Common.Enums.NotificationStatus.NICDiskModeEnabled)
+            else if (_notificationMsg.NotificationStatus == Common.Enums.NotificationStatus.ArwBlocked)
             {
                 WarningCanvas.Visibility = System.Windows.Visibility.Visible;
                 CloseBtn.Height = 25;

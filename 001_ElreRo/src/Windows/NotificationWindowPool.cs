@@ -32,19 +32,16 @@ namespace ElreRo.Windows
     /// Both maps must hold the same statuses; the limit is compared against that status's own
     /// window set only.
     /// </summary>
-    private Dictionary<NotificationStatus, int> _maxMap = new Dictionary<NotificationStatus, int>() { { NotificationStatus.Neutral, 1 }, { NotificationStatus.PluginError, 1}, { NotificationStatus.PluginInstalling, 1 }, { NotificationStatus.PluginInstallSuccess, 1 }, { NotificationStatus.PluginLatest, 4 }, { NotificationStatus.PluginLatestUpdating, 1 }, { NotificationStatus.PluginOutdated, 4 }, { NotificationStatus.Scanning, 1}, { NotificationStatus.ScanStatus, 1 }, { NotificationStatus.IgnoreMessage,1 } };
+    private Dictionary<NotificationStatus, int> _maxMap = new Dictionary<NotificationStatus, int>() { { NotificationStatus.None, 1 }, { NotificationStatus.Warning, 1}, { NotificationStatus.Info, 1 }, { NotificationStatus.Success, 1 }, { NotificationStatus.WebBlocked, 4 }, { NotificationStatus.UpdateAvailable, 1 }, { NotificationStatus.ArwBlocked, 4 } };
     private Dictionary<NotificationStatus, ConcurrentDictionary<NotificationWindow, NotificationWindow>> _winMap = new Dictionary<NotificationStatus, ConcurrentDictionary<NotificationWindow, NotificationWindow>>()
     {
-      { NotificationStatus.Neutral, new ConcurrentDictionary<NotificationWindow, NotificationWindow>() },
-      { NotificationStatus.PluginError, new ConcurrentDictionary<NotificationWindow, NotificationWindow>() },
-      { NotificationStatus.PluginInstalling, new ConcurrentDictionary<NotificationWindow, NotificationWindow>() },
-      { NotificationStatus.PluginInstallSuccess,new ConcurrentDictionary<NotificationWindow, NotificationWindow>() },
-      { NotificationStatus.PluginLatest,new ConcurrentDictionary<NotificationWindow, NotificationWindow>() },
-      { NotificationStatus.PluginLatestUpdating, new ConcurrentDictionary<NotificationWindow, NotificationWindow>()},
-      { NotificationStatus.PluginOutdated,new ConcurrentDictionary<NotificationWindow, NotificationWindow>() },
-      { NotificationStatus.Scanning, new ConcurrentDictionary<NotificationWindow, NotificationWindow>() },
-      { NotificationStatus.ScanStatus,new ConcurrentDictionary<NotificationWindow, NotificationWindow>() },
-      { NotificationStatus.IgnoreMessage,new ConcurrentDictionary<NotificationWindow, NotificationWindow>() }
+      { NotificationStatus.None, new ConcurrentDictionary<NotificationWindow, NotificationWindow>() },
+      { NotificationStatus.Warning, new ConcurrentDictionary<NotificationWindow, NotificationWindow>() },
+      { NotificationStatus.Info, new ConcurrentDictionary<NotificationWindow, NotificationWindow>() },
+      { NotificationStatus.Success,new ConcurrentDictionary<NotificationWindow, NotificationWindow>() },
+      { NotificationStatus.WebBlocked,new ConcurrentDictionary<NotificationWindow, NotificationWindow>() },
+      { NotificationStatus.UpdateAvailable, new ConcurrentDictionary<NotificationWindow, NotificationWindow>()},
+      { NotificationStatus.ArwBlocked,new ConcurrentDictionary<NotificationWindow, NotificationWindow>() }
     };
 
     public NotificationWindow Open(NotificationMsg notificationMsg)

@@ -23,6 +23,12 @@ namespace ElreRo.UserControls.Panels {
 			BigFilesControler.EnvelopeReceived += this.BigFilesEnvelopeReceived;
 		}
 
+		private void BigFilesEnvelopeReceived(object sender, System.EventArgs e) =>
+			Dispatcher.InvokeAsync(() => bigFilesBusyGif.Visibility = BigFilesControler.StationStatus == StationStatus.Started ? Visibility.Visible : Visibility.Collapsed);
+
+		private void DuplicatesEnvelopeReceived(object sender, System.EventArgs e) =>
+			Dispatcher.InvokeAsync(() => duplicatesBusyGif.Visibility = DuplicatesControler.StationStatus == StationStatus.Started || DuplicatesControler.StationStatus == StationStatus.EnvelopeReceived ? Visibility.Visible : Visibility.Collapsed);
+
 		private void BigFiles_Button_Click(object sender, RoutedEventArgs e) {
 			MainWindow.Instance().OpenBigFileScreen();
 		}
