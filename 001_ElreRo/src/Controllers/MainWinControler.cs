@@ -1,6 +1,10 @@
+using System.Linq;
 using System.Windows;
 using ElreRo.Common.Comunication;
+using ElreRo.Common.Entities;
+using ElreRo.Common.Enums;
 using ElreRo.Comunication;
+using ElreRo.Language;
 using ElreRo.Windows;
 
 namespace ElreRo.Controllers
@@ -15,18 +19,55 @@ namespace ElreRo.Controllers
         public bool Stopping { get; set; }
 
         /// <summary>
-        /// Made by the window it serves, which it keeps nothing of yet.
+        /// Made by the window it serves: joins the service's health and the block reports to the
+        /// window, then starts the controllers.
         /// </summary>
         public MainWinControler(MainWindow mainWindow)
         {
+            HubControler.ServiceStopedReceived += (s, e) => mainWindow.ServiceHealth_Stopped();
+            HubControler.ServiceStartedReceived += (s, e) => mainWindow.ServiceHealth_Started();
+            HubControler.STOPALLReceived += (s, e) => mainWindow.Dispatcher.InvokeAsync(() => mainWindow.Stop());
+            RealTimeControler.ArwBlockedReceived += (s, e) => mainWindow.Dispatcher.InvokeAsync(() => NotificationWindowPool.Instance.Open(new NotificationMsg
+            {
+                NotificationStatus = NotificationStatus.ArwBlocked,
+                ExtraProps = { { Resources.Process, RealTimeControler.ArwBlocked.AppPath }, { Resources.File, RealTimeControler.ArwBlocked.FilePath } }
+            }));
+            WebControler.InfectionReceived += (s, e) => mainWindow.Dispatcher.InvokeAsync(() => NotificationWindowPool.Instance.Open(new NotificationMsg
+            {
+                NotificationStatus = NotificationStatus.WebBlocked,
+                ExtraProps =
+                {
+                    { Resources.Location, WebControler.WebBlocked.Url },
+                    { Resources.Type, string.Join(", ", WebControler.WebBlocked.Type?.Select(t => t.Translate()) ?? Enumerable.Empty<string>()) },
+                    { Resources.Process, WebControler.WebBlocked.ProcessName }
+                }
+            }));
+            StartControlers();
         }
 
         /// <summary>
-        /// Shuts the application down (on the UI thread).
+        /// Connects to the service and creates every controller, whose constructors send the first
+        /// requests and start the polls.
+        /// </summary>
+        public static void StartControlers()
+        {
+            GUIServiceClient.Start();
+            IControler[] controlers =
+            {
+                HubControler.Instance, DataBaseControler.Instance, OndemandControler.Instance, UpdateControler.Instance,
+                QuarantineControler.Instance, WhitelistControler.Instance, BigFilesControler.Instance, DuplicatesControler.Instance,
+                RealTimeControler.Instance, WebControler.Instance, RemovableDiskControler.Instance, AppUpdateControler.Instance,
+            };
+        }
+
+        /// <summary>
+        /// Tells the service the window is leaving and shuts the application down (on the UI
+        /// thread).
         /// </summary>
         public void Stop()
         {
             Stopping = true;
+            HubControler.UiStopping();
             Application.Current.Shutdown();
         }
 
