@@ -19,7 +19,13 @@ namespace ElreRo.Common.Extensions
                 File.Delete(path);
             }
         });
+    }
 
+    /// <summary>
+    /// Apart from FileExtension, whose callers also run where WPF is missing.
+    /// </summary>
+    public static class BitmapExtension
+    {
         public static BitmapImage ToImageSource(this Bitmap bitmap)
         {
             using (var stream = new MemoryStream())
