@@ -44,6 +44,9 @@ namespace ElreRo.Windows
         public MainWindow()
         {
             InitializeComponent();
+            BuyBtn.MouseUp += (s, e) => BuySupportBtn_MouseUp();
+            RequestTrialBtn.MouseUp += (s, e) => RequestTrialBtn_MouseUp();
+            SupportBtn.MouseUp += (s, e) => SupportBtn_MouseUp();
             Task.Run(Init);
             // The first periodic tick runs at once, so the fixed size is applied at startup and
             // then every 30 seconds.

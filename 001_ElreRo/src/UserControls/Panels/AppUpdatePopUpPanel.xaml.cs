@@ -21,6 +21,9 @@ namespace ElreRo.UserControls.Panels
             this._callback = callback;
 
             this.InitializeComponent();
+            this.UpdateNowBtn.MouseUp += (s, e) => this.UpdateNow_Click();
+            this.RemindLaterBtn.MouseUp += (s, e) => this.RemindLater_Click();
+            this.SetReminderBtn.MouseUp += (s, e) => this.SetReminder_Click();
             this.VersionText.Text = global::ElreRo.Language.Resources.Version + " " + model.Version;
             this.ReleaseDateText.Text = global::ElreRo.Language.Resources.Released + " " + model.ReleaseDate.ConvertToUTCDate().ToLongDateString();
             this.WhatsNewText.Text = model.ChangeLog;

@@ -33,6 +33,7 @@ namespace ElreRo.UserControls.Panels
 		public OnDemandPanel()
 		{
 			InitializeComponent();
+			ScanButtonNew.MouseUp += (s, e) => Scan_Button_Click();
 
 			StartTimer();
 			UpdateControler.EngineInfoReceived += EngineInfoReceived;

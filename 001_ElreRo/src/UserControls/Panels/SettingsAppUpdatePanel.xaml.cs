@@ -22,6 +22,7 @@ namespace ElreRo.UserControls.Panels
         public SettingsAppUpdatePanel()
         {
             InitializeComponent();
+            checkForUpdateBtn.MouseUp += (s, e) => CheckForAppUpdate_Click();
 
             DataBaseControler.SettingsReceived += SettingsModelUpdated;
 

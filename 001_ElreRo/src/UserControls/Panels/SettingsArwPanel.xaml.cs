@@ -33,6 +33,8 @@ public partial class SettingsArwPanel : UserControl
     public SettingsArwPanel()
     {
         InitializeComponent();
+        AddProtectedPathBtn.MouseUp += (s, e) => AddProtectedPath_Click();
+        AddTrustedPathBtn.MouseUp += (s, e) => AddTrustedPath_Click();
         DataBaseControler.SettingsReceived += SettingsModelUpdated;
         ProtectedPathsGrid.ItemsSource = _protectedPaths;
         TrustedPathsGrid.ItemsSource = _trustedPaths;

@@ -22,6 +22,8 @@ namespace ElreRo.UserControls.Panels
         public SettingsScheduledScannPanel()
         {
             InitializeComponent();
+            ScheduledScanActivation.MouseUp += (s, e) => ScheduledScanActivationButtonContainer_OnMouseUp();
+            AddScheduledScanBtn.MouseUp += (s, e) => AddScheduledScan_Click();
 
             ScheduledScanPathsGrid.ItemsSource = _scheduledScanPaths;
 

@@ -35,6 +35,8 @@ namespace ElreRo.UserControls.Panels
 		public SettingsVirusUpdatePanel()
 		{
 			InitializeComponent();
+			DefUpdateBtn.MouseUp += (s, e) => Button_Click();
+			DefCancelUpdateBtn.MouseUp += (s, e) => Cancel_Definitions_Update_Click();
 			// These subscriptions are on static events and are never removed, so each panel
 			// instance stays reachable and keeps handling events.
 			DataBaseControler.SettingsReceived += SettingsModelUpdated;

@@ -21,6 +21,9 @@ namespace ElreRo.UserControls.Panels
 		public SupportPanel(WriteUsMessageModel model, List<HistoryModel> historyList)
 		{
 			InitializeComponent();
+			SendEmailBtn.MouseUp += (s, e) => SendMessage_ClickAsync();
+			CloseBtn.MouseUp += (s, e) => Cancel_Click();
+			attachmentInfo.MouseUp += (s, e) => BrowsFiles_Click();
 			HistoryList = historyList;
 			// The 10,000,000-byte figure shown here matches maxFileSize in BrowsFiles_Click.
 			attachmentInfo.Text = string.Format(ElreRo.Language.Resources.AttachAFile, (10_000_000L).ConvertBytesMinimized());

@@ -31,6 +31,16 @@ namespace ElreRo.UserControls.Screens
         public BigFileScreen()
         {
             InitializeComponent();
+            TabAll.MouseUp += (s, e) => TabAllClicked();
+            TabMore5.MouseUp += (s, e) => TabMore5Clicked();
+            Tab1To5.MouseUp += (s, e) => Tab1To5Clicked();
+            TabUpTo1.MouseUp += (s, e) => TabUpTo1Clicked();
+            RemoveAll.MouseUp += (s, e) => RemoveAllClicked();
+            RemoveSelected.MouseUp += (s, e) => RemoveSelectedClicked();
+            StartOver.MouseUp += (s, e) => StartOverClicked();
+            FindBigFileBtn.MouseUp += (s, e) => FindBigFileBtn_Click(s, e);
+            StartScanBtn.MouseUp += (s, e) => StartScan();
+            ScanStopButton.MouseUp += (s, e) => CancelBtn_Click();
             DataContext = BigFilesControler.BigFilesModel;
             BigFilesControler.RemoveResponseReceived += RemoveResponseReceived;
             BigFilesControler.InfoReceived += InfoReceived;

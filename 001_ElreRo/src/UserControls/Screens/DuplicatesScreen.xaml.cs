@@ -30,6 +30,18 @@ namespace ElreRo.UserControls.Screens
         public DuplicatesScreen()
         {
             InitializeComponent();
+            TabAll.MouseUp += (s, e) => TabAllClicked();
+            TabImages.MouseUp += (s, e) => TabImagesClicked();
+            TabMovies.MouseUp += (s, e) => TabMoviesClicked();
+            TabAudio.MouseUp += (s, e) => TabAudioClicked();
+            TabOther.MouseUp += (s, e) => TabOtherClicked();
+            AutoSelect.MouseUp += (s, e) => AutoSelectClicked();
+            DeselectAll.MouseUp += (s, e) => DeselectAllClicked();
+            RemoveSelected.MouseUp += (s, e) => RemoveSelectedClicked();
+            StartOver.MouseUp += (s, e) => StartOverClicked();
+            AddFolderBtn.MouseUp += (s, e) => AddFolder_ClickNoParams();
+            StartScanBtn.MouseUp += (s, e) => StartScan();
+            ScanStopButton.MouseUp += (s, e) => CancelBtn_Click();
 
             // Bindings for Folders and Progress resolve against the controller's model, which
             // outlives this control.

@@ -18,6 +18,8 @@ namespace ElreRo.UserControls.Screens
         {
             _handleActivationResponse = handleActivationResponse;
             InitializeComponent();
+            SendEmailBtn.MouseUp += (s, e) => Active_Click();
+            CancelBtn.MouseUp += (s, e) => Cancel_Click();
             SendEmailBtn.IsEnabled = false;
             Loaded += Window_Loaded;
         }

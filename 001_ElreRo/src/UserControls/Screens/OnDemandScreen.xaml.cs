@@ -46,6 +46,11 @@ namespace ElreRo.UserControls.Screens {
     #region Init
     public OnDemandScreen() {
       this.InitializeComponent();
+      this.ScanStopButton.MouseUp += (s, e) => this.ScanStopButton_Click();
+      this.StartOver.MouseUp += (s, e) => this.StartOverClicked();
+      this.RemoveSelected.MouseUp += (s, e) => this.RemoveSelectedClicked();
+      this.QuarantineSelected.MouseUp += (s, e) => this.QuarantineSelectedClicked();
+      this.UpgradeToPremium.MouseUp += (s, e) => this.UpgradeClicked();
       this.DataContext = OndemandControler.Model;
 
       this._lastScanThreadsProvider = new HashSetItemsProvider<ScanedItem>(DataBaseControler.HistoryModel.ThreatsOnLastScan);

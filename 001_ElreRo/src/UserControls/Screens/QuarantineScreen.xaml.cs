@@ -17,6 +17,10 @@ namespace ElreRo.UserControls.Screens
         public QuarantineScreen()
         {
             InitializeComponent();
+            WhiteListBtn.MouseUp += (s, e) => WhiteListBtn_Click();
+            ExtractBtn.MouseUp += (s, e) => ExtractBtn_Click();
+            RestoreBtn.MouseUp += (s, e) => RestoreBtn_Click();
+            DeleteBtn.MouseUp += (s, e) => DeleteBtn_Click();
             _timer = new System.Timers.Timer();
             // Single-shot 1-second timer: each realtime infection restarts it, so a burst of
             // detections causes one refresh a second after the last one.

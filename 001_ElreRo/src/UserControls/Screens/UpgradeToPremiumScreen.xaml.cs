@@ -29,6 +29,11 @@ namespace ElreRo.UserControls.Screens
         public UpgradeToPremiumScreen()
         {
             InitializeComponent();
+            UpgradeNowBtn.MouseUp += (s, e) => UpgradeNow_Click();
+            WriteUsBtn.MouseUp += (s, e) => WriteUs_Click();
+            DeactivateBtn.MouseUp += (s, e) => Deactivate_Click();
+            BuyBtn.MouseUp += (s, e) => Buy_Click();
+            EnterKeyBtn.MouseUp += (s, e) => EnterKey_Click();
 
             DataContext = model;
 

@@ -20,6 +20,8 @@ namespace ElreRo.UserControls.Screens
         public WhiteListScreen()
         {
             InitializeComponent();
+            DeleteBtn.MouseUp += (s, e) => RemoveBtn_Click();
+            AddBtn.MouseUp += (s, e) => AddBtn_Click();
 
             // The list is requested on every Loaded event, so reopening the screen reloads it.
             this.Loaded += UpdateBtn_Click;
