@@ -10,7 +10,8 @@ namespace ElreRo.UserControls.Panels
 {
     /// <summary>
     /// Interaction logic for PopUpPanel.xaml. Shows a PopUpModel; each button hides the pop-up
-    /// and then runs its action.
+    /// and then runs its action. CloseAction runs once when the pop-up is hidden by any route
+    /// (a button, the close button, Escape, another pop-up), so what it undoes stays undone.
     /// </summary>
     public partial class PopUpPanel : UserControl
     {
@@ -28,13 +29,22 @@ namespace ElreRo.UserControls.Panels
             Button1.ButtonStyle = model.Button1Style;
             Button2.Text = model.Button2Title;
             Button2.ButtonStyle = model.Button2Style;
+            IsVisibleChanged += (s, e) =>
+            {
+                if (!IsVisible)
+                {
+                    var closeAction = _model.CloseAction;
+                    _model.CloseAction = null;
+                    closeAction?.Invoke();
+                }
+            };
         }
 
         private void Button1_MouseUp(object sender, MouseButtonEventArgs e) => Hide(_model.Button1Action);
 
         private void Button2_MouseUp(object sender, MouseButtonEventArgs e) => Hide(_model.Button2Action);
 
-        private void Close_MouseUp(object sender, MouseButtonEventArgs e) => Hide(_model.CloseAction);
+        private void Close_MouseUp(object sender, MouseButtonEventArgs e) => Hide(null);
 
         /// <summary>
         /// The action runs once the pop-up has faded out, so a pop-up it opens is not hidden too.

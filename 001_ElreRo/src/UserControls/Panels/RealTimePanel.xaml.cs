@@ -65,6 +65,11 @@ namespace ElreRo.UserControls.Panels
             // Subscribes to the settings instance that exists now; a replaced SettingsModel object
             // would not raise this handler.
             DataBaseControler.SettingsModel.PropertyChanged += SettingsModelChanged;
+
+            // Starts the real-time station whenever it reports being down.
+            var timer = new System.Timers.Timer(10000);
+            timer.Elapsed += timer_Elapsed;
+            timer.Start();
         }
 
         /// <summary>
