@@ -321,27 +321,14 @@ namespace ElreRo.Stubs
             QuarantineInfo();
         }
 
-        /// <summary>
-        /// The JSON of a CcFile, which itself can't be serialized under Mono: Mono lacks the WPF
-        /// types some of its members name.
-        /// </summary>
-        class FileEntry
-        {
-            public string Path, FileName, TypeStr;
-            public long FileSize;
-            public TypeType Type;
-            public DateTime CreationTime, LastAccessTime, LastWriteTime;
-            public HashSet<FileEntry> Duplicates = new HashSet<FileEntry>();
-        }
-
-        static FileEntry Entry(FileInfo file)
+        static CcFile Entry(FileInfo file)
         {
             var extension = " " + file.Extension.ToLowerInvariant() + " ";
             var type = " .jpg .jpeg .png .gif .bmp .tif .tiff .webp ".Contains(extension) ? TypeType.Image
                 : extension == " .ico " ? TypeType.Icon
                 : " .mp3 .wav .flac .ogg .wma .m4a ".Contains(extension) ? TypeType.Sound
                 : " .mp4 .avi .mkv .mov .wmv .mpg .mpeg .webm ".Contains(extension) ? TypeType.Video : TypeType.Other;
-            return new FileEntry
+            return new CcFile
             {
                 Path = file.DirectoryName, FileName = file.Name, FileSize = file.Length, Type = type, TypeStr = type.Translate(),
                 CreationTime = file.CreationTime, LastAccessTime = file.LastAccessTime, LastWriteTime = file.LastWriteTime
@@ -357,7 +344,7 @@ namespace ElreRo.Stubs
             var response = new BigFileResponse();
             Send(Station.BigFilesFinder, MessageType.Progress, StationStatus.Started, response);
             var files = Infos(Walk(request.Paths, cancel));
-            var found = new HashSet<FileEntry>();
+            var found = new HashSet<CcFile>();
             for (var i = 0; i < files.Count && !cancel.IsCancellationRequested; i++)
             {
                 if (files[i].Length >= request.BigSize) found.Add(Entry(files[i]));

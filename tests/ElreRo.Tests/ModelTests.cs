@@ -134,6 +134,9 @@ namespace ElreRo.Tests
             var threat = Assert.Single(copy.ThreatsOnLastScan);
             Assert.Equal(ThreatType.Adware, threat.ThreatType);
             Assert.True(threat.Selected);
+
+            var settings = new SettingsModel { RealTimeScanEnabled = true };
+            Assert.Equal(settings.RealTimeScanChangeHash, settings.JsonSerialize().JsonDeserialize<SettingsModel>().RealTimeScanChangeHash);
         }
     }
 }

@@ -159,6 +159,8 @@ namespace ElreRo.Common.Entities
         }
 
         [OnlyGuiChange]
+        // Read from JSON after RealTimeScanEnabled, whose setter makes a new hash.
+        [Newtonsoft.Json.JsonProperty(Order = 1)]
         public Guid RealTimeScanChangeHash
         {
             get { return GetValue(() => RealTimeScanChangeHash); }
