@@ -87,13 +87,13 @@ namespace ElreRo.Tests
             Assert.Equal(new[] { expected }, new Reader().GetWhiteList());
         }
 
-        static string NewFolder() =>
+        internal static string NewFolder() =>
             Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ElreRo.Tests", Guid.NewGuid().ToString("N"))).FullName;
 
         /// <summary>
         /// Writes files.json and one whitelist file, encrypted under the library's key for it and signed.
         /// </summary>
-        static void Publish(string folder, long version, string list, bool badSignature = false)
+        internal static void Publish(string folder, long version, string list, bool badSignature = false)
         {
             var file = new FileModel { fileName = "wht.txt", func = "wht", hash = EncryptorHelper.Get256Hash(list) };
             var key = (string)typeof(Base).GetMethod("GetKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new Reader(), new object[] { file });

@@ -1,10 +1,6 @@
 // Stand-in for WPF's PresentationCore, which Mono lacks, for the programs and tests run under Mono
 // only (the build uses the real one). It holds just the types that the library's models name in
 // member signatures, so Mono can load and serialize those models; nothing here draws anything.
-using System.Reflection;
-
-[assembly: AssemblyVersion("4.0.0.0")]
-
 namespace System.Windows.Media.Imaging
 {
     public class BitmapImage
