@@ -183,8 +183,8 @@ namespace ElreRo.Stubs
                 case (Station.WhiteList, MessageType.WhiteListAdd): Db.AddToWhiteList(e.GetData<HashSet<WhiteListItem>>()); WhiteListInfo(); break;
                 case (Station.WhiteList, MessageType.WhiteListRemove): Db.RemoveFromWhiteList(e.GetData<HashSet<WhiteListItem>>()); WhiteListInfo(); break;
 
-                case (Station.RealTime, MessageType.StartRequest): RealTime(true); break;
-                case (Station.RealTime, MessageType.StopRequest): RealTime(false); break;
+                case (Station.RealTime, MessageType.StartRequest): _realTimeStation = true; ApplyRealTime(); break;
+                case (Station.RealTime, MessageType.StopRequest): _realTimeStation = false; ApplyRealTime(); break;
 
                 case (Station.BigFilesFinder, MessageType.StartRequest): BigFiles(e.GetData<BigFileFinderRequest>()); break;
                 case (Station.DuplicateFinder, MessageType.StartRequest): Duplicates(e.GetData<DuplicatesRequest>()); break;

@@ -29,6 +29,10 @@ namespace ElreRo.Stubs
         readonly object _quarantineLock = new object();
         StationStatus _update = StationStatus.Stoped;
         bool _updateStopped, _realTimeOn;
+        /// <summary>
+        /// The real-time station runs from the start; the window starts it again when it reports it down.
+        /// </summary>
+        bool _realTimeStation = true;
         List<string> _quickScanPaths;
         Timer _pauseEnd;
 
@@ -167,7 +171,8 @@ namespace ElreRo.Stubs
         }
 
         /// <summary>
-        /// Watches while real-time scanning is on and not paused; a pause with an end resumes then.
+        /// Watches while the real-time station runs and real-time scanning is on and not paused;
+        /// a pause with an end resumes then.
         /// </summary>
         void ApplyRealTime()
         {
@@ -178,7 +183,7 @@ namespace ElreRo.Stubs
             {
                 _pauseEnd = new Timer(_ => Guard(ApplyRealTime), null, till.Value - DateTime.Now + TimeSpan.FromSeconds(1), Timeout.InfiniteTimeSpan);
             }
-            RealTime(settings.RealTimeScanEnabled && !(till > DateTime.Now));
+            RealTime(_realTimeStation && settings.RealTimeScanEnabled && !(till > DateTime.Now));
         }
 
         void RealTime(bool on)
@@ -203,7 +208,7 @@ namespace ElreRo.Stubs
         void RealTimeInfo()
         {
             var settings = Settings();
-            Send(Station.RealTime, MessageType.Info, _realTimeOn ? StationStatus.Started : StationStatus.Stoped,
+            Send(Station.RealTime, MessageType.Info, _realTimeStation ? StationStatus.Started : StationStatus.Stoped,
                 new RealTimeResponse { Started = _realTimeOn, Initialized = true, Arw = settings.AntiRansomwareEnabled, RealtimeChangeHash = settings.RealTimeScanChangeHash });
         }
 

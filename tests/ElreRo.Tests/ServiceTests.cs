@@ -222,7 +222,7 @@ namespace ElreRo.Tests
         }
 
         [Fact]
-        public void RealTimeProtectionStartsReportsADroppedThreatAndStops()
+        public void RealTimeProtectionStopsStartsAndReportsADroppedThreat()
         {
             var folder = WebServicesTests.NewFolder();
             DataBaseControler.SettingsModel.ProtectedPaths = new List<string> { folder };
@@ -230,13 +230,12 @@ namespace ElreRo.Tests
             DataBaseControler.RequestSettings(DataBaseControler.SettingsModel);
             WaitFor(() => DbClient.Instance.GetSettings().ProtectedPaths.Contains(folder));
 
+            RealTimeControler.RealTimeStartStop(false);
+            WaitFor(() => RealTimeControler.StationStatus == StationStatus.Stoped && !RealTimeControler.RealTimeResponse.Started);
             RealTimeControler.RealTimeStartStop(true);
-            WaitFor(() => RealTimeControler.StationStatus == StationStatus.Started);
+            WaitFor(() => RealTimeControler.StationStatus == StationStatus.Started && RealTimeControler.RealTimeResponse.Started);
             File.WriteAllText(Path.Combine(folder, "dropped.com"), TestString);
             WaitFor(() => RealTimeControler.ScanedItem.Path == Path.Combine(folder, "dropped.com"));
-
-            RealTimeControler.RealTimeStartStop(false);
-            WaitFor(() => RealTimeControler.StationStatus == StationStatus.Stoped);
         }
 
         [Fact]
