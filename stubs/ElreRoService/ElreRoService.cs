@@ -113,11 +113,14 @@ namespace ElreRo.Stubs
         void Handle(Envelope e)
         {
             Console.WriteLine($"{e.Receiver} {e.Type}");
-            if (!_started)
+            lock (_listener)
             {
-                _started = true;
-                Directory.CreateDirectory(Constants.BasePath);
-                ApplyRealTime();
+                if (!_started)
+                {
+                    _started = true;
+                    Directory.CreateDirectory(Constants.BasePath);
+                    ApplyRealTime();
+                }
             }
 
             switch ((e.Receiver, e.Type))

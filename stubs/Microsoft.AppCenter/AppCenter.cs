@@ -9,15 +9,15 @@ namespace Microsoft.AppCenter
 {
     public static class AppCenter
     {
-        public static bool Enabled { get; private set; } = true;
+        private static bool _enabled = true;
 
-        public static string LogPath { get; set; } = Path.Combine(Path.GetTempPath(), "ElreRo.AppCenter.log");
+        private static readonly string LogPath = Path.Combine(Path.GetTempPath(), "ElreRo.AppCenter.log");
 
-        public static void SetEnabled(bool enabled) => Enabled = enabled;
+        public static void SetEnabled(bool enabled) => _enabled = enabled;
 
         internal static void Write(string kind, string text, IDictionary<string, string> properties)
         {
-            if (!Enabled)
+            if (!_enabled)
             {
                 return;
             }

@@ -120,7 +120,7 @@ namespace ElreRo.Tests
 
             Assert.Equal(0, first.Speed);
             Assert.Equal(50, second.Progress);
-            Assert.InRange(second.Speed, 500 / 0.4f, 500 / 0.19f);
+            Assert.Equal(500 / (float)(second.DateTime - first.DateTime).TotalSeconds, second.Speed);
         }
 
         [Fact]

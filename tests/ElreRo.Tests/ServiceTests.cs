@@ -24,7 +24,7 @@ namespace ElreRo.Tests
     public sealed class ServiceFixture : IDisposable
     {
         public readonly string BasePath = TempBasePath.Create();
-        public readonly string Www = WebServicesTests.NewFolder();
+        public readonly string Www = TempBasePath.NewFolder();
         public readonly WebServices Web;
         public ElreRoService Service;
 
@@ -75,7 +75,7 @@ namespace ElreRo.Tests
 
         static string Folder(params (string Name, string Text)[] files)
         {
-            var folder = WebServicesTests.NewFolder();
+            var folder = TempBasePath.NewFolder();
             foreach (var file in files)
             {
                 File.WriteAllText(Path.Combine(folder, file.Name), file.Text);
@@ -134,7 +134,7 @@ namespace ElreRo.Tests
             QuarantineControler.RestoreSelected();
             WaitFor(() => File.Exists(Path.Combine(folder, "one.com")));
 
-            var extractTo = WebServicesTests.NewFolder();
+            var extractTo = TempBasePath.NewFolder();
             var two = QuarantineControler.QuarFiles.Single(q => q.Path.EndsWith("two.com"));
             var extract = new Envelope { Sender = Station.Gui, Receiver = Station.Quarantine, Type = MessageType.QuarantineExtract };
             extract.SetData(new QuarantineRequest { ExtractTo = extractTo, IdsToExtarct = new HashSet<string> { two.Id } });
@@ -224,7 +224,7 @@ namespace ElreRo.Tests
         [Fact]
         public void RealTimeProtectionStopsStartsAndReportsADroppedThreat()
         {
-            var folder = WebServicesTests.NewFolder();
+            var folder = TempBasePath.NewFolder();
             DataBaseControler.SettingsModel.ProtectedPaths = new List<string> { folder };
             DataBaseControler.SettingsModel.RealTimeScanEnabled = true;
             DataBaseControler.RequestSettings(DataBaseControler.SettingsModel);

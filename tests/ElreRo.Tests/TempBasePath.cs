@@ -8,16 +8,17 @@ using Xunit;
 namespace ElreRo.Tests
 {
     /// <summary>
-    /// Points the program's data folder at a new temporary folder for one test.
+    /// New temporary folders, one of them the program's data folder for one test.
     /// </summary>
     public static class TempBasePath
     {
         public static string Create()
         {
-            var path = Path.Combine(Path.GetTempPath(), "ElreRo.Tests", Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
-            Directory.CreateDirectory(path);
-            Constants.BasePath = path;
-            return path;
+            Constants.BasePath = NewFolder() + Path.DirectorySeparatorChar;
+            return Constants.BasePath;
         }
+
+        public static string NewFolder() =>
+            Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ElreRo.Tests", Guid.NewGuid().ToString("N"))).FullName;
     }
 }

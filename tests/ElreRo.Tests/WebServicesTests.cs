@@ -22,7 +22,7 @@ namespace ElreRo.Tests
     public class WebServicesTests : IDisposable
     {
         static readonly Signing Key = new Signing();
-        readonly string _www = NewFolder();
+        readonly string _www = TempBasePath.NewFolder();
         readonly WebServices _server;
 
         public WebServicesTests()
@@ -56,7 +56,7 @@ namespace ElreRo.Tests
             Directory.CreateDirectory(Path.Combine(_www, "app_update"));
             File.WriteAllBytes(Path.Combine(_www, "app_update", "Setup.exe"), new byte[] { 1, 2, 3 });
             File.WriteAllText(Path.Combine(_www, "app_update", "update.json"), new AppUpdateEnvelopeModel { Update = new AppUpdateModel { Version = "9.0", UrlCCSetup = Constants.ServicesWebUrl + "/app_update/Setup.exe" } }.JsonSerialize());
-            var savePath = NewFolder();
+            var savePath = TempBasePath.NewFolder();
             var done = new ManualResetEventSlim();
 
             var update = new WebClient().GetAppUpdateInfo().JsonDeserialize<AppUpdateEnvelopeModel>().Update;
@@ -86,9 +86,6 @@ namespace ElreRo.Tests
 
             Assert.Equal(new[] { expected }, new Reader().GetWhiteList());
         }
-
-        internal static string NewFolder() =>
-            Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ElreRo.Tests", Guid.NewGuid().ToString("N"))).FullName;
 
         /// <summary>
         /// Writes files.json and one whitelist file, encrypted under the library's key for it and signed.

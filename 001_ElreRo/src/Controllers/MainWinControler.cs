@@ -27,12 +27,13 @@ namespace ElreRo.Controllers
             HubControler.ServiceStopedReceived += (s, e) => mainWindow.ServiceHealth_Stopped();
             HubControler.ServiceStartedReceived += (s, e) => mainWindow.ServiceHealth_Started();
             HubControler.STOPALLReceived += (s, e) => mainWindow.Dispatcher.InvokeAsync(() => mainWindow.Stop());
-            RealTimeControler.ArwBlockedReceived += (s, e) => mainWindow.Dispatcher.InvokeAsync(() => NotificationWindowPool.Instance.Open(new NotificationMsg
+            // The messages are made at once: the controllers' fields hold only the latest block.
+            RealTimeControler.ArwBlockedReceived += (s, e) => Open(mainWindow, new NotificationMsg
             {
                 NotificationStatus = NotificationStatus.ArwBlocked,
                 ExtraProps = { { Resources.Process, RealTimeControler.ArwBlocked.AppPath }, { Resources.File, RealTimeControler.ArwBlocked.FilePath } }
-            }));
-            WebControler.InfectionReceived += (s, e) => mainWindow.Dispatcher.InvokeAsync(() => NotificationWindowPool.Instance.Open(new NotificationMsg
+            });
+            WebControler.InfectionReceived += (s, e) => Open(mainWindow, new NotificationMsg
             {
                 NotificationStatus = NotificationStatus.WebBlocked,
                 ExtraProps =
@@ -41,9 +42,12 @@ namespace ElreRo.Controllers
                     { Resources.Type, string.Join(", ", WebControler.WebBlocked.Type?.Select(t => t.Translate()) ?? Enumerable.Empty<string>()) },
                     { Resources.Process, WebControler.WebBlocked.ProcessName }
                 }
-            }));
+            });
             StartControlers();
         }
+
+        private static void Open(MainWindow mainWindow, NotificationMsg message) =>
+            mainWindow.Dispatcher.InvokeAsync(() => NotificationWindowPool.Instance.Open(message));
 
         /// <summary>
         /// Connects to the service and creates every controller, whose constructors send the first
@@ -51,13 +55,14 @@ namespace ElreRo.Controllers
         /// </summary>
         public static void StartControlers()
         {
-            GUIServiceClient.Start();
             IControler[] controlers =
             {
                 HubControler.Instance, DataBaseControler.Instance, OndemandControler.Instance, UpdateControler.Instance,
                 QuarantineControler.Instance, WhitelistControler.Instance, BigFilesControler.Instance, DuplicatesControler.Instance,
                 RealTimeControler.Instance, WebControler.Instance, RemovableDiskControler.Instance, AppUpdateControler.Instance,
             };
+            // Started after the controllers exist, so no reply can make a second one.
+            GUIServiceClient.Start();
         }
 
         /// <summary>

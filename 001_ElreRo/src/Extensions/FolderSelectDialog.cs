@@ -1,9 +1,9 @@
-using System.Windows.Forms;
+using System.Linq;
 
 namespace ElreRo.Extensions
 {
     /// <summary>
-    /// Folder picker on Windows Forms' FolderBrowserDialog. That dialog picks one folder, so
+    /// Folder picker on FolderSelector's FolderBrowserDialog. That dialog picks one folder, so
     /// Multiselect is kept but not honoured: FileNames holds the chosen folder, or nothing when
     /// the dialog is cancelled.
     /// </summary>
@@ -14,12 +14,9 @@ namespace ElreRo.Extensions
 
         public bool ShowDialog()
         {
-            using (var dialog = new FolderBrowserDialog())
-            {
-                var ok = dialog.ShowDialog() == DialogResult.OK && !string.IsNullOrEmpty(dialog.SelectedPath);
-                FileNames = ok ? new[] { dialog.SelectedPath } : new string[0];
-                return ok;
-            }
+            var folder = Helpers.FolderSelector.Get();
+            FileNames = folder == string.Empty ? new string[0] : new[] { folder };
+            return FileNames.Any();
         }
     }
 }

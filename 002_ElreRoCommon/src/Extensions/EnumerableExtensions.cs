@@ -20,7 +20,13 @@ namespace ElreRo.Common.Extensions
         public static IEnumerable<T> DistinctBy<T, TKey>(this IEnumerable<T> items, Func<T, TKey> key)
         {
             var seen = new HashSet<TKey>();
-            return items.Where(i => seen.Add(key(i)));
+            foreach (var item in items)
+            {
+                if (seen.Add(key(item)))
+                {
+                    yield return item;
+                }
+            }
         }
 
         /// <summary>

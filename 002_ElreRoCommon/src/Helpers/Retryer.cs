@@ -22,7 +22,7 @@ namespace ElreRo.Common.Helpers
                 {
                     return action();
                 }
-                catch (Exception ex) when (i < Tries)
+                catch (Exception) when (i < Tries)
                 {
                     Thread.Sleep(100);
                 }

@@ -125,7 +125,7 @@ namespace ElreRo.UserControls.Panels
                 ScheduledScanTypeCombo.IsEnabled = true;
             }
 
-            // Activation is possible only once a frequency other than None is chosen.
+            // Activation is possible only once a frequency other than Never is chosen.
             ScheduledScanActivation.IsEnabled = DataBaseControler.SettingsModel.ScheduledScan.Frequency != ScheduledScanFrequency.Never;
 
             ScheduledTitle.Text = LangResources.ScheduledScan + " (" + (DataBaseControler.SettingsModel.ScheduledScanEnabled ? LangResources.Active : LangResources.Deactivated) + ")";

@@ -93,7 +93,7 @@ namespace ElreRo.UserControls.Screens
                 NoFoldersScreens.Visibility = Visibility.Hidden;
                 WithFoldersScreens.Visibility = Visibility.Hidden;
             }
-            else if (status == StationStatus.Started || status == StationStatus.Started || status == StationStatus.EnvelopeReceived)
+            else if (status == StationStatus.Started || status == StationStatus.EnvelopeReceived)
             {
                 ScaningScreen.Visibility = Visibility.Visible;
                 NoFoldersScreens.Visibility = Visibility.Hidden;

@@ -764,7 +764,7 @@ namespace ElreRo.UserControls.Screens {
     private void RowClicked(object sender, MouseButtonEventArgs e) {
       if (sender is Border border) {
         if (border.Tag is ScanedItem scanedItem) {
-          // Only unresolved RESOLVE rows, and unresolved FILE rows that have a quarantine status,
+          // Only unresolved RESOLVE rows, and unresolved File rows that have a quarantine status,
           // open the detail panel. Border_MouseEnter uses the same test for the hand cursor.
           if (scanedItem.Type == TypeType.RESOLVE && !scanedItem.Resolved) {
             UnresolvedThreatPanel popUpPanel = new UnresolvedThreatPanel(scanedItem.Clone());

@@ -37,8 +37,9 @@ namespace ElreRo.Helpers
                 }
             }
             using (var icon = Icon.ExtractAssociatedIcon(fileName))
+            using (var bitmap = icon?.ToBitmap())
             {
-                return icon == null ? null : new Bitmap(icon.ToBitmap(), width, height);
+                return bitmap == null ? null : new Bitmap(bitmap, width, height);
             }
         }, ex => null);
     }
