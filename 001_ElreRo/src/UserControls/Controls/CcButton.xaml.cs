@@ -62,9 +62,6 @@ namespace ElreRo.UserControls.Controls
             set => BusySpinner.Visibility = value ? Visibility.Visible : Visibility.Collapsed;
         }
 
-        /// <summary>
-        /// A style with no look of its own shows as Blue.
-        /// </summary>
         public CcButtonStyle ButtonStyle
         {
             get => _buttonStyle;
@@ -78,8 +75,7 @@ namespace ElreRo.UserControls.Controls
         private void SetState(CcButtonState state)
         {
             _state = IsEnabled ? state : CcButtonState.Disabled;
-            if (!Styles.TryGetValue(_buttonStyle, out var container))
-                container = Styles[CcButtonStyle.Blue];
+            var container = Styles[_buttonStyle];
             ButtonBorder.Style = container.GetBackgroundStyleFor(_state);
             ButtonText.Style = container.GetTextStyleFor(_state);
         }
