@@ -11,10 +11,10 @@ namespace ElreRo.Common
     public static class Constants
     {
         /// <summary>
-        /// The data folder, always ending with a separator, since callers append file names.
+        /// The program's own folder, where ElreRo.exe and its data (CcDb.db) are, always ending with
+        /// a separator, since callers append file names.
         /// </summary>
-        public static string BasePath { get; set; } = WithSeparator(Setting("BasePath",
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ElreRo")));
+        public static string BasePath { get; set; } = WithSeparator(Setting("BasePath", AppDomain.CurrentDomain.BaseDirectory));
 
         public static string TempPath { get; set; } = Setting("TempPath", Path.GetTempPath());
 

@@ -177,8 +177,12 @@ namespace ElreRo.Tests
             WaitFor(() => BigFilesControler.BigFilesModel.Files.Any(f => f.FullPath.StartsWith(folder)));
             Assert.Equal(new[] { "big.bin" }, BigFilesControler.BigFilesModel.Files.Select(f => f.FileName));
 
+            var answers = 0;
+            BigFilesControler.RemoveResponseReceived += (s, e) => answers++;
+            DuplicatesControler.RemoveResponseReceived += (s, e) => answers++;
             BigFilesControler.RemoveFiles(BigFilesControler.BigFilesModel.Files.ToHashSet());
             Assert.False(File.Exists(Path.Combine(folder, "big.bin")));
+            Assert.Equal(1, answers);
 
             DuplicatesControler.Model.Folders = new HashSet<Folder> { new Folder { Path = folder } };
             DuplicatesControler.StartScan();
@@ -190,6 +194,7 @@ namespace ElreRo.Tests
             DuplicatesControler.DeleteSelectedFiles();
             Assert.False(File.Exists(Path.Combine(folder, "copy2.txt")));
             Assert.True(File.Exists(Path.Combine(folder, "copy1.txt")));
+            Assert.Equal(2, answers);
         }
 
         [Fact]

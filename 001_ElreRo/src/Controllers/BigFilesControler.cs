@@ -245,6 +245,7 @@ namespace ElreRo.Controllers
 
             // Remember the size savings for later.
             RegisterBigFilesDelete(deleteSize);
+            RemoveResponseReceived?.Invoke(null, null);
         }
     }
 }

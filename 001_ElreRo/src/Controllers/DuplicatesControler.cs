@@ -284,6 +284,7 @@ namespace ElreRo.Controllers
                 // place.
                 AppCenterHelper.TrackError("DuplicatesControler.DeleteSelectedFiles failed", ex);
             }
+            RemoveResponseReceived?.Invoke(null, null);
         }
     }
 }

@@ -31,10 +31,11 @@ namespace ElreRo.UserControls.Panels
             AppUpdateControler.InfoReceived += AppUpdateInfoReceived;
             IsVisibleChanged += SettingsVirusUpdatePanel_IsVisibleChanged;
 
-            // The timer fires on a pool thread and calls CheckForAppUpdate_Click, which changes UI
-            // elements directly. It starts only after a postpone or a game-mode deferral.
-            _appUpdateTimer = new Timer();
-            _appUpdateTimer.Elapsed += (s, e) => { CheckForAppUpdate_Click(); };
+            // The timer fires once per start, on a pool thread, so CheckForAppUpdate_Click, which
+            // changes UI elements, runs on the dispatcher. It starts only after a postpone or a
+            // game-mode deferral.
+            _appUpdateTimer = new Timer { AutoReset = false };
+            _appUpdateTimer.Elapsed += (s, e) => { Dispatcher.InvokeAsync(CheckForAppUpdate_Click); };
 
             // Holds the last panel built; another instance would replace it.
             Instance = this;

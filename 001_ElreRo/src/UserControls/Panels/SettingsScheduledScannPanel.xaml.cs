@@ -111,13 +111,14 @@ namespace ElreRo.UserControls.Panels
                 }
             }
 
-            // Without premium, a stored scan type other than Quick is reset to Quick in the model.
-            // This assignment happens after the handlers were detached.
+            // Without premium, a stored scan type other than Quick is reset to Quick in the model
+            // and the settings are sent, so the service runs Quick too.
             if (!DataBaseControler.SettingsModel.IsPremiumFeaturesAvailable())
             {
                 if (DataBaseControler.SettingsModel.ScheduledScan.ScanType != OndemandScanType.Quick)
                 {
                     DataBaseControler.SettingsModel.ScheduledScan.ScanType = OndemandScanType.Quick;
+                    DataBaseControler.RequestSettings(DataBaseControler.SettingsModel);
                 }
             }
             else
@@ -223,6 +224,7 @@ namespace ElreRo.UserControls.Panels
                     ScheduledScanStartTime.IsEnabled = false;
                     ScheduledScanTypeCombo.IsEnabled = false;
                     break;
+                case ScheduledScanFrequency.Once:
                 case ScheduledScanFrequency.Daily:
                     ScheduledScanStartDay.IsEnabled = false;
                     ScheduledScanStartTime.IsEnabled = true;
@@ -297,6 +299,8 @@ namespace ElreRo.UserControls.Panels
                     DataBaseControler.SettingsModel.ScheduledScan.StartDate = DateTime.MaxValue;
                     break;
 
+                // Once starts like Daily's first run; SetNextStartDate leaves it alone afterwards.
+                case ScheduledScanFrequency.Once:
                 case ScheduledScanFrequency.Daily:
                     var daily = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, time.Hour, time.Minute, 0);
 

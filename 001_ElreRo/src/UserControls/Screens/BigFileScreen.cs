@@ -41,6 +41,9 @@ namespace ElreRo.UserControls.Screens
             FindBigFileBtn.MouseUp += (s, e) => FindBigFileBtn_Click(s, e);
             StartScanBtn.MouseUp += (s, e) => StartScan();
             ScanStopButton.MouseUp += (s, e) => CancelBtn_Click();
+            UpgradeToPremium.MouseUp += (s, e) => MainWindow.Instance()?.ShowUpgrateTopremiumScreen(MainWindow.Instance().BigFilesTab);
+            // Shown for Free only, as on the scan screen.
+            DataBaseControler.SettingsReceived += (s, e) => Dispatcher.InvokeAsync(() => UpgradeToPremium.Visibility = DataBaseControler.SettingsModel.AppStatus == AppStatus.Free ? Visibility.Visible : Visibility.Collapsed);
             DataContext = BigFilesControler.BigFilesModel;
             BigFilesControler.RemoveResponseReceived += RemoveResponseReceived;
             BigFilesControler.InfoReceived += InfoReceived;
@@ -274,6 +277,7 @@ namespace ElreRo.UserControls.Screens
         private void FindBigFileBtn_Click(object sender, RoutedEventArgs e)
         {
             BigFilesControler.LetUserAddFolderToInspect();
+            CollectionViewSource.GetDefaultView(FoldersList.ItemsSource).Refresh();
             // Only the two folder screens are toggled here; results and scanning visibility are
             // left unchanged.
             WithFoldersScreens.Visibility = BigFilesControler.BigFilesModel.Folders.Any() ? Visibility.Visible : Visibility.Collapsed;

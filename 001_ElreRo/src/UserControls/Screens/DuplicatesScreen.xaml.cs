@@ -42,6 +42,9 @@ namespace ElreRo.UserControls.Screens
             AddFolderBtn.MouseUp += (s, e) => AddFolder_ClickNoParams();
             StartScanBtn.MouseUp += (s, e) => StartScan();
             ScanStopButton.MouseUp += (s, e) => CancelBtn_Click();
+            UpgradeToPremium.MouseUp += (s, e) => MainWindow.Instance()?.ShowUpgrateTopremiumScreen(MainWindow.Instance().DuplicatesTab);
+            // Shown for Free only, as on the scan screen.
+            DataBaseControler.SettingsReceived += (s, e) => Dispatcher.InvokeAsync(() => UpgradeToPremium.Visibility = DataBaseControler.SettingsModel.AppStatus == AppStatus.Free ? Visibility.Visible : Visibility.Collapsed);
 
             // Bindings for Folders and Progress resolve against the controller's model, which
             // outlives this control.

@@ -527,6 +527,7 @@ namespace ElreRo.UserControls.Screens {
       } else {
         this.chkStatusHeader.Visibility = Visibility.Visible;
         this.SellectionInfo.Visibility = Visibility.Visible;
+        this.RemoveSelected.Visibility = Visibility.Visible;
         this.QuarantineSelected.Visibility = DataBaseControler.SettingsModel.IsPremiumFeaturesAvailable() ? Visibility.Visible : Visibility.Collapsed;
       }
       Task.Run(() => {
@@ -556,6 +557,7 @@ namespace ElreRo.UserControls.Screens {
         this.LastScanItemsScaned.Text = $"{new CountConverter().Convert(DataBaseControler.HistoryModel.ScannedOnLastScan, null, null, null)}";
         this.LastScanDuration.Text = $"{new TimeSpanConverter().Convert(DataBaseControler.HistoryModel.DurationLastScan, null, null, null)}";
         this.ResultsScreen.Visibility = Visibility.Visible;
+        bool stopPressed = this._stopPressed == true;
         this._stopPressed = false;
         OndemandControler.Model.Progress = 0;
         this.ResultsTitle.Text = ElreRo.Language.Resources.ThreatScanResults;
@@ -610,7 +612,7 @@ namespace ElreRo.UserControls.Screens {
           // second start over.
           if (DataBaseControler.HistoryModel.StartOverLastScan) return;
           // A user stop skips the "no malware" popup and goes straight back to the start state.
-          if (this._stopPressed == false) {
+          if (!stopPressed) {
             string description = ElreRo.Language.Resources.NoMalwareFoundDescription;
             if (DataBaseControler.SettingsModel.RealTimeScanEnabled || DataBaseControler.SettingsModel.WebProtectionEnabled) description = ElreRo.Language.Resources.NoMalwareFoundDescriptionRealtimeOn;
             PopUpModel args = new PopUpModel {
@@ -663,6 +665,7 @@ namespace ElreRo.UserControls.Screens {
       int selectedCount = DataBaseControler.HistoryModel.ThreatsOnLastScan.Where(i => i.Selected).Count();
       this.SellectionInfo.Text = string.Empty;
       if (DataBaseControler.HistoryModel.ThreatsOnLastScan.Any()) this.SellectionInfo.Text = string.Format(ElreRo.Language.Resources.FilesSelectedNoSize, selectedCount, DataBaseControler.HistoryModel.ThreatsOnLastScan.Count);
+      this.RemoveSelected.IsEnabled = selectedCount > 0;
       this.QuarantineSelected.IsEnabled = selectedCount > 0;
     }
 

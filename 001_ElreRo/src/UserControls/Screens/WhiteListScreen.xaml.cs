@@ -65,7 +65,7 @@ namespace ElreRo.UserControls.Screens
             // The header box sets every item, including ones not realised by virtualization. A
             // refresh is needed because the items are changed directly.
             WhitelistControler.WhiteList.ForEach(i => i.Checked = checkBox.IsChecked.Value);
-            CollectionViewSource.GetDefaultView(WhiteListGrid.ItemsSource).Refresh();
+            CollectionViewSource.GetDefaultView(WhiteListGrid.ItemsSource)?.Refresh();
             PrepareButtons();
         }
 
