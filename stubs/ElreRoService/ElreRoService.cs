@@ -128,6 +128,7 @@ namespace ElreRo.Stubs
                 case (Station.Hub, MessageType.Info):
                     Console.WriteLine($"Window process {e.GetData<GuiInfo>()?.GuiProcessId}");
                     Send(Station.Hub, MessageType.ServiceStarted, StationStatus.Started);
+                    Send(Station.Database, MessageType.HistoryGet, StationStatus.Stoped, Db.GetHistoryList());
                     RealTimeInfo();
                     WebInfo();
                     Send(Station.RemovableDisk, MessageType.Info, StationStatus.Stoped);
@@ -145,6 +146,7 @@ namespace ElreRo.Stubs
                         if (old.WebChange(Db.GetSettings()) != WebChangeType.NoChange) WebInfo();
                     }
                     Send(Station.Database, MessageType.Settings, StationStatus.Stoped, Settings());
+                    RealTimeInfo();
                     break;
                 case (Station.Database, MessageType.OnDemandResults):
                     var history = e.GetData<HistoryModel>();
@@ -163,7 +165,7 @@ namespace ElreRo.Stubs
                 case (Station.Update, MessageType.StopUpdate):
                     _updateStopped = true;
                     _update = StationStatus.Stoped;
-                    Send(Station.Update, MessageType.Info, StationStatus.Stoped);
+                    Send(Station.Update, MessageType.UpdateNotAvailable, StationStatus.Stoped);
                     break;
 
                 case (Station.OnDemand, MessageType.QuickScanData): _quickScanPaths = e.GetData<OnDemandModel>()?.Paths; break;

@@ -163,6 +163,7 @@ namespace ElreRo.Stubs
             plan.SetNextStartDate();
             Db.SaveSettings(settings);
             Send(Station.Database, MessageType.Settings, StationStatus.Stoped, Settings());
+            RealTimeInfo();
 
             var scan = plan.Clone();
             if (scan.ScanType == OndemandScanType.Quick && _quickScanPaths != null) scan.Paths = _quickScanPaths;
@@ -357,7 +358,7 @@ namespace ElreRo.Stubs
                 response.CurrentFile = files[i].FullName;
                 if (Due(sent)) Send(Station.BigFilesFinder, MessageType.Progress, StationStatus.Started, response);
             }
-            if (cancel.IsCancellationRequested) return;
+            if (cancel.IsCancellationRequested) { Send(Station.BigFilesFinder, MessageType.Info, StationStatus.Stoped); return; }
             Send(Station.BigFilesFinder, MessageType.Info, StationStatus.Stoped, found);
             Send(Station.BigFilesFinder, MessageType.Info, StationStatus.Maintain, found);
         });
@@ -380,7 +381,7 @@ namespace ElreRo.Stubs
                 response.CurrentFile = candidates[i].FullName;
                 if (Due(sent)) Send(Station.DuplicateFinder, MessageType.Progress, StationStatus.Started, response);
             }
-            if (cancel.IsCancellationRequested) return;
+            if (cancel.IsCancellationRequested) { Send(Station.DuplicateFinder, MessageType.Info, StationStatus.Stoped); return; }
             var groups = hashes.GroupBy(h => (h.File.Length, h.Hash)).Where(g => g.Count() > 1).Select(g =>
             {
                 var root = Entry(g.First().File);
@@ -430,6 +431,8 @@ namespace ElreRo.Stubs
                         : string.IsNullOrEmpty(new WebClient().GetString(Constants.DefinitionsWebUrl + "/files.json")) ? MessageType.InternetConnectionLost : MessageType.UpdateNotAvailable;
                     _update = StationStatus.Stoped;
                     if (!_updateStopped) Send(Station.Update, result, StationStatus.Stoped, updated ? EngineInfo() : null);
+                    // With lists stored the window passes over a lost connection; a scan waiting on the update starts on this.
+                    if (!_updateStopped && result == MessageType.InternetConnectionLost && EngineInfo().EngineInfo.SignaturesCount != 0) Send(Station.Update, MessageType.UpdateNotAvailable, StationStatus.Stoped);
                 }
                 catch (Exception ex) { Console.Error.WriteLine(ex); }
                 finally { _update = StationStatus.Stoped; }
