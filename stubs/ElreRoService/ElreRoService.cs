@@ -145,8 +145,7 @@ namespace ElreRo.Stubs
                         if (old.RtChange(Db.GetSettings()) != RtChangeType.NoChange) ApplyRealTime();
                         if (old.WebChange(Db.GetSettings()) != WebChangeType.NoChange) WebInfo();
                     }
-                    Send(Station.Database, MessageType.Settings, StationStatus.Stoped, Settings());
-                    RealTimeInfo();
+                    SendSettings();
                     break;
                 case (Station.Database, MessageType.OnDemandResults):
                     var history = e.GetData<HistoryModel>();

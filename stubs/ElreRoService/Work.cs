@@ -162,8 +162,7 @@ namespace ElreRo.Stubs
             plan.LastScanDate = DateTime.Now;
             plan.SetNextStartDate();
             Db.SaveSettings(settings);
-            Send(Station.Database, MessageType.Settings, StationStatus.Stoped, Settings());
-            RealTimeInfo();
+            SendSettings();
 
             var scan = plan.Clone();
             if (scan.ScanType == OndemandScanType.Quick && _quickScanPaths != null) scan.Paths = _quickScanPaths;
@@ -203,6 +202,16 @@ namespace ElreRo.Stubs
                 }
                 _realTimeOn = on;
             }
+            RealTimeInfo();
+        }
+
+        /// <summary>
+        /// The settings reply is always followed by the real-time state: a reply that changes a
+        /// checkbox locks the window's real-time switches until that state comes.
+        /// </summary>
+        void SendSettings()
+        {
+            Send(Station.Database, MessageType.Settings, StationStatus.Stoped, Settings());
             RealTimeInfo();
         }
 
