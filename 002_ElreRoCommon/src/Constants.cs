@@ -33,6 +33,12 @@ namespace ElreRo.Common
         /// </summary>
         public static string ServiceAddress { get; set; } = Setting("ServiceAddress", "127.0.0.1:8730");
 
+        /// <summary>
+        /// The vendor's public key (Base64 of its DER SubjectPublicKeyInfo) that definition lists and
+        /// settings replies are signed with. There is none by default, so no signature passes.
+        /// </summary>
+        public static string SignaturePubKey { get; set; } = Setting("SignaturePubKey", "");
+
         private static string Setting(string name, string defaultValue)
         {
             try

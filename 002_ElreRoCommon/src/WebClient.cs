@@ -176,7 +176,7 @@ namespace ElreRo.Common
 
             WClient.DownloadFileCompleted += new System.ComponentModel.AsyncCompletedEventHandler((s, e) =>
             {
-                if (completionCallback != null)
+                if (completionCallback != null && e.Error == null && !e.Cancelled)
                 {
                     completionCallback();
                 }
@@ -209,7 +209,7 @@ namespace ElreRo.Common
                 return null;
             }
 
-            var validVey = RSAHelper.Verify(respObj["Token"], respObj["Signature"], respObj["SignaturePubKey"]);
+            var validVey = RSAHelper.Verify(respObj["Token"], respObj["Signature"], Constants.SignaturePubKey);
 
             if (validVey)
             {
@@ -396,7 +396,7 @@ namespace ElreRo.Common
             {
                 try
                 {
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls11;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                     var request = (HttpWebRequest)WebRequest.Create(url);
                     request.Method = "GET";
 

@@ -37,6 +37,14 @@ namespace ElreRo.Tests
             Assert.Contains(reopened.GetWhiteList(), w => w.Path == "/data/trusted.exe");
             Assert.Equal(scanDate, reopened.GetHistoryList().Single().ScanDate);
             Assert.Equal("Test.Threat", reopened.GetOnDemandResults().Single().ThreatName);
+
+            // Files that can't be read at start, held by another process, are kept, not started over.
+            using (new FileStream(basePath + "CcDb.db", FileMode.Open, FileAccess.Read, FileShare.None))
+            using (new FileStream(basePath + "CcDb2.db", FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                NewInstance();
+            }
+            Assert.Equal("engine-sdk", NewInstance().GetSettings().SDK);
         }
 
         [Fact]

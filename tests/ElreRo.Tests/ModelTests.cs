@@ -5,6 +5,7 @@ using ElreRo.Common.Enums;
 using ElreRo.Common.Extensions;
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Threading;
 using Xunit;
@@ -109,6 +110,12 @@ namespace ElreRo.Tests
             Assert.True(gui.DeepScan);
             Assert.Equal("sdk2", gui.SDK);
             Assert.False(gui.ScheduledScanEnabled);
+        }
+
+        [Fact]
+        public void AFieldNotReadYetIsValidated()
+        {
+            Assert.Equal(string.Empty, ((IDataErrorInfo)new HistoryModel())[nameof(HistoryModel.ThreatsFound)]);
         }
 
         [Fact]

@@ -43,6 +43,7 @@ namespace ElreRo.Tests
             Constants.BasePath = BasePath;
             Constants.ServicesWebUrl = $"http://127.0.0.1:{Web.Port}";
             Constants.DefinitionsWebUrl = Constants.ServicesWebUrl + "/ccdb";
+            Constants.SignaturePubKey = WebServicesTests.Key.PublicKey;
         }
 
         public void Dispose()

@@ -21,7 +21,7 @@ namespace ElreRo.Tests
     /// </summary>
     public class WebServicesTests : IDisposable
     {
-        static readonly Signing Key = new Signing();
+        internal static readonly Signing Key = new Signing();
         readonly string _www = TempBasePath.NewFolder();
         readonly WebServices _server;
 
@@ -31,6 +31,7 @@ namespace ElreRo.Tests
             _server = new WebServices(0, _www);
             Constants.ServicesWebUrl = $"http://127.0.0.1:{_server.Port}";
             Constants.DefinitionsWebUrl = Constants.ServicesWebUrl + "/ccdb";
+            Constants.SignaturePubKey = Key.PublicKey;
         }
 
         public void Dispose() => _server.Dispose();
@@ -64,6 +65,25 @@ namespace ElreRo.Tests
 
             Assert.True(done.Wait(10000));
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(savePath, "Setup.exe")));
+
+            // An installer that isn't there is not reported as downloaded.
+            var missing = new WebClient();
+            var called = false;
+            var ended = new ManualResetEventSlim();
+            missing.DownloadAppUpdate(Constants.ServicesWebUrl + "/app_update/Missing.exe", null, () => called = true, savePath);
+            missing.WClient.DownloadFileCompleted += (s, e) => ended.Set();
+            ended.Wait(10000);
+            Assert.False(called);
+        }
+
+        [Fact]
+        public void SettingsReplySignedWithTheKeyItCarriesIsRefused()
+        {
+            var signer = new Signing();
+            Directory.CreateDirectory(Path.Combine(_www, "settings"));
+            File.WriteAllText(Path.Combine(_www, "settings", "settings.php"), new Dictionary<string, string> { { "Token", "token" }, { "Signature", signer.Sign("token") }, { "SignaturePubKey", signer.PublicKey }, { "Data", EncryptorHelper.Encrypt("{}", "-") } }.JsonSerialize());
+
+            Assert.Equal("not valid", Assert.Throws<ApplicationException>(() => new WebClient().GetSettings()).Message);
         }
 
         [Fact]
@@ -75,12 +95,13 @@ namespace ElreRo.Tests
         }
 
         [Theory]
-        [InlineData(false, "new.exe")]
-        [InlineData(true, "old.exe")]
-        public void UpdaterTakesANewerListOnlyWhenItsSignatureMatches(bool badSignature, string expected)
+        [InlineData(false, false, "new.exe")]
+        [InlineData(true, false, "old.exe")]
+        [InlineData(false, true, "old.exe")]
+        public void UpdaterTakesANewerListOnlyWhenItsSignatureMatches(bool badSignature, bool ownKey, string expected)
         {
             Publish(Path.Combine(Constants.BasePath, "updates"), 1, "old.exe");
-            Publish(Path.Combine(_www, "ccdb"), 2, "new.exe", badSignature);
+            Publish(Path.Combine(_www, "ccdb"), 2, "new.exe", badSignature, ownKey ? new Signing() : null);
 
             new Updater().Update();
 
@@ -88,17 +109,19 @@ namespace ElreRo.Tests
         }
 
         /// <summary>
-        /// Writes files.json and one whitelist file, encrypted under the library's key for it and signed.
+        /// Writes files.json and one whitelist file, encrypted under the library's key for it and signed
+        /// with the vendor's key, or with the signer's own key that files.json then carries.
         /// </summary>
-        internal static void Publish(string folder, long version, string list, bool badSignature = false)
+        internal static void Publish(string folder, long version, string list, bool badSignature = false, Signing signer = null)
         {
+            signer = signer ?? Key;
             var file = new FileModel { fileName = "wht.txt", func = "wht", hash = EncryptorHelper.Get256Hash(list) };
             var key = (string)typeof(Base).GetMethod("GetKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new Reader(), new object[] { file });
             var content = EncryptorHelper.Encrypt(list, key);
-            file.sig = Key.Sign(badSignature ? list : content);
+            file.sig = signer.Sign(badSignature ? list : content);
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, file.fileName), content);
-            File.WriteAllText(Path.Combine(folder, "files.json"), new FilesModel { version = version, pubkey = Key.PublicKey, files = { file } }.JsonSerialize());
+            File.WriteAllText(Path.Combine(folder, "files.json"), new FilesModel { version = version, pubkey = signer.PublicKey, files = { file } }.JsonSerialize());
         }
     }
 }

@@ -28,7 +28,7 @@ namespace ElreRo.Common.CCDB
             EncryptorHelper.Decrypt(fileContent, GetKey(fileModel));
 
         protected Boolean IsFileValid(FilesModel remoteFilesModel, FileModel remoteFile, String fileContent) =>
-            RSAHelper.Verify(fileContent, remoteFile.sig, remoteFilesModel.pubkey);
+            RSAHelper.Verify(fileContent, remoteFile.sig, Constants.SignaturePubKey);
 
         /// <summary>
         /// Empty content and names that resolve outside the updates folder are dropped silently,

@@ -56,7 +56,7 @@ namespace ElreRo.Common.Database
         {
             // The named mutex is keyed by the hardware id, so the service and the user interface
             // on the same machine serialize file access through the same system-wide handle.
-            _mutex = new Mutex(false, SystemData.GetHardwareId());
+            _mutex = new Mutex(false, "Global\\" + SystemData.GetHardwareId());
             try
             {
                 _mutex.WaitOne();
@@ -80,14 +80,15 @@ namespace ElreRo.Common.Database
 
         private void Save(int retry = 0)
         {
-            SaveOtherThread();
+            SaveOtherThread(retry);
         }
 
         /// <summary>
         /// Encrypts the full entity, proves it decrypts back to a DbEntity, writes the primary
-        /// file, reads it back, and only then copies it to the backup file.
+        /// file, reads it back, and only then copies it to the backup file. A failed check is retried
+        /// up to three times.
         /// </summary>
-        private void SaveOtherThread()
+        private void SaveOtherThread(int retry)
         {
             try
             {
@@ -103,10 +104,9 @@ namespace ElreRo.Common.Database
                 {
                     AppCenterHelper.TrackError("DbClient.Save decrypt failed", e);
                     Task.Delay(100).Wait();
-                    // Retries recurse with no upper limit while the failure repeats; the mutex is
-                    // acquired again inside, and each nested call releases its own acquisition in
-                    // its finally.
-                    Save();
+                    // The mutex is acquired again inside, and each nested call releases its own
+                    // acquisition in its finally.
+                    if (retry < 3) Save(retry + 1);
                     return;
                 }
 
@@ -118,7 +118,7 @@ namespace ElreRo.Common.Database
                 {
                     AppCenterHelper.TrackError($"DbClient.Save {_dbEntity.Settings.AppStatus} saved string is not correct retry", new ApplicationException("dummy"));
                     Task.Delay(100).Wait();
-                    Save();
+                    if (retry < 3) Save(retry + 1);
                     return;
                 }
 
@@ -169,7 +169,8 @@ namespace ElreRo.Common.Database
 
         /// <summary>
         /// Returns null for a missing, empty, undecryptable or blank-after-decryption file so the
-        /// caller can fall back to the next copy.
+        /// caller can fall back to the next copy. A file that can't be read throws, so it is not
+        /// taken for an empty one and deleted.
         /// </summary>
         private DbEntity ReadFromTo(string path)
         {
@@ -183,7 +184,7 @@ namespace ElreRo.Common.Database
             try
             {
 
-                data = Retryer.Retry(() => ReadFromFile(path), ex => { });
+                data = Retryer.Retry(() => ReadFromFile(path), ex => throw new System.IO.IOException($"DbClient.ReadFromTo {path} can't be read", ex));
                 if (string.IsNullOrEmpty(data))
                 {
                     AppCenterHelper.TrackError($"DbClient.ReadFromTo {path}  file exist but empty", new ApplicationException("dummy"));
@@ -207,6 +208,10 @@ namespace ElreRo.Common.Database
                 }
 
                 return decr_data.JsonDeserialize<DbEntity>();
+            }
+            catch (System.IO.IOException)
+            {
+                throw;
             }
             catch (Exception e)
             {
@@ -249,7 +254,7 @@ namespace ElreRo.Common.Database
         /// </summary>
         public bool SaveSettings(SettingsModel settingsData)
         {
-            bool changed = false;
+            bool changed = false, storedRestart = false;
             lock (_fileLock)
             {
                 changed = TryCatch.Exec(() =>
@@ -266,6 +271,7 @@ namespace ElreRo.Common.Database
                     {
                         return false;
                     }
+                    storedRestart = _dbEntity.Settings.Restart;
                     _dbEntity.Settings = settingsData;
                     Save();
                     _dbEntity.Settings.valChanged = false;
@@ -293,7 +299,7 @@ namespace ElreRo.Common.Database
 
             // The callback runs outside the lock; it is skipped only when the incoming model asked
             // for Restart and the stored one does not have it.
-            if (!settingsData.Restart || _dbEntity.Settings.Restart)
+            if (!settingsData.Restart || storedRestart)
                 SettingsChangedAction?.Invoke();
 
             return true;
@@ -598,18 +604,21 @@ namespace ElreRo.Common.Database
         /// </summary>
         public void Update()
         {
-            try
+            lock (_fileLock)
             {
-                _mutex.WaitOne();
-                ReadFrom(_cs);
-            }
-            catch (Exception e)
-            {
-                AppCenterHelper.TrackError("DbClient. Failed to read(Update)", e);
-            }
-            finally
-            {
-                _mutex.ReleaseMutex();
+                try
+                {
+                    _mutex.WaitOne();
+                    ReadFrom(_cs);
+                }
+                catch (Exception e)
+                {
+                    AppCenterHelper.TrackError("DbClient. Failed to read(Update)", e);
+                }
+                finally
+                {
+                    _mutex.ReleaseMutex();
+                }
             }
             RenewRemoteWhiteList();
         }

@@ -57,7 +57,10 @@ namespace ElreRo.Common.Entities
         /// </summary>
         public Dictionary<string, object> ToDictionary()
         {
-            return _values.ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
+            LockModel();
+            var values = _values.ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
+            UnlockModel();
+            return values;
         }
 
         /// <summary>
@@ -233,7 +236,10 @@ namespace ElreRo.Common.Entities
         {
             // Only properties already in the store are validated, so a property never read or
             // written is skipped.
-            return _values.All(vkp => string.IsNullOrEmpty(OnValidate(vkp.Key)));
+            LockModel();
+            var valid = _values.All(vkp => string.IsNullOrEmpty(OnValidate(vkp.Key)));
+            UnlockModel();
+            return valid;
 
         }
         public bool IsValid(string name)
@@ -298,8 +304,8 @@ namespace ElreRo.Common.Entities
 
         /// <summary>
         /// When the name is not yet stored, its value is read through the property descriptor and
-        /// cached. That getter runs GetValue&lt;T&gt;, which already adds the key, so the Add below
-        /// can throw for a duplicate key.
+        /// cached. That getter may run GetValue&lt;T&gt;, which already adds the key, so the key is set
+        /// rather than added.
         /// </summary>
         object GetValue(string propertyName)
         {
@@ -310,7 +316,7 @@ namespace ElreRo.Common.Entities
                     throw new ArgumentException("Invalid property name", propertyName);
                 value = propertyDecriptor.GetValue(this);
                 LockModel();
-                _values.Add(propertyName, value);
+                _values[propertyName] = value;
                 UnlockModel();
             }
 

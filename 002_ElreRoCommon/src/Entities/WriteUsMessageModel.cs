@@ -129,8 +129,8 @@ namespace ElreRo.Common.Entities
                     WindowsVersion += " " + computerInfo.OSVersion;
                 }
                 catch { }
-                // Both lookups failing leaves only a space, which the trim turns into "Undefined".
-                if (string.IsNullOrEmpty(WindowsVersion.Trim()))
+                // Both lookups failing leaves null or only a space, which becomes "Undefined".
+                if (string.IsNullOrEmpty(WindowsVersion?.Trim()))
                 {
                     WindowsVersion = "Undefined";
                 }

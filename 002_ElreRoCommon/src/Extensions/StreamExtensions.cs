@@ -34,10 +34,13 @@ namespace ElreRo.Common.Extensions
         {
             if (input == null)
                 return new byte[] { };
-            // Streams under 504857 bytes are read whole, so the middle and end samples always have
-            // positive offsets.
+            // Streams under 504857 bytes are read whole from the start, so the middle and end
+            // samples always have positive offsets.
             if (input.Length < 504857) // I think it is faster to read full file if size is too small
+            {
+                input.Position = 0;
                 return input.ReadFully();
+            }
             byte[] buffer = new byte[16 * 1024];
             using (MemoryStream ms = new MemoryStream())
             {
