@@ -145,6 +145,13 @@ namespace ElreRo.Tests
             QuarantineControler.DeleteSelected();
             WaitFor(() => !QuarantineControler.QuarFiles.Any(q => q.Path.StartsWith(folder)));
             Assert.False(File.Exists(Path.Combine(folder, "two.com")));
+
+            // Results holding a null threat still arrive, without it.
+            var results = new Envelope { Sender = Station.Database, Receiver = Station.Gui, Type = MessageType.OnDemandResults };
+            results.SetData(new HistoryModel { ScannedOnLastScan = 5, ThreatsOnLastScan = { null, new ScanedItem { Path = Path.Combine(folder, "one.com") } } });
+            DataBaseControler.Instance.ReceivedEnvelope(results);
+            Assert.Equal(5, DataBaseControler.HistoryModel.ScannedOnLastScan);
+            Assert.Single(DataBaseControler.HistoryModel.ThreatsOnLastScan);
         }
 
         [Fact]

@@ -65,6 +65,7 @@ namespace ElreRo.Controllers
         void HandleOnDemandEnvelope(Envelope envelope)
         {
             var hModel = envelope.GetData<HistoryModel>();
+            hModel.ThreatsOnLastScan.RemoveWhere(t => t == null);
 
             // Display names are rewritten on the client; the second rule builds the name from
             // FileName, not ThreatName.

@@ -54,7 +54,8 @@ namespace ElreRo.Controllers
             // a single request.
             _requestDataFastTimer.AutoReset = false;
             _requestDataFastTimer.Elapsed += _requestDataFastTimer_Tick;
-
+            // A request still pending when the service went away has lost its reply.
+            HubControler.ServiceStartedReceived += (s, e) => _quarantineRequested = false;
         }
 
         public override void ReceivedEnvelopeInner(Envelope envelope)
@@ -66,12 +67,12 @@ namespace ElreRo.Controllers
                 // Reads envelope before the null check below, so a null envelope fails here and
                 // never reaches that check.
                 StationStatus = envelope.StationStatus;
+                // Any reply, empty or not, clears the pending flag, so the slow timer may ask again
+                // on its next tick.
+                _quarantineRequested = false;
                 if (envelope == null || string.IsNullOrEmpty(envelope.SerializedData))
                     return;
 
-                // Any non-empty reply clears the pending flag, so the slow timer may ask again on
-                // its next tick.
-                _quarantineRequested = false;
                 _quarantineDataReceived = DateTime.Now;
 
                 var receivedData = envelope.GetData<HashSet<QuarFile>>();
