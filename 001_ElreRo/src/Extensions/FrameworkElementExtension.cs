@@ -6,8 +6,8 @@ namespace ElreRo.Extensions
   public static class FrameworkElementExtension
   {
     /// <summary>
-    /// True when the top-left or bottom-right corner lies inside the container, so partly visible
-    /// elements count.
+    /// True when any part of the element lies inside the container, so partly visible elements
+    /// count.
     /// </summary>
     public static bool IsUserVisibleInContainer(this FrameworkElement element, FrameworkElement container)
     {
@@ -19,7 +19,7 @@ namespace ElreRo.Extensions
         var bounds = element.TransformToAncestor(container).TransformBounds(
           new Rect(0.0, 0.0, element.ActualWidth, element.ActualHeight));
         var rect = new Rect(0.0, 0.0, container.ActualWidth, container.ActualHeight);
-        return rect.Contains(bounds.TopLeft) || rect.Contains(bounds.BottomRight);
+        return rect.IntersectsWith(bounds);
       }
       catch
       {

@@ -19,7 +19,7 @@ namespace ElreRo.Extensions
       Forms.Screen screen = Forms.Screen.FromRectangle(new System.Drawing.Rectangle());
       var workingArea = screen.WorkingArea;
       // Device pixels become WPF units; for example, 1920 px at 150% scaling gives center X 640.
-      var center = matrix.Value.Transform(new Point(workingArea.Width / 2, workingArea.Height / 2));
+      var center = matrix.Value.Transform(new Point(workingArea.Left + workingArea.Width / 2, workingArea.Top + workingArea.Height / 2));
       window.Left = center.X - window.Width / 2;
       window.Top = center.Y - window.Height / 2;
     }

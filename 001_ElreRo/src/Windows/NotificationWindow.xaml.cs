@@ -111,8 +111,8 @@ namespace ElreRo.Windows
         }
 
         /// <summary>
-        /// Can be called again on an existing window to reuse it. When extra rows already exist,
-        /// they are refilled rather than rebuilt, and the window stays visible.
+        /// Can be called again on an existing window to reuse it. When as many extra rows already
+        /// exist, they are refilled rather than rebuilt, and the window stays visible.
         /// </summary>
         internal void Init(Common.Entities.NotificationMsg notificationmsg)
         {
@@ -157,6 +157,7 @@ namespace ElreRo.Windows
             }
             else
             {
+                CloseBtn.Visibility = System.Windows.Visibility.Visible;
                 // Added on each Init and removed in HideWin, so a reused window never ends up with
                 // more than one handler attached.
                 CloseBtn.MouseUp += CloseBtn_MouseUp;
@@ -233,9 +234,9 @@ namespace ElreRo.Windows
                     HideWin();
                 };
             }
-            // Reset here and only set again for Success. WarningCanvas is not reset, so it stays
-            // visible for a reused window until a Success message arrives.
+            // Both icons are reset here and set again below for the statuses that show them.
             SucessCanvas.Visibility = System.Windows.Visibility.Hidden;
+            WarningCanvas.Visibility = System.Windows.Visibility.Hidden;
 
             if (_notificationMsg.NotificationStatus == Common.Enums.NotificationStatus.WebBlocked)
             {
@@ -289,10 +290,9 @@ namespace ElreRo.Windows
             WarningCanvas.Visibility = System.Windows.Visibility.Visible;
             NotificationText.Text = ElreRo.Language.Resources.ThreatBlockedByWebProtection;
             NotificationDescription.Text = ElreRo.Language.Resources.WebProtectionBlockedLongMessage;
-            // The existing value blocks are reused by position. This requires the new message to
-            // have no more extra props than the blocks built the first time, otherwise the index
-            // throws. Keys are not updated.
-            if (_extraPropsControls.Any())
+            // The existing value blocks are reused by position when the new message has as many
+            // extra props; otherwise they are built again. Keys are not updated on reuse.
+            if (_extraPropsControls.Count == _notificationMsg.ExtraProps.Count)
             {
                 var props = _notificationMsg.ExtraProps.Values.ToList();
                 for (int i = 0; i < props.Count(); i++)
@@ -312,7 +312,7 @@ namespace ElreRo.Windows
             WarningCanvas.Visibility = System.Windows.Visibility.Visible;
             NotificationText.Text = ElreRo.Language.Resources.ThreatBlockedByAntiRansomware;
             NotificationDescription.Text = ElreRo.Language.Resources.ElreRoHasBlockedLongMessage;
-            if (_extraPropsControls.Any())
+            if (_extraPropsControls.Count == _notificationMsg.ExtraProps.Count)
             {
                 var props = _notificationMsg.ExtraProps.Values.ToList();
                 for (int i = 0; i < props.Count(); i++)
@@ -332,7 +332,7 @@ namespace ElreRo.Windows
             WarningCanvas.Visibility = System.Windows.Visibility.Visible;
             NotificationText.Text = ElreRo.Language.Resources.ThreatBlockedByRealTimeProtection;
             NotificationDescription.Text = _notificationMsg.Description;
-            if (_extraPropsControls.Any())
+            if (_extraPropsControls.Count == _notificationMsg.ExtraProps.Count)
             {
                 var props = _notificationMsg.ExtraProps.Values.ToList();
                 for (int i = 0; i < props.Count(); i++)
@@ -360,6 +360,7 @@ namespace ElreRo.Windows
             // followed by a 10-unit spacer. Each value block is kept so a later Init can refill
             // it.
             ExtraParamsPanel.Children.Clear();
+            _extraPropsControls.Clear();
             ExtraParamsPanel.Visibility = System.Windows.Visibility.Visible;
             foreach (var prop in _notificationMsg.ExtraProps)
             {

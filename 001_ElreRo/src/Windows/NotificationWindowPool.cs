@@ -52,9 +52,9 @@ namespace ElreRo.Windows
 
     private NotificationWindow OpenSpecific(NotificationMsg notificationMsg, ConcurrentDictionary<NotificationWindow, NotificationWindow> map, int max)
     {
-      // Reuse starts only once the set holds more than max windows: with max 4, five windows are
-      // created and the sixth call reuses the oldest.
-      if (map.Count > max)
+      // Reuse starts once the set holds max windows: with max 4, four windows are created and the
+      // fifth call reuses the oldest.
+      if (map.Count >= max)
       {
         var win2Close = GetOldestSpecific(map);
         if (win2Close != null)

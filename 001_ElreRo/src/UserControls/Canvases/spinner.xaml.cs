@@ -30,10 +30,10 @@ namespace ElreRo.UserControls.Canvases
         private static object sLock = new object();
 
         /// <summary>
-        /// Every constructed spinner is kept here so that visibility can be judged across all
-        /// instances, not only the one whose visibility changed.
+        /// Every constructed spinner is kept here, weakly so closed ones can go, so that visibility
+        /// can be judged across all instances, not only the one whose visibility changed.
         /// </summary>
-        private static List<spinner> instancesList = new List<spinner>();
+        private static List<WeakReference<spinner>> instancesList = new List<WeakReference<spinner>>();
 
         public spinner()
         {
@@ -48,7 +48,8 @@ namespace ElreRo.UserControls.Canvases
 
                 Canvas.DataContext = _model;
                 
-                instancesList.Add(this);
+                instancesList.RemoveAll(w => !w.TryGetTarget(out _));
+                instancesList.Add(new WeakReference<spinner>(this));
                 
                 this.IsVisibleChanged += Spinner_IsVisibleChanged;
             }
@@ -63,7 +64,7 @@ namespace ElreRo.UserControls.Canvases
         {
             lock (sLock)
             {
-                var anyIsVisibleToUser = instancesList.Any(s => s.IsUserVisibleInContainer(MainWindow.Instance()));
+                var anyIsVisibleToUser = instancesList.Any(w => w.TryGetTarget(out var s) && s.IsUserVisibleInContainer(MainWindow.Instance()));
                 if (anyIsVisibleToUser)
                 {
                     stopSpin = false;

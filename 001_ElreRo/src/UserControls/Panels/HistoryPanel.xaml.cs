@@ -79,7 +79,8 @@ namespace ElreRo.UserControls.Panels
 
         protected virtual void Dispose(bool clean)
         {
-
+            QuarantineControler.QuarantineReceived -= QuarantineDataRenewed;
+            DataBaseControler.OnDemandResultsReceived -= OnDemandResultsReceived;
         }
         #endregion
 

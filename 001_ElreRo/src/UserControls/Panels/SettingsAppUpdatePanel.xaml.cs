@@ -150,14 +150,13 @@ namespace ElreRo.UserControls.Panels
                 // The text uses the raw progress value; it is then scaled by 100 for the bar.
                 AppUpdateDescription.Text = string.Format(ElreRo.Language.Resources.DownloadingUpdate, prog);
 
-                // Writes the scaled value back into the controller, so it is multiplied again if
-                // this runs twice before a fresh value arrives.
-                AppUpdateControler.Progress *= 100;
+                // Scaled locally, so the controller's value stays as received.
+                prog *= 100;
 
                 // The bar only moves forward; lower or repeated values are ignored.
-                if (AppUpdateProgressbar.Value < AppUpdateControler.Progress)
+                if (AppUpdateProgressbar.Value < prog)
                 {
-                    AppUpdateProgressbar.Value = AppUpdateControler.Progress;
+                    AppUpdateProgressbar.Value = prog;
                     AppUpdateProgressbar.Visibility = Visibility.Visible;
                 }
             });

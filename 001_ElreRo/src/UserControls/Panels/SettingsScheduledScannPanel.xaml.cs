@@ -123,7 +123,7 @@ namespace ElreRo.UserControls.Panels
             }
             else
             {
-                ScheduledScanTypeCombo.IsEnabled = true;
+                ScheduledScanTypeCombo.IsEnabled = DataBaseControler.SettingsModel.ScheduledScan.Frequency != ScheduledScanFrequency.Never;
             }
 
             // Activation is possible only once a frequency other than Never is chosen.
@@ -318,7 +318,8 @@ namespace ElreRo.UserControls.Panels
                     // The monthly and bi-monthly cases need a picked day of the month. Without
                     // one, the method returns and StartDate is left unchanged.
                     if (!day.HasValue) return;
-                    var monthly = new DateTime(DateTime.Now.Year, DateTime.Now.Month, day.Value, time.Hour, time.Minute, 0);
+                    // A day this month lacks (31 in April) falls on its last day.
+                    var monthly = new DateTime(DateTime.Now.Year, DateTime.Now.Month, Math.Min(day.Value, DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month)), time.Hour, time.Minute, 0);
 
                     // A day already past this month moves one month ahead. The bi-monthly case
                     // below uses the same one-month step.
@@ -332,7 +333,7 @@ namespace ElreRo.UserControls.Panels
 
                 case ScheduledScanFrequency.BiMonthyl:
                     if (!day.HasValue) return;
-                    var biMonthly = new DateTime(DateTime.Now.Year, DateTime.Now.Month, day.Value, time.Hour, time.Minute, 0);
+                    var biMonthly = new DateTime(DateTime.Now.Year, DateTime.Now.Month, Math.Min(day.Value, DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month)), time.Hour, time.Minute, 0);
 
                     if (biMonthly < DateTime.Now)
                     {

@@ -447,8 +447,8 @@ namespace ElreRo.UserControls.Screens
             // Sizes are in bytes with decimal gigabytes: 5000000000 is 5 GB and 1000000000 is 1
             // GB. The literals are long, so the comparisons do not overflow int.
             TabMore5.Text = LanguageResources.MoreThen5GB + " (" + files.Where(f => f.FileSize > 5000000000).Sum(f => f.FileSize).ConvertBytes() + ")";
-            Tab1To5.Text = LanguageResources._1To5GB + " (" + files.Where(f => f.FileSize < 5000000000 && f.FileSize > 1000000000).Sum(f => f.FileSize).ConvertBytes() + ")";
-            TabUpTo1.Text = LanguageResources.UpTo1GB + " (" + files.Where(f => f.FileSize < 1000000000).Sum(f => f.FileSize).ConvertBytes() + ")";
+            Tab1To5.Text = LanguageResources._1To5GB + " (" + files.Where(f => f.FileSize <= 5000000000 && f.FileSize > 1000000000).Sum(f => f.FileSize).ConvertBytes() + ")";
+            TabUpTo1.Text = LanguageResources.UpTo1GB + " (" + files.Where(f => f.FileSize <= 1000000000).Sum(f => f.FileSize).ConvertBytes() + ")";
         }
 
         private void SetProperGrid()
@@ -471,11 +471,11 @@ namespace ElreRo.UserControls.Screens
             }
             else if ((int)Tab1To5.Tag == 1)
             {
-                result = result.Where(f => f.FileSize < 5000000000 && f.FileSize > 1000000000).ToHashSet();
+                result = result.Where(f => f.FileSize <= 5000000000 && f.FileSize > 1000000000).ToHashSet();
             }
             else if ((int)TabUpTo1.Tag == 1)
             {
-                result = result.Where(f => f.FileSize < 1000000000).ToHashSet();
+                result = result.Where(f => f.FileSize <= 1000000000).ToHashSet();
             }
             return result;
         }

@@ -370,6 +370,7 @@ namespace ElreRo.UserControls.Screens
                     if (thumb != null)
                     {
                         PreviewImage.Source = thumb.ToImageSource();
+                        thumb.Dispose();
                     }
 
                     // The placeholder is hidden even when no thumbnail came back, which leaves an

@@ -428,7 +428,6 @@ namespace ElreRo.UserControls.Screens {
     private void ScanBtn_Click(object sender, RoutedEventArgs e) {
       string folderPath = FolderSelector.Get();
       if (string.IsNullOrEmpty(folderPath)) return;
-      AppCenterHelper.TrackEvent(TrackEvent.OnDemandStart, (Dictionary<string, string>)null);
       OnDemandModel onDemandModel = new OnDemandModel {
         Paths = new List<string> { folderPath }, ScanType = OndemandScanType.Custom
       };
@@ -495,12 +494,11 @@ namespace ElreRo.UserControls.Screens {
     #region Data events
     /// <summary>
     /// Runs on a timer thread when the timer elapses, and inline when called directly.
-    /// _historyToSave is cleared after sending, so the next direct call requests history without
-    /// saving.
+    /// _historyToSave is taken and cleared in one step, so the next direct call requests history
+    /// without saving and a history queued meanwhile is kept for the next tick.
     /// </summary>
     private void _historyChangedTimer_Tick(object sender, EventArgs e) {
-      DataBaseControler.RequestHistory(this._historyToSave);
-      this._historyToSave = null;
+      DataBaseControler.RequestHistory(System.Threading.Interlocked.Exchange(ref this._historyToSave, null));
     }
 
     /// <summary>
@@ -650,6 +648,10 @@ namespace ElreRo.UserControls.Screens {
     private void listItemCheckBoxClick(object sender, EventArgs e) {
       if (sender is CheckBox checkBox) {
         ScanedItem scanedItem = (ScanedItem)checkBox.DataContext;
+        // A click is applied to every related row. Browser add-on rows are matched with IsEqual,
+        // and all other rows by MainPath, so several files under one main path are always checked
+        // or unchecked together.
+        DataBaseControler.HistoryModel.ThreatsOnLastScan.Where(i => i.Type.IsBrowserType() ? i.IsEqual(scanedItem) : i.MainPath.Equals(scanedItem.MainPath)).ForEach(i => i.Selected = scanedItem.Selected);
         // Same detach and reattach as in the results handler: the header state follows the items
         // here and must not push a select-all or unselect-all back onto them.
         this.chkStatusHeader.Unchecked -= this.unSelectAll;
@@ -657,10 +659,6 @@ namespace ElreRo.UserControls.Screens {
         this.chkStatusHeader.IsChecked = DataBaseControler.HistoryModel.ThreatsOnLastScan.All(t => t.Selected);
         this.chkStatusHeader.Unchecked += this.unSelectAll;
         this.chkStatusHeader.Checked += this.selectAll;
-        // A click is applied to every related row. Browser add-on rows are matched with IsEqual,
-        // and all other rows by MainPath, so several files under one main path are always checked
-        // or unchecked together.
-        DataBaseControler.HistoryModel.ThreatsOnLastScan.Where(i => i.Type.IsBrowserType() ? i.IsEqual(scanedItem) : i.MainPath.Equals(scanedItem.MainPath)).ForEach(i => i.Selected = scanedItem.Selected);
       }
       int selectedCount = DataBaseControler.HistoryModel.ThreatsOnLastScan.Where(i => i.Selected).Count();
       this.SellectionInfo.Text = string.Empty;

@@ -190,12 +190,10 @@ namespace ElreRo.UserControls.Screens
 
                 if (value != null && value.EngineInfo != null)
                 {
-                    // "hh" is the 12-hour clock with no AM/PM marker, so morning and evening times
-                    // look the same.
-                    model.VirusDefinitionsDate = value.EngineInfo.UpdateTime.ToString("yyyy-MM-dd hh-mm");
+                    model.VirusDefinitionsDate = value.EngineInfo.UpdateTime.ToString("yyyy-MM-dd HH-mm");
 
                     if (value.History.ScanDate != null)
-                        model.LastVirusScan = value.History.ScanDate.Value.ToString("yyyy-MM-dd hh-mm");
+                        model.LastVirusScan = value.History.ScanDate.Value.ToString("yyyy-MM-dd HH-mm");
                     else
                         model.LastVirusScan = ElreRo.Language.Resources.NeverScanned;
 
