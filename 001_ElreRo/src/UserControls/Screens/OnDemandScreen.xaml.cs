@@ -428,6 +428,7 @@ namespace ElreRo.UserControls.Screens {
     private void ScanBtn_Click(object sender, RoutedEventArgs e) {
       string folderPath = FolderSelector.Get();
       if (string.IsNullOrEmpty(folderPath)) return;
+      AppCenterHelper.TrackEvent(TrackEvent.OnDemandStart, (Dictionary<string, string>)null);
       OnDemandModel onDemandModel = new OnDemandModel {
         Paths = new List<string> { folderPath }, ScanType = OndemandScanType.Custom
       };
