@@ -43,8 +43,8 @@ namespace ElreRo.Common.Database
             }
         }
 
-        private string _cs = string.Empty;
-        private string _cs2 = string.Empty;
+        private string _dbFilePath = string.Empty;
+        private string _backupFilePath = string.Empty;
         private DbEntity _dbEntity;
         private readonly object _fileLock = new object();
 
@@ -60,8 +60,8 @@ namespace ElreRo.Common.Database
             try
             {
                 _mutex.WaitOne();
-                _cs = Constants.BasePath + "CcDb.db";
-                _cs2 = Constants.BasePath + "CcDb2.db";
+                _dbFilePath = Constants.BasePath + "CcDb.db";
+                _backupFilePath = Constants.BasePath + "CcDb2.db";
                 // If every retry fails, _dbEntity can stay null and the next line throws; that is
                 // caught below and the instance is left without data.
                 Retryer.Retry(() => Read(), (ex) => { AppCenterHelper.TrackError(new ApplicationException("DbClient. Failed to read ")); });
@@ -80,7 +80,7 @@ namespace ElreRo.Common.Database
 
         private void Save(int retry = 0)
         {
-            SaveOtherThread(retry);
+            WriteToFiles(retry);
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace ElreRo.Common.Database
         /// file, reads it back, and only then copies it to the backup file. A failed check is retried
         /// up to three times.
         /// </summary>
-        private void SaveOtherThread(int retry)
+        private void WriteToFiles(int retry)
         {
             try
             {
@@ -98,7 +98,7 @@ namespace ElreRo.Common.Database
                 {
                     // Round-trip check before touching disk, so a bad encryption result never
                     // overwrites a readable file.
-                    var can_decript = EncryptorHelper.Decrypt(encr).JsonDeserialize<DbEntity>();
+                    EncryptorHelper.Decrypt(encr).JsonDeserialize<DbEntity>();
                 }
                 catch (Exception e)
                 {
@@ -110,11 +110,11 @@ namespace ElreRo.Common.Database
                     return;
                 }
 
-                System.IO.File.WriteAllText(_cs, encr);
-                var readed = ReadFromFile(_cs);
+                System.IO.File.WriteAllText(_dbFilePath, encr);
+                var readBack = ReadFromFile(_dbFilePath);
                 // A mismatch between what was written and what is read back means the primary file
                 // is suspect, so the backup is left untouched until a good write.
-                if (!readed.Equals(encr))
+                if (!readBack.Equals(encr))
                 {
                     AppCenterHelper.TrackError($"DbClient.Save {_dbEntity.Settings.AppStatus} saved string is not correct retry", new ApplicationException("dummy"));
                     Task.Delay(100).Wait();
@@ -124,7 +124,7 @@ namespace ElreRo.Common.Database
 
                 // The backup is refreshed only after the primary passed verification, so at least
                 // one file is expected to hold the last verified state.
-                System.IO.File.Copy(_cs, _cs2, true);
+                System.IO.File.Copy(_dbFilePath, _backupFilePath, true);
             }
             catch (Exception e)
             {
@@ -143,19 +143,19 @@ namespace ElreRo.Common.Database
         private void Read()
         {
             _dbEntity = null;
-            ReadFrom(_cs);
+            ReadFrom(_dbFilePath);
             if (_dbEntity != null)
             {
                 return;
             }
 
-            ReadFrom(_cs2);
+            ReadFrom(_backupFilePath);
             if (_dbEntity != null)
             {
                 return;
             }
 
-            if (System.IO.File.Exists(_cs2))
+            if (System.IO.File.Exists(_backupFilePath))
             {
                 AppCenterHelper.TrackError(new ApplicationException("DbClient.Read file exist but can't be readed"));
             }
@@ -164,7 +164,7 @@ namespace ElreRo.Common.Database
         }
         private void ReadFrom(string path)
         {
-            _dbEntity = ReadFromTo(path);
+            _dbEntity = ReadEntity(path);
         }
 
         /// <summary>
@@ -172,11 +172,11 @@ namespace ElreRo.Common.Database
         /// caller can fall back to the next copy. A file that can't be read throws, so it is not
         /// taken for an empty one and deleted.
         /// </summary>
-        private DbEntity ReadFromTo(string path)
+        private DbEntity ReadEntity(string path)
         {
             if (!System.IO.File.Exists(path))
             {
-                FileLogger.Log(LogType.Error, $"DbClient.ReadFromTo {path}  file not exist");
+                FileLogger.Log(LogType.Error, $"DbClient.ReadEntity {path}  file not exist");
                 return null;
             }
 
@@ -184,30 +184,30 @@ namespace ElreRo.Common.Database
             try
             {
 
-                data = Retryer.Retry(() => ReadFromFile(path), ex => throw new System.IO.IOException($"DbClient.ReadFromTo {path} can't be read", ex));
+                data = Retryer.Retry(() => ReadFromFile(path), ex => throw new System.IO.IOException($"DbClient.ReadEntity {path} can't be read", ex));
                 if (string.IsNullOrEmpty(data))
                 {
-                    AppCenterHelper.TrackError($"DbClient.ReadFromTo {path}  file exist but empty", new ApplicationException("dummy"));
+                    AppCenterHelper.TrackError($"DbClient.ReadEntity {path}  file exist but empty", new ApplicationException("dummy"));
                     return null;
                 }
 
-                var decr_data = String.Empty;
+                var decryptedData = String.Empty;
                 try
                 {
-                    decr_data = EncryptorHelper.Decrypt(data);
-                    if (string.IsNullOrEmpty(decr_data))
+                    decryptedData = EncryptorHelper.Decrypt(data);
+                    if (string.IsNullOrEmpty(decryptedData))
                     {
-                        AppCenterHelper.TrackError($"DbClient.ReadFromTo {path}  file exist not empty, but empty after decryption", new ApplicationException("dummy"));
+                        AppCenterHelper.TrackError($"DbClient.ReadEntity {path}  file exist not empty, but empty after decryption", new ApplicationException("dummy"));
                         return null;
                     }
                 }
                 catch (Exception e)
                 {
-                    AppCenterHelper.TrackError($"DbClient.ReadFromTo {path}  file exist not empty, but decryption failed", e);
+                    AppCenterHelper.TrackError($"DbClient.ReadEntity {path}  file exist not empty, but decryption failed", e);
                     return null;
                 }
 
-                return decr_data.JsonDeserialize<DbEntity>();
+                return decryptedData.JsonDeserialize<DbEntity>();
             }
             catch (System.IO.IOException)
             {
@@ -215,7 +215,7 @@ namespace ElreRo.Common.Database
             }
             catch (Exception e)
             {
-                AppCenterHelper.TrackError($"DbClient.ReadFromTo {path}  file exist but failed", e);
+                AppCenterHelper.TrackError($"DbClient.ReadEntity {path}  file exist but failed", e);
                 return null;
             }
         }
@@ -232,14 +232,14 @@ namespace ElreRo.Common.Database
         {
             Retryer.Retry(() =>
             {
-                if (System.IO.File.Exists(_cs))
+                if (System.IO.File.Exists(_dbFilePath))
                 {
-                    System.IO.File.Delete(_cs);
+                    System.IO.File.Delete(_dbFilePath);
                 }
 
-                if (System.IO.File.Exists(_cs2))
+                if (System.IO.File.Exists(_backupFilePath))
                 {
-                    System.IO.File.Delete(_cs2);
+                    System.IO.File.Delete(_backupFilePath);
                 }
                 _dbEntity = new DbEntity();
             }, ex =>
@@ -609,7 +609,7 @@ namespace ElreRo.Common.Database
                 try
                 {
                     _mutex.WaitOne();
-                    ReadFrom(_cs);
+                    ReadFrom(_dbFilePath);
                 }
                 catch (Exception e)
                 {
