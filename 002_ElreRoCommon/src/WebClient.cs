@@ -151,44 +151,42 @@ namespace ElreRo.Common
                 }
 
                 var encData = EncryptorHelper.Encrypt(data.JsonSerialize(), ght());
-                var response = SendString(Constants.ServicesWebUrl + "/support/sendEmail.php", encData);
+                SendString(Constants.ServicesWebUrl + "/support/sendEmail.php", encData);
             });
         }
 
         public string GetAppUpdateInfo()
         {
-            string resultStr = SendString(Constants.ServicesWebUrl + "/app_update/update.json", null);
-
-            return resultStr;
+            return SendString(Constants.ServicesWebUrl + "/app_update/update.json", null);
         }
 
         public void DownloadAppUpdate(string url, Action<int> progressCallback, Action completionCallback, string savePath)
         {
             WClient = new System.Net.WebClient();
 
-            WClient.DownloadProgressChanged += new DownloadProgressChangedEventHandler((s, e) =>
+            WClient.DownloadProgressChanged += (s, e) =>
             {
                 if (progressCallback != null)
                 {
                     progressCallback(e.ProgressPercentage);
                 }
-            });
+            };
 
-            WClient.DownloadFileCompleted += new System.ComponentModel.AsyncCompletedEventHandler((s, e) =>
+            WClient.DownloadFileCompleted += (s, e) =>
             {
                 if (completionCallback != null && e.Error == null && !e.Cancelled)
                 {
                     completionCallback();
                 }
-            });
+            };
 
-            WClient.DownloadDataCompleted += new DownloadDataCompletedEventHandler((s, e) =>
+            WClient.DownloadDataCompleted += (s, e) =>
             {
                 if (completionCallback != null)
                 {
                     completionCallback();
                 }
-            });
+            };
 
             WClient.DownloadFileAsync(new Uri(url), Path.Combine(savePath, Path.GetFileName(url)));
         }
@@ -209,9 +207,7 @@ namespace ElreRo.Common
                 return null;
             }
 
-            var validVey = RSAHelper.Verify(respObj["Token"], respObj["Signature"], Constants.SignaturePubKey);
-
-            if (validVey)
+            if (RSAHelper.Verify(respObj["Token"], respObj["Signature"], Constants.SignaturePubKey))
             {
                 var decJson = EncryptorHelper.Decrypt(respObj["Data"], ght());
                 return new JavaScriptSerializer().DeserializeObject(decJson) as Dictionary<string, object>;
