@@ -17,7 +17,7 @@ namespace ElreRo.Common.Enums
         /// Only 0 to 11 are mapped, and anything else becomes Unknown; extend this range when
         /// adding members.
         /// </summary>
-        public static StatusType ToStatusType(this int intType) => intType >= 0 && intType <= 11 ? (StatusType)intType : StatusType.Unknown;
+        public static StatusType ToStatusType(this int intType) => intType >= 0 && intType <= (int)StatusType.MovedReboot ? (StatusType)intType : StatusType.Unknown;
 
          public static string Translate(this StatusType sType)
         {

@@ -19,7 +19,7 @@ namespace ElreRo.Common.Enums
         /// <summary>
         /// Only 0 to 7 are mapped, and anything else becomes Unknown.
         /// </summary>
-        public static ThreatType ToThreatType(this int intType) => intType >= 0 && intType <= 7 ? (ThreatType)intType : ThreatType.Unknown;
+        public static ThreatType ToThreatType(this int intType) => intType >= 0 && intType <= (int)ThreatType.Archbomb ? (ThreatType)intType : ThreatType.Unknown;
         public static string Translate(this ThreatType tType)
         {
             switch (tType)

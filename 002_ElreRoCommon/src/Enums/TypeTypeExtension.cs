@@ -36,7 +36,7 @@ namespace ElreRo.Common.Enums
         /// <summary>
         /// Only 0 to 7 are mapped, and anything else becomes Unknown.
         /// </summary>
-        public static TypeType ToTypeType(this int intType) => intType >= 0 && intType <= 7 ? (TypeType)intType : TypeType.Unknown;
+        public static TypeType ToTypeType(this int intType) => intType >= 0 && intType <= (int)TypeType.MailBoxElement ? (TypeType)intType : TypeType.Unknown;
         public static string Translate(this TypeType tType)
         {
             switch (tType)
