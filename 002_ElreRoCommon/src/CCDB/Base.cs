@@ -88,7 +88,7 @@ namespace ElreRo.Common.CCDB
             var prefix = basePath.EndsWith(Path.DirectorySeparatorChar.ToString()) ? basePath : basePath + Path.DirectorySeparatorChar;
             var fullPath = Path.GetFullPath(Path.Combine(basePath, fileName));
             return fullPath.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) ? fullPath : null;
-        }, ex => (String)null);
+        }, ex => null);
 
         /// <summary>
         /// A missing or unreadable file reads as an empty string.

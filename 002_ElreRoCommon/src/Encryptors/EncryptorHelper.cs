@@ -50,7 +50,7 @@ namespace ElreRo.Common.Encryptors
             // Empty or null input yields an empty string without calling the decryptor or logging.
             if (string.IsNullOrEmpty(data)) return string.Empty;
             var key = iPass ?? pass;
-            var Cr = new RNCryptor.Decryptor();
+            var decryptor = new RNCryptor.Decryptor();
             byte[] raw = null;
             try
             {
@@ -62,7 +62,7 @@ namespace ElreRo.Common.Encryptors
                 AppCenterHelper.TrackError(new ApplicationException($"Can't convertFrom base64 length{data.Length} ",ex)) ;
                 return string.Empty;
             }
-            var dec = Cr.Decrypt(raw, key);
+            var dec = decryptor.Decrypt(raw, key);
             // A null or empty result is treated as failure and becomes an empty string, so a
             // caller cannot tell an empty plaintext from a wrong key.
             if (dec == null || dec.Length < 1)

@@ -75,16 +75,16 @@ namespace ElreRo.Common.Entities
             // Taken before reading, so it is set even when parsing later throws.
             UpdateFileDate = new FileInfo(iPath).LastWriteTimeUtc;
             string line;
-            var num = 4;
+            var linesLeft = 4;
             try
             {
                 using (var file = new StreamReader(iPath))
                 {
                     while ((line = file.ReadLine()) != null)
                     {
-                        if (num <= 0)
+                        if (linesLeft <= 0)
                             break;
-                        num--;
+                        linesLeft--;
                         ParseLine(line);
                     }
                 }

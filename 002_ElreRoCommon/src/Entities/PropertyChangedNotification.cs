@@ -19,7 +19,7 @@ namespace ElreRo.Common.Entities
     /// the control of the binding that the source has changeded should you wish to expose public properties.
     /// 
     /// You should call GetValue in the Getter to ensure thread-safety.  This is helpful should your property
-    /// be accessed in both the Xmal binding and a backend thread.
+    /// be accessed in both the XAML binding and a backend thread.
     /// 
     /// If you are not utilizing backend threading, then you could access properties directly, as would be normal.
     /// That is 'return myProperty;' and 'myProperty = value;'

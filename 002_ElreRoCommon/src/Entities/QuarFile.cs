@@ -71,8 +71,7 @@ namespace ElreRo.Common.Entities
 
         private string GetSweepedPath()
         {
-            var rv = this.Path.Split(new string[] { "=>" }, StringSplitOptions.RemoveEmptyEntries)[0].Replace("\\\\?\\", "");
-            return rv;
+            return this.Path.Split(new string[] { "=>" }, StringSplitOptions.RemoveEmptyEntries)[0].Replace("\\\\?\\", "");
         }
     }
 

@@ -8,7 +8,7 @@ namespace ElreRo.Common.Comunication.Response
 {
     public class OnDemandResponse
     {
-        private System.TimeSpan m_TimeSinceLastEvent;
+        private System.TimeSpan _duration;
 
         public double ItemsScaned { get; set; }
 
@@ -30,16 +30,16 @@ namespace ElreRo.Common.Comunication.Response
         [XmlIgnore]
         public System.TimeSpan Duration
         {
-            get { return m_TimeSinceLastEvent; }
-            set { m_TimeSinceLastEvent = value; }
+            get { return _duration; }
+            set { _duration = value; }
         }
 
         [XmlElement("TimeSinceLastEvent")]
         public long TimeSinceLastEventTicks
         {
             // Ticks round-trip exactly, e.g. 1 second is 10,000,000 ticks.
-            get { return m_TimeSinceLastEvent.Ticks; }
-            set { m_TimeSinceLastEvent = new System.TimeSpan(value); }
+            get { return _duration.Ticks; }
+            set { _duration = new System.TimeSpan(value); }
         }
 
         public OndemandScanType ScanType { get; set; }
