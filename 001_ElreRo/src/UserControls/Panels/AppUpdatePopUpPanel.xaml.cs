@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using Language = ElreRo.Language.Resources;
+using LanguageResources = ElreRo.Language.Resources;
 
 namespace ElreRo.UserControls.Panels
 {
@@ -24,12 +24,12 @@ namespace ElreRo.UserControls.Panels
             this.UpdateNowBtn.MouseUp += (s, e) => this.UpdateNow_Click();
             this.RemindLaterBtn.MouseUp += (s, e) => this.RemindLater_Click();
             this.SetReminderBtn.MouseUp += (s, e) => this.SetReminder_Click();
-            this.VersionText.Text = global::ElreRo.Language.Resources.Version + " " + model.Version;
-            this.ReleaseDateText.Text = global::ElreRo.Language.Resources.Released + " " + model.ReleaseDate.ConvertToUTCDate().ToLongDateString();
+            this.VersionText.Text = LanguageResources.Version + " " + model.Version;
+            this.ReleaseDateText.Text = LanguageResources.Released + " " + model.ReleaseDate.ConvertToUTCDate().ToLongDateString();
             this.WhatsNewText.Text = model.ChangeLog;
 
             // Keys are minutes of delay; int.MaxValue stands for the next restart.
-            this.ReminderCombo.ItemsSource = new Dictionary<int, string> { { 15, global::ElreRo.Language.Resources.In15Min }, { 30, global::ElreRo.Language.Resources.In30Min }, { 60, global::ElreRo.Language.Resources.In1Hour }, { int.MaxValue, global::ElreRo.Language.Resources.NextRestart } };
+            this.ReminderCombo.ItemsSource = new Dictionary<int, string> { { 15, LanguageResources.In15Min }, { 30, LanguageResources.In30Min }, { 60, LanguageResources.In1Hour }, { int.MaxValue, LanguageResources.NextRestart } };
             // Index 1 preselects the 30-minute entry.
             this.ReminderCombo.SelectedIndex = 1;
 

@@ -8,7 +8,7 @@ using ElreRo.Common.Comunication.Enums;
 using ElreRo.Controllers;
 using ElreRo.Helpers;
 using ElreRo.Windows;
-using LangResources = ElreRo.Language.Resources;
+using LanguageResources = ElreRo.Language.Resources;
 
 namespace ElreRo.UserControls.Panels
 {
@@ -93,20 +93,20 @@ namespace ElreRo.UserControls.Panels
 
             if (DataBaseControler.SettingsModel.ScheduledScan.Frequency == ScheduledScanFrequency.Never)
             {
-                ScheduledScanPathsDescription.Text = LangResources.SelectScanFrequencyScanTypeAndTheTimeWhenTheScanShouldStart;
+                ScheduledScanPathsDescription.Text = LanguageResources.SelectScanFrequencyScanTypeAndTheTimeWhenTheScanShouldStart;
             }
             else
             {
                 switch (DataBaseControler.SettingsModel.ScheduledScan.ScanType)
                 {
                     case OndemandScanType.Quick:
-                        ScheduledScanPathsDescription.Text = LangResources.QuickScan + " - " + LangResources.QuickScanDescription;
+                        ScheduledScanPathsDescription.Text = LanguageResources.QuickScan + " - " + LanguageResources.QuickScanDescription;
                         break;
                     case OndemandScanType.Full:
-                        ScheduledScanPathsDescription.Text = LangResources.FullSystemScan + " - " + LangResources.FullSystemScanDescription;
+                        ScheduledScanPathsDescription.Text = LanguageResources.FullSystemScan + " - " + LanguageResources.FullSystemScanDescription;
                         break;
                     case OndemandScanType.Custom:
-                        ScheduledScanPathsDescription.Text = LangResources.CustomScan + " - " + LangResources.CustomScanDescription;
+                        ScheduledScanPathsDescription.Text = LanguageResources.CustomScan + " - " + LanguageResources.CustomScanDescription;
                         break;
                 }
             }
@@ -129,8 +129,8 @@ namespace ElreRo.UserControls.Panels
             // Activation is possible only once a frequency other than Never is chosen.
             ScheduledScanActivation.IsEnabled = DataBaseControler.SettingsModel.ScheduledScan.Frequency != ScheduledScanFrequency.Never;
 
-            ScheduledTitle.Text = LangResources.ScheduledScan + " (" + (DataBaseControler.SettingsModel.ScheduledScanEnabled ? LangResources.Active : LangResources.Deactivated) + ")";
-            ScheduledScanActivation.Text = DataBaseControler.SettingsModel.ScheduledScanEnabled ? LangResources.Deactivate : LangResources.Activate;
+            ScheduledTitle.Text = LanguageResources.ScheduledScan + " (" + (DataBaseControler.SettingsModel.ScheduledScanEnabled ? LanguageResources.Active : LanguageResources.Deactivated) + ")";
+            ScheduledScanActivation.Text = DataBaseControler.SettingsModel.ScheduledScanEnabled ? LanguageResources.Deactivate : LanguageResources.Activate;
 
             ScheduledScanPathGroup.IsEnabled = DataBaseControler.SettingsModel.ScheduledScan.ScanType == OndemandScanType.Custom;
 
@@ -237,7 +237,7 @@ namespace ElreRo.UserControls.Panels
                     ScheduledScanStartTime.IsEnabled = true;
                     ScheduledScanTypeCombo.IsEnabled = true;
                     ScheduledScanStartDay.IsEnabled = true;
-                    ScheduledScanDayLabel.Text = LangResources.DayOfMonth;
+                    ScheduledScanDayLabel.Text = LanguageResources.DayOfMonth;
                     ScheduledScanStartDay.ItemsSource = DataBaseControler.SettingsModel.ScheduledScan.ScheduledScanStartMonthDay;
                     ScheduledScanStartDay.SelectedValue = DataBaseControler.SettingsModel.ScheduledScan.StartDate.Day;
                     break;
@@ -245,7 +245,7 @@ namespace ElreRo.UserControls.Panels
                     ScheduledScanStartTime.IsEnabled = true;
                     ScheduledScanTypeCombo.IsEnabled = true;
                     ScheduledScanStartDay.IsEnabled = true;
-                    ScheduledScanDayLabel.Text = LangResources.DayOfWeek;
+                    ScheduledScanDayLabel.Text = LanguageResources.DayOfWeek;
                     ScheduledScanStartDay.ItemsSource = DataBaseControler.SettingsModel.ScheduledScan.ScheduledScanStartWeekDay;
                     // Weekly keys are DayOfWeek numbers, so the stored StartDate's weekday is cast
                     // to int to select the matching entry.
