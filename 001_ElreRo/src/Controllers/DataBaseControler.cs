@@ -101,10 +101,10 @@ namespace ElreRo.Controllers
         {
             var settings = envelope.GetData<SettingsModel>();
 
-            // Despite the name, true means this reply is the first ready one.
-            bool wasReadyBefore = false;
+            // True means this reply is the first ready one.
+            bool becameReady = false;
             if (!IsReady && settings.IsReady())
-                wasReadyBefore = true;
+                becameReady = true;
 
             SettingsModel.License = settings.License;
             SettingsModel.SetValuesFrom(settings);
@@ -119,7 +119,7 @@ namespace ElreRo.Controllers
                     TrialExpired?.Invoke(this, null);
             }
             SettingsReceived?.Invoke(this, null);
-            if (wasReadyBefore)
+            if (becameReady)
                 IsReady = true;
         }
 

@@ -43,10 +43,10 @@ namespace ElreRo.Controllers
             // station status and leaves the last response and scan model as they were.
             if (!string.IsNullOrEmpty(envelope.SerializedData) && envelope.SerializedData.Length > 20)
             {
-                var model = envelope.GetData<OnDemandResponse>();
-                if (model != null)
+                var response = envelope.GetData<OnDemandResponse>();
+                if (response != null)
                 {
-                    OnDemandResponse = model;
+                    OnDemandResponse = response;
                     Model.Scheduled = OnDemandResponse.ScheduledScan;
                     Model.ScanType = OnDemandResponse.ScanType;
                     // The header text depends on ScanType and Scheduled, so it must be rebuilt

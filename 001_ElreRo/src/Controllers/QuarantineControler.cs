@@ -104,14 +104,14 @@ namespace ElreRo.Controllers
 
                         var needDelete = dictPrevHASH.Keys.Except(dictDataHash.Keys);
 
-                        var removeM = new HashSet<QuarFileView>();
+                        var toRemove = new HashSet<QuarFileView>();
 
                         foreach (var id in needDelete)
                         {
-                            removeM.Add(dictPrevHASH[id]);
+                            toRemove.Add(dictPrevHASH[id]);
                         }
 
-                        foreach (var q in removeM)
+                        foreach (var q in toRemove)
                         {
                             QuarFiles.Remove(q);
                         }

@@ -103,9 +103,9 @@ namespace ElreRo.Controllers
         void HandleUpdateFinished(Envelope envelope)
         {
             // A finish message with no engine info keeps the last known model.
-            var _engineInfoModel = envelope.GetData<EngineInfoResponse>();
-            if (_engineInfoModel != null)
-                EngineInfoModel = _engineInfoModel;
+            var engineInfoModel = envelope.GetData<EngineInfoResponse>();
+            if (engineInfoModel != null)
+                EngineInfoModel = engineInfoModel;
 
             UpdateFinishedReceived?.Invoke(this, null);
         }

@@ -39,14 +39,14 @@ namespace ElreRo.Controllers
                 {
                     // Existing items are matched by Id and left as they are, so their Checked
                     // state and fields are not replaced by the incoming copy.
-                    var qFile = WhiteList.FirstOrDefault(w => w.Id == whiteEnvelope.Id);
+                    var existing = WhiteList.FirstOrDefault(w => w.Id == whiteEnvelope.Id);
 
-                    if (qFile == null)
+                    if (existing == null)
                     {
-                        var newW = whiteEnvelope.CloneTo(new WhiteListItemView());
+                        var newItem = whiteEnvelope.CloneTo(new WhiteListItemView());
                         // This lookup always misses here, so a new item always starts unchecked.
-                        newW.Checked = WhiteList.FirstOrDefault(w => w.Id == newW.Id)?.Checked ?? false;
-                        WhiteList.Add(newW);                       
+                        newItem.Checked = WhiteList.FirstOrDefault(w => w.Id == newItem.Id)?.Checked ?? false;
+                        WhiteList.Add(newItem);                       
                         changed = true;
                     }
                 }
@@ -58,14 +58,14 @@ namespace ElreRo.Controllers
                 {
                     changed = true;
 
-                    var pamameterToDelete = WhiteList.Where(w => envelopeData.FirstOrDefault(e => e.Id == w.Id) == null);
+                    var itemsToDelete = WhiteList.Where(w => envelopeData.FirstOrDefault(e => e.Id == w.Id) == null);
                     // Stale items are copied out first, because removing from the HashSet while
                     // the lazy query enumerates it would throw.
                     var deleteHolder = new HashSet<WhiteListItemView>();
 
-                    foreach (var param in pamameterToDelete)
+                    foreach (var item in itemsToDelete)
                     {
-                        deleteHolder.Add(param);
+                        deleteHolder.Add(item);
                     }
 
                     foreach (var del in deleteHolder)

@@ -16,16 +16,16 @@ namespace ElreRo.Extensions
                 return default(T);
             }
             
-            object tmp;
+            object copy;
             using (MemoryStream recorder = new MemoryStream())
             {
                 XamlWriter.Save(original, recorder);
                 recorder.Seek(0, SeekOrigin.Begin);
-                tmp = XamlReader.Load(recorder);
+                copy = XamlReader.Load(recorder);
             }
-            if (tmp is T)
+            if (copy is T)
             {
-                return (T) tmp;
+                return (T) copy;
             }
             else
             {

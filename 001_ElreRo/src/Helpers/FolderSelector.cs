@@ -61,7 +61,7 @@ namespace ElreRo.Helpers
       {
         // Runs before the dialog closes. Setting Cancel keeps it open, so the user can change the
         // selection.
-        fsd.FileOk += new CancelEventHandler((s, e) =>
+        fsd.FileOk += (s, e) =>
         {
           long totalSize = 0;
           var invalidFiles = new List<string>();
@@ -95,7 +95,7 @@ namespace ElreRo.Helpers
             MessageBox.Show($"Size of selected files is too big", "Info");
           }
 
-        });
+        };
         fsd.Multiselect = true;
         var result = fsd.ShowDialog();
 

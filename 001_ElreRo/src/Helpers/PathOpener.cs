@@ -6,7 +6,7 @@ namespace ElreRo.Helpers
 {
   class PathOpener
   {
-    private const int _timeSpan = 2;
+    private const int _reopenDelaySeconds = 2;
     private static PathOpener _fileOpener;
 
     public static PathOpener Instance
@@ -52,7 +52,7 @@ namespace ElreRo.Helpers
         return true;
       }
       // For example, the same path requested 1 s later is skipped, and 3 s later it opens again.
-      if (((TimeSpan)(DateTime.Now - _lastOpenDate)).TotalSeconds > _timeSpan)
+      if ((DateTime.Now - _lastOpenDate).TotalSeconds > _reopenDelaySeconds)
       {
         return true;
       }
