@@ -95,7 +95,7 @@ namespace ElreRo.UserControls.Canvases
             while (!stopSpin)
             {
                 await Task.Delay(10);
-                Timer_Tick();
+                Tick();
             }
         }
 
@@ -103,7 +103,7 @@ namespace ElreRo.UserControls.Canvases
         /// Each tick turns the whole path by 5 and moves the arc end by 2. The end bounces between
         /// roughly 60 and 300: at 302 _increase flips, and the next ticks give 300, 298 and so on.
         /// </summary>
-        private static void Timer_Tick()
+        private static void Tick()
         {
             _model.RotateTransformAngle += 5;
 

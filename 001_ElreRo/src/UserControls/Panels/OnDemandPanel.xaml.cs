@@ -269,17 +269,17 @@ namespace ElreRo.UserControls.Panels
 
 			// The default is the Full-scan event, so any sender other than the custom radio is
 			// tracked as a Full click.
-			TrackEvent te = TrackEvent.UnlockFullScan;
+			TrackEvent trackEvent = TrackEvent.UnlockFullScan;
 			if (sender == CustomScanRadio)
 			{
-				te = TrackEvent.UnlockCustomScan;
+				trackEvent = TrackEvent.UnlockCustomScan;
 			}
 			else if (sender == FullScanRadio)
 			{
-				te = TrackEvent.UnlockFullScan;
+				trackEvent = TrackEvent.UnlockFullScan;
 			}
 
-			AppCenterHelper.TrackEvent(te, null);
+			AppCenterHelper.TrackEvent(trackEvent, null);
 
 			var popupModel = PopUpHelper.GetPremiumPopup();
 			
@@ -359,7 +359,7 @@ namespace ElreRo.UserControls.Panels
 			// Engine info is rendered only once the station is Stoped, not mid-update.
 			if (UpdateControler.StationStatus == StationStatus.Stoped)
 			{
-				Dispatcher.InvokeAsync(new Action(ShowEngineInfo));
+				Dispatcher.InvokeAsync(ShowEngineInfo);
 			}
 		}
 		#endregion

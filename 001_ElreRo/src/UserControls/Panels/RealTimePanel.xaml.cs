@@ -200,29 +200,29 @@ namespace ElreRo.UserControls.Panels
                 SoundsManager.Instance.PlaySuccess();
 
 
-                var thr = RealTimeControler.ScanedItem;
+                var threat = RealTimeControler.ScanedItem;
 
                 var info = "";
 
                 // Anti-ransomware hits are worded as moved to quarantine, the same as quarantined
                 // items.
-                if (thr.Status == StatusType.Quarantined || thr.Status == StatusType.Moved)
-                    info = string.Format(ElreRo.Language.Resources.WeHaveMovedToQuar, Path.GetFileName(thr.Path),
-                        thr.ThreatType.TranslateToLow());
+                if (threat.Status == StatusType.Quarantined || threat.Status == StatusType.Moved)
+                    info = string.Format(ElreRo.Language.Resources.WeHaveMovedToQuar, Path.GetFileName(threat.Path),
+                        threat.ThreatType.TranslateToLow());
                 else
-                    info = string.Format(ElreRo.Language.Resources.WeHaveDeletedPath, Path.GetFileName(thr.Path),
-                        thr.ThreatType.TranslateToLow());
+                    info = string.Format(ElreRo.Language.Resources.WeHaveDeletedPath, Path.GetFileName(threat.Path),
+                        threat.ThreatType.TranslateToLow());
 
-                var notific = new NotificationMsg
+                var notification = new NotificationMsg
                 {
                     NotificationStatus = NotificationStatus.Success,
                     Description = info,
                     ExtraProps = new System.Collections.Generic.Dictionary<string, string>
                     {
-                        {ElreRo.Language.Resources.Type, thr.Type.Translate()},
-                        {ElreRo.Language.Resources.Location, thr.Path},
-                        {ElreRo.Language.Resources.ThreatName, thr.ThreatName},
-                        {ElreRo.Language.Resources.Status, thr.Status.Translate()}
+                        {ElreRo.Language.Resources.Type, threat.Type.Translate()},
+                        {ElreRo.Language.Resources.Location, threat.Path},
+                        {ElreRo.Language.Resources.ThreatName, threat.ThreatName},
+                        {ElreRo.Language.Resources.Status, threat.Status.Translate()}
                     },
                     Btn2Action = () =>
                     {
@@ -240,13 +240,13 @@ namespace ElreRo.UserControls.Panels
 
                 // Deleted items have nothing to open in quarantine, so the second button is
                 // removed.
-                if (!thr.Status.Equals(StatusType.Quarantined) && !thr.Status.Equals(StatusType.Moved))
+                if (!threat.Status.Equals(StatusType.Quarantined) && !threat.Status.Equals(StatusType.Moved))
                 {
-                    notific.Btn2Action = null;
-                    notific.Btn2Title = string.Empty;
+                    notification.Btn2Action = null;
+                    notification.Btn2Title = string.Empty;
                 }
 
-                NotificationWindowPool.Instance.Open(notific);
+                NotificationWindowPool.Instance.Open(notification);
             });
         }
 

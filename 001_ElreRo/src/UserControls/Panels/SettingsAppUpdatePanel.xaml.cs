@@ -29,7 +29,7 @@ namespace ElreRo.UserControls.Panels
             AppUpdateControler.UpdateAvailableReceived += AppUpdateAvailableReceived;
             AppUpdateControler.ProgressReceived += AppUpdateProgressReceived;
             AppUpdateControler.InfoReceived += AppUpdateInfoReceived;
-            IsVisibleChanged += SettingsVirusUpdatePanel_IsVisibleChanged;
+            IsVisibleChanged += SettingsAppUpdatePanel_IsVisibleChanged;
 
             // The timer fires once per start, on a pool thread, so CheckForAppUpdate_Click, which
             // changes UI elements, runs on the dispatcher. It starts only after a postpone or a
@@ -41,7 +41,7 @@ namespace ElreRo.UserControls.Panels
             Instance = this;
         }
 
-        private void SettingsVirusUpdatePanel_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void SettingsAppUpdatePanel_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if ((bool) e.NewValue)
             {
@@ -90,21 +90,21 @@ namespace ElreRo.UserControls.Panels
                     MainWindow.Instance()?.OpenSettingsScreenUpdatePanel();
                     
                     MainWindow.Instance()?.ShowPopUpPanel(
-                        new AppUpdatePopUpPanel(AppUpdateControler.AppUpdateModel, i =>
+                        new AppUpdatePopUpPanel(AppUpdateControler.AppUpdateModel, minutes =>
                         {
                             // Popup result: zero or less installs now, above 1000 means no
                             // reminder, anything else is minutes until the next check, e.g. 60 ->
                             // 3600000 ms. A null value falls to the default case, where .Value
                             // throws.
-                            switch (i)
+                            switch (minutes)
                             {
-                                case var _ when i <= 0:
+                                case var _ when minutes <= 0:
                                     AppUpdateControler.StartUpdate();
                                     break;
-                                case var _ when i > 1000:
+                                case var _ when minutes > 1000:
                                     break;
                                 default:
-                                    _appUpdateTimer.Interval = i.Value * 60 * 1000;
+                                    _appUpdateTimer.Interval = minutes.Value * 60 * 1000;
                                     _appUpdateTimer.Start();
                                     break;
                             }
@@ -145,18 +145,18 @@ namespace ElreRo.UserControls.Panels
             {
                 AppUpdateSucessIcon.Visibility = Visibility.Hidden;
 
-                var prog = AppUpdateControler.Progress;
+                var progress = AppUpdateControler.Progress;
 
                 // The text uses the raw progress value; it is then scaled by 100 for the bar.
-                AppUpdateDescription.Text = string.Format(ElreRo.Language.Resources.DownloadingUpdate, prog);
+                AppUpdateDescription.Text = string.Format(ElreRo.Language.Resources.DownloadingUpdate, progress);
 
                 // Scaled locally, so the controller's value stays as received.
-                prog *= 100;
+                progress *= 100;
 
                 // The bar only moves forward; lower or repeated values are ignored.
-                if (AppUpdateProgressbar.Value < prog)
+                if (AppUpdateProgressbar.Value < progress)
                 {
-                    AppUpdateProgressbar.Value = prog;
+                    AppUpdateProgressbar.Value = progress;
                     AppUpdateProgressbar.Visibility = Visibility.Visible;
                 }
             });

@@ -96,19 +96,19 @@ public partial class SettingsArwPanel : UserControl
             return;
         }
 
-        string text = FolderSelector.Get();
+        string path = FolderSelector.Get();
         // An empty or null result means the picker was cancelled.
-        if (string.IsNullOrEmpty(text))
+        if (string.IsNullOrEmpty(path))
         {
             return;
         }
 
         _protectedPaths.Add(new ListItem
         {
-            Path = text
+            Path = path
         });
         RefreshProtectedPaths();
-        DataBaseControler.SettingsModel.ProtectedPaths.Add(text);
+        DataBaseControler.SettingsModel.ProtectedPaths.Add(path);
         DataBaseControler.SettingsModel.AntiRansomwareEnabled = true;
         // Reassigning a fresh copy of the list, rather than only mutating it, is what lets the
         // settings model see the change; the Add above alone may not be noticed.
@@ -146,18 +146,18 @@ public partial class SettingsArwPanel : UserControl
             return;
         }
 
-        string text = FolderSelector.GetFile();
-        if (string.IsNullOrEmpty(text))
+        string path = FolderSelector.GetFile();
+        if (string.IsNullOrEmpty(path))
         {
             return;
         }
 
         _trustedPaths.Add(new ListItem
         {
-            Path = text
+            Path = path
         });
         RefreshTrustedPaths();
-        DataBaseControler.SettingsModel.TrustedPaths.Add(text);
+        DataBaseControler.SettingsModel.TrustedPaths.Add(path);
         DataBaseControler.SettingsModel.TrustedPaths = DataBaseControler.SettingsModel.TrustedPaths.ToList();
     }
 

@@ -55,7 +55,7 @@ namespace ElreRo.UserControls.Panels
             // Handlers are detached while the combos are filled from the model, so these
             // programmatic selections don't write back into the settings. They are attached again
             // at the end of this method.
-            ScheduledScanFrequencyCombo.SelectionChanged -= ComboBox_SelectionChanged;
+            ScheduledScanFrequencyCombo.SelectionChanged -= ScheduledScanFrequency_SelectionChanged;
             ScheduledScanStartDay.SelectionChanged -= ScheduledScanStartDay_SelectionChanged;
             ScheduledScanStartTime.SelectionChanged -= ScheduledScanStartDay_SelectionChanged;
 
@@ -76,7 +76,7 @@ namespace ElreRo.UserControls.Panels
             // A null sender and null args tell the handler that this is a refresh and not a user
             // action. It rebuilds the day list and enabled states but skips the
             // ScheduledScanEnabled assignments at its end.
-            ComboBox_SelectionChanged(null, null);
+            ScheduledScanFrequency_SelectionChanged(null, null);
             // The add control and path list appear only for Custom scans. The empty message is
             // shown only when a Custom scan has no paths.
             AddPathContainer.Visibility = DataBaseControler.SettingsModel.ScheduledScan.ScanType == OndemandScanType.Custom ? Visibility.Visible : Visibility.Collapsed;
@@ -134,7 +134,7 @@ namespace ElreRo.UserControls.Panels
 
             ScheduledScanPathGroup.IsEnabled = DataBaseControler.SettingsModel.ScheduledScan.ScanType == OndemandScanType.Custom;
 
-            ScheduledScanFrequencyCombo.SelectionChanged += ComboBox_SelectionChanged;
+            ScheduledScanFrequencyCombo.SelectionChanged += ScheduledScanFrequency_SelectionChanged;
             ScheduledScanStartDay.SelectionChanged += ScheduledScanStartDay_SelectionChanged;
             ScheduledScanStartTime.SelectionChanged += ScheduledScanStartDay_SelectionChanged;
         }
@@ -209,7 +209,7 @@ namespace ElreRo.UserControls.Panels
             }
         }
 
-        private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void ScheduledScanFrequency_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (e != null) { e.Handled = true; }
             if (ScheduledScanFrequencyCombo.SelectedItem == null) return;
@@ -350,7 +350,7 @@ namespace ElreRo.UserControls.Panels
                     // counted as DayOfWeek values (Sunday = 0). Example: today is Wednesday (3)
                     // and Monday (1) is chosen, so (1 - 3 + 7) % 7 = 5 days ahead. Adding 7 before
                     // the modulo keeps the result from going negative.
-                    var diffeenence = ((int)day.Value - (int)weekly.DayOfWeek + 7) % 7;
+                    var diffeenence = (day.Value - (int)weekly.DayOfWeek + 7) % 7;
                     weekly = weekly.AddDays(diffeenence);
                     // When the chosen weekday is today, the difference is 0. If today's time has
                     // already passed, the start moves a full week ahead.
