@@ -186,21 +186,21 @@ namespace ElreRo.Windows
                 return;
             }
 
-            // For centre types, r and v are computed but never applied. Placement is left to
-            // WindowStartupLocation.
+            // For centre types, workingArea and center are computed but never applied. Placement is
+            // left to WindowStartupLocation.
             if (_centerScreenTypes.Contains(_notificationMsg.NotificationStatus))
             {
-                var r = System.Windows.Forms.Screen.FromRectangle(new Rectangle(new Point(0, 0), new Size(0, 0))).WorkingArea;
-                var v = dpiTransform.Value.Transform(new System.Windows.Point(r.Width / 2, r.Height / 2));
+                var workingArea = System.Windows.Forms.Screen.FromRectangle(new Rectangle(new Point(0, 0), new Size(0, 0))).WorkingArea;
+                var center = dpiTransform.Value.Transform(new System.Windows.Point(workingArea.Width / 2, workingArea.Height / 2));
             }
             else
             {
-                var r = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea;
-                var v = dpiTransform.Value.Transform(new System.Windows.Point(r.Right, r.Bottom));
+                var workingArea = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea;
+                var corner = dpiTransform.Value.Transform(new System.Windows.Point(workingArea.Right, workingArea.Bottom));
                 // Sets the bottom right corner of the window 15 DIPs in from the primary screen's
                 // working area.
-                Left = v.X - ActualWidth - 15;
-                Top = v.Y - ActualHeight - 15;
+                Left = corner.X - ActualWidth - 15;
+                Top = corner.Y - ActualHeight - 15;
             }
             Opacity = 1;
         }

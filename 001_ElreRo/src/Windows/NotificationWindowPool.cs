@@ -66,11 +66,11 @@ namespace ElreRo.Windows
         }
       }
 
-      var w = new NotificationWindow(notificationMsg);
+      var newWindow = new NotificationWindow(notificationMsg);
       // Registering the window lets later calls count it and pick it for reuse.
-      map.TryAdd(w, w);
-      w.Show();
-      return w;
+      map.TryAdd(newWindow, newWindow);
+      newWindow.Show();
+      return newWindow;
     }
 
     private NotificationWindow GetOldestSpecific(IDictionary<NotificationWindow, NotificationWindow> map)
@@ -78,8 +78,7 @@ namespace ElreRo.Windows
       // The set is never empty here, since Count exceeds max. On equal times, the first match in
       // ConcurrentDictionary's unordered enumeration is taken.
       var minTime = map.Values.Min(i => i.CreationTime);
-      var found = map.Values.FirstOrDefault(i => i.CreationTime == minTime);
-      return found;
+      return map.Values.FirstOrDefault(i => i.CreationTime == minTime);
     }
   }
 }

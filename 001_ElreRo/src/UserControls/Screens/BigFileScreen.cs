@@ -202,12 +202,12 @@ namespace ElreRo.UserControls.Screens
 
         private void AddFolder_Click(object sender, EventArgs e)
         {
-            var result = FolderSelector.Get();
-            if (string.IsNullOrEmpty(result)) return;
+            var path = FolderSelector.Get();
+            if (string.IsNullOrEmpty(path)) return;
 
             BigFilesControler.BigFilesModel.Folders.Add(new Folder()
             {
-                Path = result
+                Path = path
             });
             DisplayProperScreen();
         }
@@ -313,12 +313,12 @@ namespace ElreRo.UserControls.Screens
         {
             // Example: with 3 of 10 files selected, totalling 2,500,000,000 bytes, the text shows
             // 3, 10 and the converted size. The text stays empty when there are no files.
-            var number = BigFilesControler.BigFilesModel.Files.Where(b=> b.Selected).Count();
+            var selectedCount = BigFilesControler.BigFilesModel.Files.Where(b=> b.Selected).Count();
             var size = BigFilesControler.BigFilesModel.Files.Where(b => b.Selected).Sum(b => b.FileSize);
             SellectionInfo.Text = string.Empty;
             if (BigFilesControler.BigFilesModel.Files.Count > 0)
             {
-                SellectionInfo.Text = string.Format(LanguageResources.FilesSelectedWithSize, number, BigFilesControler.BigFilesModel.Files.Count, size.ConvertBytes());
+                SellectionInfo.Text = string.Format(LanguageResources.FilesSelectedWithSize, selectedCount, BigFilesControler.BigFilesModel.Files.Count, size.ConvertBytes());
             }
         }
 

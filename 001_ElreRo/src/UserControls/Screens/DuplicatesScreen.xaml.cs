@@ -51,7 +51,7 @@ namespace ElreRo.UserControls.Screens
             DataContext = DuplicatesControler.Model;
             DuplicatesGrid.ItemsSource = _duplicatedFiles;
 
-            FilesGrid.MouseDoubleClick += FileGrid_Image_MouseUp;
+            FilesGrid.MouseDoubleClick += FilesGrid_MouseDoubleClick;
 
             // The All tab is tagged before any other handler runs. getGridData and SetTabStyles
             // cast every tab's tag, and an unset tag would make those casts throw.
@@ -207,7 +207,7 @@ namespace ElreRo.UserControls.Screens
                 // The list is gathered before the grids are rebuilt. Any duplicate still ticked
                 // after the controller answers is taken as a file that could not be removed, and
                 // it is reported in the warning popup.
-                List<CcFile> remFiles = DuplicatesControler
+                List<CcFile> failedFiles = DuplicatesControler
                     .Model.Files
                     .SelectMany(f => f.Duplicates.Where(d => d.Checked))
                     .ToList();
@@ -228,15 +228,15 @@ namespace ElreRo.UserControls.Screens
                 }
                 FilesGrid_SelectionChanged(null, null);
 
-                if (remFiles.Any())
+                if (failedFiles.Any())
                 {
                     PopUpModel popUpModel = new PopUpModel
                     {
                         Status = NotificationStatus.Warning,
-                        Title = remFiles.Count == 1
+                        Title = failedFiles.Count == 1
                             ? ElreRo.Language.Resources.FailedToRemoveOneFile
-                            : string.Format(ElreRo.Language.Resources.FailedToRemoveManyFiles, remFiles.Count),
-                        Description = string.Join(Environment.NewLine, remFiles.Select(f => f.FullPath)),
+                            : string.Format(ElreRo.Language.Resources.FailedToRemoveManyFiles, failedFiles.Count),
+                        Description = string.Join(Environment.NewLine, failedFiles.Select(f => f.FullPath)),
                         Button1Title = "",
                         Button2Title = ElreRo.Language.Resources.Done,
                         Button2Action = () => { }
@@ -383,7 +383,7 @@ namespace ElreRo.UserControls.Screens
             CollectionViewSource.GetDefaultView(DuplicatesGrid.ItemsSource).Refresh();
         }
 
-        void FileGrid_Image_MouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        void FilesGrid_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             OpenSelected(FilesGrid);
         }
@@ -446,11 +446,11 @@ namespace ElreRo.UserControls.Screens
             // differ.
             long fileSize = files.SelectMany(f => f.Duplicates.Where(d => d.Checked)).Sum(d => d.FileSize);
             int count = files.Sum(f => f.Duplicates.Count());
-            int countReal = files.Sum(f => f.Duplicates.Count(d => d.Checked));
+            int checkedCount = files.Sum(f => f.Duplicates.Count(d => d.Checked));
 
-            if (countReal > 0)
+            if (checkedCount > 0)
             {
-                SellectionInfo.Text = string.Format(ElreRo.Language.Resources.FilesSelectedNoSize, countReal, count);
+                SellectionInfo.Text = string.Format(ElreRo.Language.Resources.FilesSelectedNoSize, checkedCount, count);
                 SellectionInfoMb.Text = fileSize.ConvertBytes();
             }
 
@@ -483,18 +483,18 @@ namespace ElreRo.UserControls.Screens
         {
             // These are the groups that have at least one ticked copy. Nothing happens when none
             // are ticked.
-            HashSet<CcFile> list = DuplicatesControler.Model.Files
+            HashSet<CcFile> checkedGroups = DuplicatesControler.Model.Files
                 .Where(f => f.Duplicates.Any(d => d.Checked))
                 .ToHashSet();
 
-            if (!list.Any())
+            if (!checkedGroups.Any())
             {
                 return;
             }
 
             // Confirmation is asked only when some group would lose every copy; if at least one
             // copy in each group stays unticked, deletion runs at once without a prompt.
-            if (list.Any(s => s.Duplicates.All(d => d.Checked)))
+            if (checkedGroups.Any(f => f.Duplicates.All(d => d.Checked)))
             {
                 ConfirmRemove(() =>
                 {

@@ -69,7 +69,7 @@ namespace ElreRo.UserControls.Screens {
         this.VisibilytyChanged();
       };
 
-      var viewSource = CollectionViewSource.GetDefaultView(this.OndemandResultsList.ItemsSource) as CollectionView;
+      CollectionViewSource.GetDefaultView(this.OndemandResultsList.ItemsSource);
 
       this.RequestOndemandResults();
       this.onDemandBusyGif.Visibility = Visibility.Collapsed;
@@ -428,7 +428,7 @@ namespace ElreRo.UserControls.Screens {
     private void ScanBtn_Click(object sender, RoutedEventArgs e) {
       string folderPath = FolderSelector.Get();
       if (string.IsNullOrEmpty(folderPath)) return;
-      AppCenterHelper.TrackEvent(TrackEvent.OnDemandStart, (Dictionary<string, string>)null);
+      AppCenterHelper.TrackEvent(TrackEvent.OnDemandStart, null);
       OnDemandModel onDemandModel = new OnDemandModel {
         Paths = new List<string> { folderPath }, ScanType = OndemandScanType.Custom
       };
@@ -643,7 +643,7 @@ namespace ElreRo.UserControls.Screens {
     }
 
     private SortedSet<ScanedItem> GetOrdered(SortedSet<ScanedItem> scanedItems) {
-      return new SortedSet<ScanedItem>(scanedItems.AsParallel().OrderBy(z => z.Resolved).ThenBy(x => x.Status.IsRebootType()).ThenBy(c => c.Path));
+      return new SortedSet<ScanedItem>(scanedItems.AsParallel().OrderBy(i => i.Resolved).ThenBy(i => i.Status.IsRebootType()).ThenBy(i => i.Path));
     }
 
     private void listItemCheckBoxClick(object sender, EventArgs e) {
@@ -707,8 +707,8 @@ namespace ElreRo.UserControls.Screens {
     }
 
     private void UpgradeClicked() {
-      var mw = MainWindow.Instance();
-      mw?.ShowUpgrateTopremiumScreen(mw.OnDemandScanTabItem);
+      var mainWindow = MainWindow.Instance();
+      mainWindow?.ShowUpgrateTopremiumScreen(mainWindow.OnDemandScanTabItem);
     }
 
     private void StartOverClicked() {
@@ -758,8 +758,8 @@ namespace ElreRo.UserControls.Screens {
       if (historyModel.ThreatsOnLastScan.Any()) {
         // A clone is passed so that later history updates do not change the summary that is
         // already shown.
-        var args = new OnDemandSummaryPanel(historyModel.Clone(), MainWindow.Instance().RestartPC);
-        MainWindow.Instance()?.ShowPopUpPanel(args);
+        var summaryPanel = new OnDemandSummaryPanel(historyModel.Clone(), MainWindow.Instance().RestartPC);
+        MainWindow.Instance()?.ShowPopUpPanel(summaryPanel);
       }
     }
 

@@ -25,7 +25,7 @@ namespace ElreRo.UserControls.Screens
             // Single-shot 1-second timer: each realtime infection restarts it, so a burst of
             // detections causes one refresh a second after the last one.
             _timer.Interval = 1000;
-            _timer.Elapsed += new System.Timers.ElapsedEventHandler(Refresh);
+            _timer.Elapsed += Refresh;
             _timer.AutoReset = false;
             QuarantineControler.QuarantineReceived += Refresh;
             PrepareButtons();

@@ -24,16 +24,16 @@ namespace ElreRo.UserControls.Screens
             AddBtn.MouseUp += (s, e) => AddBtn_Click();
 
             // The list is requested on every Loaded event, so reopening the screen reloads it.
-            this.Loaded += UpdateBtn_Click;
+            this.Loaded += WhiteListScreen_Loaded;
 
             PrepareButtons();
 
-            WhitelistControler.WhiteListReceived += new EventHandler(WhiteListReceived);
+            WhitelistControler.WhiteListReceived += WhiteListReceived;
         }
 
         #region Events
 
-        void UpdateBtn_Click(object sender, RoutedEventArgs e) => WhitelistControler.UpdateWhiteList();
+        void WhiteListScreen_Loaded(object sender, RoutedEventArgs e) => WhitelistControler.UpdateWhiteList();
 
         void RemoveBtn_Click() => WhitelistControler.RemoveSelected();
 
@@ -46,11 +46,11 @@ namespace ElreRo.UserControls.Screens
 
                 // A new virtualizing collection is built for each update rather than changing the
                 // old one, so the grid always matches the controller's current list.
-                var vds = new AsyncVirtualizingCollection<WhiteListItemView>(
+                var collection = new AsyncVirtualizingCollection<WhiteListItemView>(
                     new HashSetItemsProvider<WhiteListItemView>(WhitelistControler.WhiteList));
 
-                WhiteListGrid.ItemsSource = vds;
-                WhiteListGrid.DataContext = vds;
+                WhiteListGrid.ItemsSource = collection;
+                WhiteListGrid.DataContext = collection;
 
                 // Exactly one of the two panels is visible. An empty list shows the no-results
                 // panel.
