@@ -180,7 +180,7 @@ namespace ElreRo.Helpers
             {
                 MainWindow.Instance().SettingsTab.IsSelected = true;
                 SettingsScreen.Instance.VirusUpdatesTab.IsSelected = true;
-                SettingsVirusUpdatePanel.Instance.Button_Click();
+                SettingsVirusUpdatePanel.Instance.DefUpdateBtn_Click();
                 MainWindow.Instance().BringToFront();
             }));
 

@@ -35,7 +35,7 @@ namespace ElreRo.UserControls.Panels
 		public SettingsVirusUpdatePanel()
 		{
 			InitializeComponent();
-			DefUpdateBtn.MouseUp += (s, e) => Button_Click();
+			DefUpdateBtn.MouseUp += (s, e) => DefUpdateBtn_Click();
 			DefCancelUpdateBtn.MouseUp += (s, e) => Cancel_Definitions_Update_Click();
 			// These subscriptions are on static events and are never removed, so each panel
 			// instance stays reachable and keeps handling events.
@@ -212,7 +212,7 @@ namespace ElreRo.UserControls.Panels
 				{
 					Text = ElreRo.Language.Resources.AntiMalwareDefinitionsDatabaseUpdateIsAvailable + " " + ElreRo.Language.Resources.UpdateNowQuestion,
 					Description = ElreRo.Language.Resources.UpdateAvailableManual,
-					Btn2Action = () => Button_Click(),
+					Btn2Action = () => DefUpdateBtn_Click(),
 					Btn2Title = ElreRo.Language.Resources.Update,
 					Btn1Action = () => MainWindow.Instance()?.OpenSettingsScreenUpdatePanel(),
 					Btn1Title = ElreRo.Language.Resources.Settings,
@@ -268,7 +268,7 @@ namespace ElreRo.UserControls.Panels
 
 
 
-		public void Button_Click()
+		public void DefUpdateBtn_Click()
 		{
 			VirusDefState.Text = ElreRo.Language.Resources.Analyzing;
 			DataBaseControler.SettingsModel.UpdateModel.ButtonCaption = ElreRo.Language.Resources.CheckForUpdates;
@@ -300,7 +300,7 @@ namespace ElreRo.UserControls.Panels
 		private void RequestUpdate()
 		{
 			// No automatic requests are made in game mode, or for the AntiMalware and None types.
-			// AntiMalware updates start only from Button_Click.
+			// AntiMalware updates start only from DefUpdateBtn_Click.
 			if (DataBaseControler.SettingsModel.GameMode || DataBaseControler.SettingsModel.UpdateType == UpdateType.AntiMalware || DataBaseControler.SettingsModel.UpdateType == UpdateType.NotDefined)
 			{
 				return;
